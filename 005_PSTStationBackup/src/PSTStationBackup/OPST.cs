@@ -1,0 +1,212 @@
+// OPST.cs: implementation for the PSTStationBackup.OPST class and related classes/interfaces
+
+namespace PSTStationBackup
+{
+    using System;
+    using System.Collections;
+    using System.Runtime.CompilerServices;
+
+    /* ---------- class OPST ----------*/
+    
+    public unsafe class OPST
+    {
+        // Tracer
+        public WeltaLio.FensaVik AOMTrace;
+
+        // Log Tracer
+        public PSTStationCore.LogPSTTreated _pstLog;
+        public string _PSTName;
+
+        // target
+        public string _backupPath;
+        public string _targetDirectory;
+        public string _backupName;
+
+        // mail store/session
+        public IMsgStore       * _msgStore;
+        public _SBinary          _msgStoreEID;
+
+        // directory/folders
+        public IMAPIFolder     * _rootMAPIFolder;
+        public _SBinary          _rootMAPIFolderEID;
+
+        public _MAPIUID*         _MAPI_SERVICE_UID;
+
+        public uint              _accessFlags;
+        public PSTStationBackup.EIDs _EIDsToBackup;
+
+        public PSTStationBackup.AsyncItemCount _aSyncCountItem;
+        public bool _backupAllPST;
+        public bool _onlyKnownEIDs;
+        public bool _OverwriteBackup;
+        public string _defaultTargetPST;
+        public bool _ConstructPath;
+
+        public OPST(WeltaLio.FensaVik AOMTrace)
+        {
+            this.AOMTrace = AOMTrace;
+            // The EID list is created empty here, so callers can add to it without a null check.
+            this._EIDsToBackup = new EIDs(AOMTrace);
+        }
+    }
+
+    /* ---------- class PSTArray ----------*/
+
+    public class PSTArray : System.Collections.Hashtable
+    {
+        /// <summary>
+        /// A single enumerator is shared by GetFirst and GetNext; GetFirst must be called before
+        /// GetNext, and adding to the table in between makes GetNext throw.
+        /// </summary>
+        private System.Collections.IEnumerator ie;
+        private WeltaLio.FensaVik AOMTrace;
+        public PSTArray(WeltaLio.FensaVik AOMTrace)
+        {
+            this.AOMTrace = AOMTrace;
+        }
+
+        public void AddPST(string pstName, PSTStationBackup.OPST target)
+        {
+            this.AOMTrace.TRACE_ENTER();
+            this.Add(pstName, target);
+            this.AOMTrace.TRACE_EXIT();
+        }
+
+        public PSTStationBackup.OPST GetFirst()
+        {
+            this.AOMTrace.TRACE_ENTER();
+            // Hashtable order is not insertion order, so the PSTs are visited in hash order.
+            this.ie = this.Values.GetEnumerator();
+            object o;
+            OPST o2 = null;
+            if(this.ie.MoveNext())
+            {
+                o = this.ie.Current;
+                if(o != null)
+                {
+                    o2 = o as OPST;
+                }
+            }
+            this.AOMTrace.TRACE_EXIT();
+            return o2;
+        }
+
+        public PSTStationBackup.OPST GetNext()
+        {
+            this.AOMTrace.TRACE_ENTER();
+            object o;
+            OPST o2 = null;
+            if(this.ie.MoveNext())
+            {
+                o = this.ie.Current;
+                if(o != null)
+                {
+                    o2 = o as OPST;
+                }
+            }
+            this.AOMTrace.TRACE_EXIT();
+            return o2;
+        }
+
+        public PSTStationBackup.OPST GetPST(int index)
+        {
+            this.AOMTrace.TRACE_ENTER();
+            uint num;
+            System.Collections.ICollection values = this.Values;
+            System.Collections.IEnumerator enumerator = values.GetEnumerator();
+            // Moves index+1 steps, so index 0 returns the first value. A negative index leaves the
+            // enumerator before its start, and reading Current then throws.
+            if(0 <= index)
+            {
+                num = (uint) (index + 1);
+                do
+                {
+                    enumerator.MoveNext();
+                    num--;
+                }
+                while(num > 0);
+            }
+            PSTStationBackup.OPST oPST = null;
+            object obj2 = enumerator.Current;
+            if(obj2 != null)
+            {
+                oPST = obj2 as OPST;
+            }
+            this.AOMTrace.TRACE_EXIT();
+            return oPST;
+        }
+
+        public PSTStationBackup.OPST GetPSTFromName(string pstName)
+        {
+            this.AOMTrace.TRACE_ENTER();
+            object o;
+            OPST o2 = null;
+            try
+            {
+                // Hashtable returns null for a missing name; the catch handles a null key.
+                o = this[pstName];
+                if(o != null)
+                {
+                    o2 = o as OPST;
+                }
+            }
+            catch(Exception e)
+            {
+                this.AOMTrace.TRACE_EXIT(e.Message);
+                return null;
+            }
+            this.AOMTrace.TRACE_EXIT();
+            return o2;
+        }
+
+        public int ReleaseFolders()
+        {
+            this.AOMTrace.TRACE_ENTER();
+            System.Collections.ICollection values = this.Values;
+            System.Collections.IEnumerator enumerator = values.GetEnumerator();
+            int ret = 0;
+            if(enumerator.MoveNext())
+            {
+                do
+                {
+                    object current = enumerator.Current;
+                    if(current != null)
+                    {
+                        PSTStationBackup.OPST oPST = (OPST)current;
+                        // Only the result of the last PST released is returned; earlier results
+                        // are overwritten.
+                        ret = oPST.ReleaseMAPIFolder();
+                    }
+                }
+                while(enumerator.MoveNext());
+            }
+            this.AOMTrace.TRACE_EXIT();
+            return ret;
+        }
+
+        public int ReleaseAllMAPIObjects()
+        {
+            this.AOMTrace.TRACE_ENTER();
+            System.Collections.ICollection values = this.Values;
+            System.Collections.IEnumerator enumerator = values.GetEnumerator();
+            int ret = 0;
+            if(enumerator.MoveNext())
+            {
+                do
+                {
+                    object current = enumerator.Current;
+                    if(current != null)
+                    {
+                        PSTStationBackup.OPST oPST = (OPST)current;
+                        // The folder is released before its message store.
+                        oPST.ReleaseMAPIFolder();
+                        ret = oPST.ReleaseMsgStore();
+                    }
+                }
+                while(enumerator.MoveNext());
+            }
+            this.AOMTrace.TRACE_EXIT();
+            return ret;
+        }
+    }
+}

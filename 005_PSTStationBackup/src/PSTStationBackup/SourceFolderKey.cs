@@ -1,0 +1,72 @@
+namespace PSTStationBackup
+{
+    using System;
+    using System.Runtime.Remoting;
+
+    /* ---------- class SourceFolderKey ----------*/
+    
+    /// <summary>
+    /// Kept for the migration tool (key for each source folder)
+    /// </summary>
+
+    public class SourceFolderKey
+    {
+        public WeltaLio.FensaVik AOMTrace;
+        public _SBinary  _SourceEID;
+        public ulong     _LastModificationDate;
+        public byte []   _LastModificationDateBinary;
+
+        public SourceFolderKey(WeltaLio.FensaVik AOMTrace)
+        {
+            this.AOMTrace = AOMTrace;
+            // Starts as 8 zero bytes, the same width as the ulong date, so it can be converted
+            // with ToolBox.ToUInt64 and ToByte.
+            byte [] by = new byte[8];
+            by.Initialize();
+            this._LastModificationDateBinary = by;
+        }
+    }
+
+    /* ---------- class SourceFolderKeyContainer ----------*/
+
+    /// <summary>
+    /// Kept for the migration tool (container of SourceFolderKeys)
+    /// </summary>
+
+    public class SourceFolderKeyContainer : System.Collections.Hashtable
+    {
+        private WeltaLio.FensaVik AOMTrace;
+
+        public SourceFolderKeyContainer(WeltaLio.FensaVik AOMTrace)
+        {
+            this.AOMTrace = AOMTrace;
+        }
+
+        public int AddKey(PSTStationBackup.SourceFolderKey key)
+        {
+            this.AOMTrace.TRACE_ENTER();
+            int ret = 0;
+            try
+            {
+                if (key != null)
+                {
+                    // The Contains result is ignored. A duplicate key makes Add throw; the error
+                    // is traced and 0 is still returned.
+                    this.Contains(key.ToString(AOMTrace));
+                    this.Add(key.ToString(AOMTrace), key);
+                }
+            }
+            catch(Exception e)
+            {
+                this.AOMTrace.TRACE_ERROR(e.Message);
+            }
+            this.AOMTrace.TRACE_EXIT();
+            return ret;
+        }
+
+        protected override int GetHash(object obj)
+        {
+            return base.GetHash(obj);
+        }
+    }
+}

@@ -1,0 +1,171 @@
+namespace PSTStationBackup
+{
+    using System;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.InteropServices;
+
+    /*----- class ToolBox --------------*/
+    
+    /// <summary>
+    /// This class represent a container of convertion routines
+    /// </summary>
+
+    public class ToolBox
+    {
+        private WeltaLio.FensaVik AOMTrace;
+        public static PSTStationBackup.ToolBox toolbox;
+
+        public ToolBox(WeltaLio.FensaVik AOMTrace)
+        {
+            this.AOMTrace = AOMTrace;
+            // Only the first ToolBox built becomes the shared static instance; later ones leave it
+            // unchanged.
+            if (toolbox == null)
+            {
+                toolbox = this;
+            }
+        }
+
+        /// <summary>
+        /// Reverse the oder of bytes in the passed array
+        /// </summary>
+        /// <param name="inBuff">In input the allocated array of bytes</param>
+        /// <returns>Returns the passed bytes array in the reverse order</returns>
+        public byte[] Revert(byte[] inBuff)
+        {
+            try
+            {
+                // Null or empty input returns null, so the ToInt and ToUInt callers throw on
+                // Length for such input.
+                if ((inBuff != null) && (inBuff.Length > 0))
+                {
+                    byte[] array = new byte[inBuff.Length];
+                    array.Initialize();
+                    byte[] buffer2 = array;
+                    // The bytes are copied before reversing, so the caller's array is left
+                    // unchanged.
+                    Buffer.BlockCopy(inBuff, 0, array, 0, inBuff.Length);
+                    Array.Reverse(array);
+                    return buffer2;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Convert a byte array (maxlength 4 bytes) to an int
+        /// </summary>
+        /// <param name="inBuff">In input the array of bytes</param>
+        /// <returns>int</returns>
+        public int ToInt32(byte[] inBuff)
+        {
+            int num;
+            // After reversing, a big-endian input becomes little-endian for BitConverter on x86.
+            // Example: {0x01, 0x02} becomes {0x02, 0x01, 0, 0}, which gives 0x0201 = 513.
+            inBuff = this.Revert(inBuff);
+            // Inputs shorter than 4 bytes are padded with zero high bytes; longer inputs use only
+            // their first 4 reversed bytes.
+            if (inBuff.Length < 4)
+            {
+                byte[] buffer = new byte[4];
+                buffer.Initialize();
+                num = 0;
+                if (0 < inBuff.Length)
+                {
+                    do
+                    {
+                        buffer[num] = inBuff[num];
+                        num++;
+                    }
+                    while (num < inBuff.Length);
+                }
+                return BitConverter.ToInt32(buffer, 0);
+            }
+            return BitConverter.ToInt32(inBuff, 0);
+        }
+
+        /// <summary>
+        /// Convert a byte array (max length to 8 bytes) to an int64 integer
+        /// </summary>
+        /// <param name="inBuff">In input the array of bytes</param>
+        /// <returns>long</returns>
+        public long ToInt64(byte[] inBuff)
+        {
+            int num;
+            inBuff = this.Revert(inBuff);
+            // The input is padded to 8 bytes in the same way, so {0x01} gives 1.
+            if (inBuff.Length < 8)
+            {
+                byte[] buffer = new byte[8];
+                buffer.Initialize();
+                num = 0;
+                if (0 < inBuff.Length)
+                {
+                    do
+                    {
+                        buffer[num] = inBuff[num];
+                        num++;
+                    }
+                    while (num < inBuff.Length);
+                }
+                return BitConverter.ToInt64(buffer, 0);
+            }
+            return BitConverter.ToInt64(inBuff, 0);
+        }
+
+        /// <summary>
+        /// Convert a byte array to an unsigned int64 integer
+        /// </summary>
+        /// <param name="inBuff">In input the array of bytes</param>
+        /// <returns>ulong</returns>
+        public ulong ToUInt64(byte[] inBuff)
+        {
+            int num;
+            inBuff = this.Revert(inBuff);
+            // Same padding as ToInt64, but read unsigned, so {0xFF x8} gives ulong.MaxValue and
+            // not -1.
+            if (inBuff.Length < 8)
+            {
+                byte[] buffer = new byte[8];
+                buffer.Initialize();
+                num = 0;
+                if (0 < inBuff.Length)
+                {
+                    do
+                    {
+                        buffer[num] = inBuff[num];
+                        num++;
+                    }
+                    while (num < inBuff.Length);
+                }
+                return BitConverter.ToUInt64(buffer, 0);
+            }
+            return BitConverter.ToUInt64(inBuff, 0);
+        }
+
+        /// <summary>
+        /// Convert an unsigned int 64 integer to a byta array of 8 bytes
+        /// </summary>
+        /// <param name="inint">In input the unsigned integer to convert</param>
+        /// <returns>array of bytes</returns>
+        public byte[] ToByte(ulong inint)
+        {
+            byte[] buffer = new byte[8];
+            buffer.Initialize();
+            // Writes big-endian, most significant byte first, the inverse of ToUInt64. Example:
+            // 0x0102 gives {0,0,0,0,0,0,0x01,0x02}.
+            buffer[0] = (byte)(inint >> 0x38);
+            buffer[1] = (byte)(inint >> 0x30);
+            buffer[2] = (byte)(inint >> 40);
+            buffer[3] = (byte)(inint >> 0x20);
+            buffer[4] = (byte)(inint >> 0x18);
+            buffer[5] = (byte)(inint >> 0x10);
+            buffer[6] = (byte)(inint >> 8);
+            buffer[7] = (byte)inint;
+            return buffer;
+        }
+    }
+}
