@@ -33,7 +33,28 @@ namespace WeltaLio
 		ERROR   = 1,
 		WARNING = 2,
 		COMMENT = 3,
-		POLL    = 10 
+		POLL    = 10,
+
+		// The same scale under the names the other parts use: 0 none, 1 synthetic traces,
+		// 3 detailed traces, 10 very detailed traces (methods entered and left, variables).
+		TRACE_NONE      = NONE,
+		TRACE_SYNTHETIS = ERROR,
+		TRACE_DEBUG     = WARNING,
+		TRACE_DETAIL    = COMMENT,
+		TRACE_DETAIL_VV = POLL,
+		TRACELVL_INFOS  = COMMENT,
+		INFO            = COMMENT,
+		Detailed        = COMMENT,
+		TEXT            = COMMENT,
+		DATABASE        = POLL,
+		DATA            = POLL,
+		FREQ            = POLL,
+		POLLING         = POLL,
+		VERBOSED2       = POLL,
+		TRACELVL_DEV    = POLL,
+		DEVELOPPER      = POLL,
+		TRACELEVEL_30   = 30,
+		TRACELEVEL_100  = 100
 	};
 
 

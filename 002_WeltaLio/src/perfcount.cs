@@ -8,11 +8,9 @@ namespace WeltaLio
 	/// </summary>
 	public class PerfCount
 	{
-	    [DllImport("Kernel32.dll")]
-	    private static extern bool QueryPerformanceCounter(out long perfcount);
+	    private static bool QueryPerformanceCounter(out long perfcount) { return Kernel32.QueryPerformanceCounter(out perfcount); }
 	 
-	    [DllImport("Kernel32.dll")]
-	    private static extern bool QueryPerformanceFrequency(out long freq); 
+	    private static bool QueryPerformanceFrequency(out long freq) { return Kernel32.QueryPerformanceFrequency(out freq); }
 	      
 	    public static long QueryPerformanceCounter()
 	    {

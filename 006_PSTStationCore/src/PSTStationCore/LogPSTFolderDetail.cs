@@ -539,8 +539,8 @@ namespace PSTStationCore
 		public bool SetFolderLogResult(JobResult jobResult, string szComment)
 		{
 			AOMTrace.TRACE_ENTER();
-			// Rejects results above 6; negative values are not rejected.
-			if ((int) jobResult > 6)
+			// Rejects results above Last; negative values are not rejected.
+			if ((int) jobResult > (int) JobResult.Last)
 			{
 				AOMTrace.TRACE_EXIT_ERROR("jobResult parameter is wrong.");
 				return false;

@@ -721,9 +721,9 @@ namespace PSTStationCore
 		private bool SetPSTResult(JobResult PSTResult, WeltaLio.FensaVik traces)
 		{
 			traces.TRACE_ENTER();
-			// Any result value above 6 is rejected before the database is touched. Negative casts
+			// Any result value above Last is rejected before the database is touched. Negative casts
 			// are not checked.
-			if ((int) PSTResult > 6)
+			if ((int) PSTResult > (int) JobResult.Last)
 			{
 				traces.TRACE_EXIT_ERROR("jobResult parameter is wrong.");
 				return false;

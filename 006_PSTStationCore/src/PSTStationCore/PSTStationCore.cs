@@ -62,7 +62,15 @@ namespace PSTStationCore
         /// <summary>
         /// End of enumeration
         /// </summary>
-        Last = 5
+        Last = 5,
+        /// <summary>
+        /// Export mail (the service does not run it)
+        /// </summary>
+        Export,
+        /// <summary>
+        /// Import mail (the service does not run it)
+        /// </summary>
+        Import
     };
     /// <summary>
     /// Result of actions
@@ -100,7 +108,31 @@ namespace PSTStationCore
         /// <summary>
         /// End of enumeration
         /// </summary>
-        Last = 6
+        Last = 8,
+        /// <summary>
+        /// folder being backed up now
+        /// </summary>
+        Processing = 7,
+        /// <summary>
+        /// PST waiting for its turn in a running job
+        /// </summary>
+        Waiting = 8,
+        /// <summary>
+        /// states of the folder view only, never stored
+        /// </summary>
+        NOTSTARTED = 9,
+        UNKNOWN = 10,
+        // the same results under the names the add-in and the service use
+        NotScheduled = NonScheduled,
+        Warning = NonScheduled,
+        NeverRun = Scheduled,
+        LastKnownRunOK = OK,
+        SUCCESS = OK,
+        LastKnownRunError = KO,
+        Failed = KO,
+        ERRORS = KO,
+        Aborted = Halted,
+        RUNNING = Processing
     };
     /// <summary>
     /// Status type of job
@@ -112,13 +144,21 @@ namespace PSTStationCore
         /// </summary>
         Scheduled,
         /// <summary>
+        /// halted status
+        /// </summary>
+        Halted = 1,
+        /// <summary>
         /// non scheduled status
         /// </summary>
         NonScheduled = 2,
         /// <summary>
         /// Endof enumeration
         /// </summary>
-        Last = 2
+        Last = 2,
+        // the same status under the names the add-in and the service use
+        Idle = Scheduled,
+        Sleeping = NonScheduled,
+        Deactivated = NonScheduled
     };
     /// <summary>
     /// Interval between two actions, when action are scheduled
@@ -149,7 +189,11 @@ namespace PSTStationCore
         /// <summary>
         /// just once
         /// </summary>
-        JustOnce 
+        JustOnce,
+        /// <summary>
+        /// schedule removed: the job is not planned again
+        /// </summary>
+        ScheduleDeleted
     };
     /// <summary>
     /// Start types for service
@@ -177,6 +221,11 @@ namespace PSTStationCore
         /// </summary>
         immediateJob,
 
+        // the same start types under the names the service uses
+        STARTTYPE_SERVICE = service,
+        STARTTYPE_STANDALONE = normal,
+        STARTTYPE_DEBUG = debug,
+        STARTTYPE_IMMEDIATEJOB = immediateJob
     };
     /// <summary>
     /// Variables max accepted size per action

@@ -6,11 +6,6 @@ using System.Threading;
 namespace PSTStationCore
 {
 	/// <summary>
-	/// The type of the schedule
-	/// </summary>
-	public enum ScheduleType {Immediately, EveryHour, EveryDay, EveryWeek, EveryMonth, JustOnce}
-
-	/// <summary>
 	/// Manages all the scheduling process !
 	/// </summary>
 	public partial class Schedule
