@@ -36,7 +36,7 @@ namespace NSLicenseKey
 						  DateTime DateEnd)
 		{
 			m_LicenseType	= LicenseType;
-			m_Company		= Company;
+			_Company		= Company;
 			m_IDClient		= IDClient;
 			m_ProductNum	= ProductNum;
 			m_szVersion		= Version;

@@ -31,6 +31,17 @@ namespace NSLicenseKey
         private bool _isDemo;
         private DateTime m_dtDateCreatedKey;
         private DateTime m_dtDateEndKey;
+        private bool _isCorporate;
+        private bool _isAdmin;
+        private int m_LicenseType;
+        private string m_IDClient;
+        private int m_ProductNum;
+        private string m_szVersion;
+        private string m_szQuantity;
+        private string m_LicenseKey;
+        private string m_LicenseKeyCRC;
+        private string m_DecryptedLicenseKey;
+        private string m_DecryptedLicenseKeyCRC;
 
         public string Company
         {
