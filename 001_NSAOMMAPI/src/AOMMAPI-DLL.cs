@@ -7,7 +7,7 @@ using System.Security;
 /// the caller's pointers straight through, so no state is shared between calls except the session
 /// field below.
 /// </summary>
-unsafe class Module
+public unsafe class Module
 {
     /// <summary>
     /// Holds the only session kept across calls: GetMAPISession sets it and CloseMAPISession hands
@@ -20,75 +20,62 @@ unsafe class Module
     /// MAPIInitialize must succeed on a thread before any other mapi32 call made from it, and each
     /// success is paired with one MAPIUninitialize.
     /// </summary>
-    [DllImport("mapi32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int MAPIInitialize(void* init);
+    public static int MAPIInitialize(void* init) { return Mapi32.MAPIInitialize(init); }
 
-    [DllImport("mapi32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void MAPIUninitialize();
+    public static void MAPIUninitialize() { Mapi32.MAPIUninitialize(); }
     /// <summary>
     /// Buffers from MAPIAllocateBuffer must be released with MAPIFreeBuffer, not LocalFree or the
     /// CLR heap.
     /// </summary>
-    [DllImport("mapi32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int MAPIAllocateBuffer(uint cbSize, void** lppBuffer);
+    public static int MAPIAllocateBuffer(uint cbSize, void** lppBuffer) { return Mapi32.MAPIAllocateBuffer(cbSize, lppBuffer); }
 
-    [DllImport("mapi32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern uint MAPIFreeBuffer(void* p);
-    [DllImport("mapi32.dll")]
+    public static uint MAPIFreeBuffer(void* p) { return Mapi32.MAPIFreeBuffer(p); }
     [SuppressUnmanagedCodeSecurity]
-    public static extern int MAPIAdminProfiles(uint ulFlags, IProfAdmin** lppProfAdmin);
-    [DllImport("mapi32.dll")]
+    public static int MAPIAdminProfiles(uint ulFlags, IProfAdmin** lppProfAdmin) { return Mapi32.MAPIAdminProfiles(ulFlags, lppProfAdmin); }
     [SuppressUnmanagedCodeSecurity]
-    public static extern int MAPILogonEx(uint ulUIParam, sbyte* lpszProfileName, sbyte* lpszPassword, uint flFlags, IMAPISession** lppSession);
+    public static int MAPILogonEx(uint ulUIParam, sbyte* lpszProfileName, sbyte* lpszPassword, uint flFlags, IMAPISession** lppSession) { return Mapi32.MAPILogonEx(ulUIParam, lpszProfileName, lpszPassword, flFlags, lppSession); }
     /// <summary>
     /// The row set returned here is released with FreeProws, which frees each row's property array
     /// as well as the set.
     /// </summary>
-    [DllImport("mapi32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int HrQueryAllRows(IMAPITable* ptable, _SPropTagArray* ptaga, _SRestriction* pres, _SSortOrderSet* psos, int crowsMax, _SRowSet** pprows);
-    [DllImport("mapi32.dll")]
+    public static int HrQueryAllRows(IMAPITable* ptable, _SPropTagArray* ptaga, _SRestriction* pres, _SSortOrderSet* psos, int crowsMax, _SRowSet** pprows) { return Mapi32.HrQueryAllRows(ptable, ptaga, pres, psos, crowsMax, pprows); }
     [SuppressUnmanagedCodeSecurity]
-    public static extern void FreeProws(_SRowSet* prows);
+    public static void FreeProws(_SRowSet* prows) { Mapi32.FreeProws(prows); }
     /// <summary>
     /// The single property value returned is a MAPI buffer and is released with MAPIFreeBuffer.
     /// </summary>
-    [DllImport("mapi32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int HrGetOneProp(IMAPIProp* pmsgstore, uint ulPropTag, _SPropValue** ppprop);
+    public static int HrGetOneProp(IMAPIProp* pmsgstore, uint ulPropTag, _SPropValue** ppprop) { return Mapi32.HrGetOneProp(pmsgstore, ulPropTag, ppprop); }
     /// <summary>
     /// Converts a hex string into bytes. The output buffer must hold half as many bytes as the
     /// string has hex characters.
     /// </summary>
-    [DllImport("mapi32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int FBinFromHex(sbyte* lpsz, byte* lpb);
+    public static int FBinFromHex(sbyte* lpsz, byte* lpb) { return Mapi32.FBinFromHex(lpsz, lpb); }
     /// <summary>
     /// Writes 2 * cb hex characters plus a terminator, so a 4-byte entry ID needs a 9-byte output
     /// buffer.
     /// </summary>
-    [DllImport("mapi32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void HexFromBin(byte* pb, int cb, sbyte* sz);
+    public static void HexFromBin(byte* pb, int cb, sbyte* sz) { Mapi32.HexFromBin(pb, cb, sz); }
     
     /// <summary>
     /// The third argument is the radix, and the buffer must fit the digits, an optional minus sign
     /// and the terminator, e.g. 12 bytes for any 32-bit value in base 10.
     /// </summary>
-    [DllImport("msvcrt.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern sbyte* _itoa(int p0, sbyte* p1, int p2);
+    public static sbyte* _itoa(int p0, sbyte* p1, int p2) { return Msvcrt._itoa(p0, p1, p2); }
     /// <summary>
     /// Copies without a length bound; the destination must already be large enough for the source
     /// and its terminator.
     /// </summary>
-    [DllImport("kernel32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern sbyte* lstrcpyA(sbyte* p0, sbyte* p1);
+    public static sbyte* lstrcpyA(sbyte* p0, sbyte* p1) { return Kernel32.lstrcpyA(p0, p1); }
     [DllImport("msvcrt.dll")]
     [SuppressUnmanagedCodeSecurity]
     public static extern int memcmp(void* p0, void* p1, uint p2);
@@ -275,7 +262,7 @@ unsafe class Module
 
 namespace NS_AOMMAPI
 {
-    public unsafe class CAOMMAPI
+    public unsafe partial class CAOMMAPI
     {
 
         public CAOMMAPI()

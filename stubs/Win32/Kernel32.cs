@@ -75,9 +75,35 @@ public static unsafe class Kernel32
         catch (Exception) { return 0; }
     }
 
+    /// <summary>Copies the terminated string, terminator included.</summary>
+    public static sbyte* lstrcpyA(sbyte* dest, sbyte* src)
+    {
+        int i = 0;
+        do dest[i] = src[i]; while (src[i++] != 0);
+        return dest;
+    }
+
     /// <summary>No Windows module is loaded here: IntPtr.Zero, as for a module that is absent.</summary>
     public static IntPtr GetModuleHandle(string moduleName) { return IntPtr.Zero; }
 }
 
 [StructLayout(LayoutKind.Sequential)]
 public struct _ULARGE_INTEGER { public ulong QuadPart; }
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _SECURITY_ATTRIBUTES { public uint nLength; public void* lpSecurityDescriptor; public int bInheritHandle; }
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _OVERLAPPED { public UIntPtr Internal; public UIntPtr InternalHigh; public uint Offset; public uint OffsetHigh; public void* hEvent; }
+
+/// <summary>Stand-in for msvcrt's _itoa, which libc lacks (Mono maps the other msvcrt imports to libc).</summary>
+public static unsafe class Msvcrt
+{
+    public static sbyte* _itoa(int value, sbyte* buffer, int radix)
+    {
+        string s = radix == 10 ? value.ToString() : Convert.ToString(value, radix);
+        for (int i = 0; i < s.Length; i++) buffer[i] = (sbyte)s[i];
+        buffer[s.Length] = 0;
+        return buffer;
+    }
+}

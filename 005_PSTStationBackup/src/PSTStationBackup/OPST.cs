@@ -48,6 +48,37 @@ namespace PSTStationBackup
             // The EID list is created empty here, so callers can add to it without a null check.
             this._EIDsToBackup = new EIDs(AOMTrace);
         }
+
+        /// <summary>
+        /// Releases the root folder of the PST
+        /// </summary>
+        public int ReleaseMAPIFolder()
+        {
+            if (this._rootMAPIFolder != null)
+                this._rootMAPIFolder->Release();
+            this._rootMAPIFolder = null;
+            return 0;
+        }
+
+        /// <summary>
+        /// Releases the message store and the MAPI buffers kept with it
+        /// </summary>
+        public int ReleaseMsgStore()
+        {
+            if (this._msgStore != null)
+                this._msgStore->Release();
+            this._msgStore = null;
+            Module.MAPIFreeBuffer(this._msgStoreEID.lpb);
+            Module.MAPIFreeBuffer(this._rootMAPIFolderEID.lpb);
+            Module.MAPIFreeBuffer(this._MAPI_SERVICE_UID);
+            this._msgStoreEID.lpb = null;
+            this._rootMAPIFolderEID.lpb = null;
+            this._MAPI_SERVICE_UID = null;
+            for (int i = 0; i < this._EIDsToBackup.Count; i++)
+                Module.MAPIFreeBuffer(this._EIDsToBackup.GetAt(i)._EID.lpb);
+            this._EIDsToBackup.Clear();
+            return 0;
+        }
     }
 
     /* ---------- class PSTArray ----------*/

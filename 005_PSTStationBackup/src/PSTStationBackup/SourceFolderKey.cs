@@ -25,6 +25,16 @@ namespace PSTStationBackup
             by.Initialize();
             this._LastModificationDateBinary = by;
         }
+
+        /// <summary>
+        /// The key of the source folder: its entry ID in hex
+        /// </summary>
+        public unsafe string ToString(WeltaLio.FensaVik AOMTrace)
+        {
+            sbyte* hex = stackalloc sbyte[(int)(2 * this._SourceEID.cb + 1)];
+            Module.HexFromBin(this._SourceEID.lpb, (int)this._SourceEID.cb, hex);
+            return new string(hex);
+        }
     }
 
     /* ---------- class SourceFolderKeyContainer ----------*/

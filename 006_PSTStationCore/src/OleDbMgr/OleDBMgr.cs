@@ -111,7 +111,7 @@ namespace OleDbMgr
                     traces.TRACE("Directory created");
                 }
                 // CREATE THE DATABASE ! 
-                Type oConnectType = Type.GetTypeFromProgID("ADOX.Catalog");
+                Type oConnectType = typeof(ADOX.Catalog);
                 if (oConnectType != null)
                 {
                     object ocat = Activator.CreateInstance(oConnectType);

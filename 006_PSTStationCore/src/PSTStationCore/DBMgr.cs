@@ -51,9 +51,9 @@ namespace PSTStationCore
 			// this getter or by the constructor, configuration is not read again.
 			get 
 			{  
-				// A non-null freeware path in configuration takes priority over dbPath, but only
+				// A non-empty freeware path in configuration takes priority over dbPath, but only
 				// for the first lookup.
-				if (PSTStationConfiguration.currentConfig._ConfigPathToDBFreeWare == null) 
+				if (string.IsNullOrEmpty(PSTStationConfiguration.currentConfig._ConfigPathToDBFreeWare)) 
 				{ 
 					if (_databasePath == null) 
 					{

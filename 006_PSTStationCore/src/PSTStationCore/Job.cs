@@ -1379,11 +1379,13 @@ namespace PSTStationCore
 					{
 						_oleDBMgr.Close(AOMTrace); 
 						AOMTrace.TRACE_ERROR("SQL Query did not succeed : "+SQLString+" -- "+_oleDBMgr.GetLastError());
+						return false;
 					}
 					if(!(_oleDBMgr.Read()))
 					{
 						_oleDBMgr.Close(AOMTrace);
 						AOMTrace.TRACE("No record to read");
+						return false;
 					}
 						
 					jobStatus = (JobStatus) _oleDBMgr.GetInt32("JobStatus");
@@ -2034,6 +2036,7 @@ namespace PSTStationCore
 			int nextID = GetLastJobID(AOMTrace);
 			if (nextID == -1)
 			{
+				_oleDBMgr.Close(AOMTrace);
 				AOMTrace.TRACE_EXIT_ERROR("Problem occured while retrieving next ID.");
 				return false;
 			}

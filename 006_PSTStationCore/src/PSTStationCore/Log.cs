@@ -344,14 +344,14 @@ namespace PSTStationCore
 		}
 
 		/// <summary>
-		/// Values above Running in the JobResult order are rejected, so this guard depends on how
+		/// Values above Halted in the JobResult order are rejected, so this guard depends on how
 		/// that enum is ordered. The field is changed only after the database has opened. If the
 		/// UPDATE then fails, memory and database disagree.
 		/// </summary>
 		private bool SetLogResult(JobResult jobResult)
 		{
 			AOMTrace.TRACE_ENTER();
-			if (jobResult > JobResult.Running)
+			if (jobResult > JobResult.Halted)
 			{
 				AOMTrace.TRACE_EXIT_ERROR("jobResult parameter is wrong.");
 				return false;
@@ -476,7 +476,7 @@ namespace PSTStationCore
 		}
 
 		/// <summary>
-		/// Marks every scheduled run whose result is Running or OK as Halted, stamping the current
+		/// Marks every scheduled run whose result is Running as Halted, stamping the current
 		/// time as its stop time. It returns true only when GetCount reports affected rows, and
 		/// only then are the processed file records halted too.
 		/// </summary>
@@ -496,8 +496,8 @@ namespace PSTStationCore
 			// execute the sql request
 			string sqlRequest = "UPDATE Logs SET LogStatus=" + (int) JobStatus.Halted + ", LogResult=" 
 				+(int) JobResult.Halted + " , LogStopRun=" + DateTime.Now.Ticks + " WHERE LogStatus=" 
-				+ (int) JobStatus.Scheduled + " AND (LogResult=" + (int) JobResult.Running + " OR LogResult=" + (int) JobResult.OK 
-				+ ") ;";
+				+ (int) JobStatus.Scheduled + " AND LogResult=" + (int) JobResult.Running 
+				+ " ;";
 
 			if(db.ExecuteSQL(sqlRequest) == false)
 			{
@@ -721,6 +721,7 @@ namespace PSTStationCore
 			int lastLogID = GetLastLogID(AOMTrace);
 			if (lastLogID == -1)
 			{
+				db.Close(AOMTrace);
 				AOMTrace.TRACE_EXIT_ERROR("Problem occured while retrieving next ID.");
 				return false;
 			}

@@ -669,6 +669,7 @@ namespace PSTStationCore
 			int lastID = GetLastPSTID(AOMTrace);
 			if (lastID == -1)
 			{
+				db.Close(AOMTrace);
 				AOMTrace.TRACE_EXIT_ERROR("Problem occured while retrieving next ID.");
 				return false;
 			}

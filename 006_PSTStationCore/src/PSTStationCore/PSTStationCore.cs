@@ -28,7 +28,9 @@ namespace PSTStationCore
         /// <summary>
         /// End of enumeration
         /// </summary>
-        Last = 2
+        Last = 2,
+        // a PST file path, under the name the add-in uses
+        PST_DataBase = File
     };
     /// <summary>
     /// Various possible actions of PSTStation
