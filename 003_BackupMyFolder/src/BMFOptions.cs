@@ -66,32 +66,28 @@ namespace BackupMyFolder
         [System.Runtime.InteropServices.DllImport("AOMMAPI.DLL")]
         private static extern bool DeletePropertyInFolder(uint Property, StringBuilder StoreID, StringBuilder RootEntryID);
 
-        [System.Runtime.InteropServices.DllImport("AOMMAPI.DLL")]
-        public static extern int ReadPropertiesFromFolder(StringBuilder StoreID, StringBuilder EntryID, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pBackupMyFolder, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pExcludeAttachments, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pAddInfo, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pLastDate, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pFolderSize, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pIncludeSubfolders, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pPstFiles, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pDoNotBackup);
+        public static unsafe int ReadPropertiesFromFolder(StringBuilder StoreID, StringBuilder EntryID, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pBackupMyFolder, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pExcludeAttachments, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pAddInfo, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pLastDate, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pFolderSize, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pIncludeSubfolders, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pPstFiles, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pDoNotBackup)
+        { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID)) fixed (byte* p1 = pBackupMyFolder, p2 = pExcludeAttachments, p3 = pAddInfo, p4 = pLastDate, p5 = pFolderSize, p6 = pIncludeSubfolders, p7 = pPstFiles, p8 = pDoNotBackup) return global::Module.ReadPropertiesFromFolder(a, b, (sbyte*)p1, (sbyte*)p2, (sbyte*)p3, (sbyte*)p4, (sbyte*)p5, (sbyte*)p6, (sbyte*)p7, (sbyte*)p8); }
 
         /// <summary>
         /// The first bool marks the folder as handled by BackupMyFolder and the last bool marks it
         /// as "do not back up". Passing all false with a null PST path removes this folder's own
         /// settings, so it falls back to its parent.
         /// </summary>
-        [System.Runtime.InteropServices.DllImport("AOMMAPI.DLL")]
-        private static extern bool WritePropertiesToFolder(StringBuilder StoreID, StringBuilder EntryID, StringBuilder StoreEntryID, StringBuilder RootEntryID, bool BackupMyFolder, bool ExcludeAttachments, bool AddInfo, bool IncludeSubfolders, StringBuilder txtPstFile, bool DoNotBackup);
+        private static unsafe bool WritePropertiesToFolder(StringBuilder StoreID, StringBuilder EntryID, StringBuilder StoreEntryID, StringBuilder RootEntryID, bool BackupMyFolder, bool ExcludeAttachments, bool AddInfo, bool IncludeSubfolders, StringBuilder txtPstFile, bool DoNotBackup)
+        { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID), c = new AnsiBuffer(StoreEntryID), d = new AnsiBuffer(RootEntryID), e = new AnsiBuffer(txtPstFile)) return global::Module.WritePropertiesToFolder(a, b, c, d, BackupMyFolder, ExcludeAttachments, AddInfo, IncludeSubfolders, e, DoNotBackup); }
 
         /// <summary>
         /// Used to load the save dialog filter from a string resource of a loaded module, so the
         /// filter text matches that module's language.
         /// </summary>
-        [System.Runtime.InteropServices.DllImport("user32")]
-        private static extern int LoadString(IntPtr hInstance, uint uID, StringBuilder lpBuffer, int nBufferMax);
+        private static int LoadString(IntPtr hInstance, uint uID, StringBuilder lpBuffer, int nBufferMax) { return User32.LoadString(hInstance, uID, lpBuffer, nBufferMax); }
 
-        [System.Runtime.InteropServices.DllImport("kernel32")]
-        public static extern IntPtr GetModuleHandle(string lpModuleName);
-        [System.Runtime.InteropServices.DllImport("AOMMAPI.DLL")]
-        private static extern int GetLengthFolderEID(uint Property, StringBuilder StoreID, StringBuilder EntryIDS);
+        public static IntPtr GetModuleHandle(string lpModuleName) { return Kernel32.GetModuleHandle(lpModuleName); }
+        private static unsafe int GetLengthFolderEID(uint Property, StringBuilder StoreID, StringBuilder EntryIDS) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryIDS)) return global::Module.GetLengthFolderEID(Property, a, b); }
         /*Retrieves proprties of type MV GUID wiith the given ID in folder
         * Ex.: ReadMapiPropertyFromFolder(18293250, StoreID, _currentFolderEID, result);*/
-        [System.Runtime.InteropServices.DllImport("AOMMAPI.DLL")]
-        public static extern bool ReadMapiPropertyFromFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID, StringBuilder Result);
+        public static unsafe bool ReadMapiPropertyFromFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID, StringBuilder Result) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID), c = new AnsiBuffer(Result)) return global::Module.ReadMapiPropertyFromFolder(Property, a, b, c); }
 
         [System.Runtime.InteropServices.DllImport("AOMMAPI.DLL")]
         private static extern int GetLengthPSTpath(StringBuilder StoreEntryID);
@@ -107,9 +103,9 @@ namespace BackupMyFolder
 
 
         /// <summary>
-        /// Set by cmdOK_Click and read by BMFOptions_Closing. cmdOK has DialogResult.OK, so the
-        /// form starts to close after every OK click. A false value here is what keeps the dialog
-        /// open when validation fails.
+        /// Set by cmdOK_Click and read by BMFOptions_Closing. cmdOK sets DialogResult.OK after
+        /// cmdOK_Click, so the form starts to close after every OK click. A false value here is
+        /// what keeps the dialog open when validation fails.
         /// </summary>
         private bool _OKContinue = true;
         private WeltaLio.FensaVik AOMTrace = null;
@@ -708,7 +704,6 @@ namespace BackupMyFolder
             this.cmdOK.Anchor = ((System.Windows.Forms.AnchorStyles)(resources.GetObject("cmdOK.Anchor")));
             this.cmdOK.BackColor = System.Drawing.SystemColors.Control;
             this.cmdOK.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("cmdOK.BackgroundImage")));
-            this.cmdOK.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.cmdOK.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("cmdOK.Dock")));
             this.cmdOK.Enabled = ((bool)(resources.GetObject("cmdOK.Enabled")));
             this.errorProvider.SetError(this.cmdOK, resources.GetString("cmdOK.Error"));
@@ -731,6 +726,8 @@ namespace BackupMyFolder
             this.toolTips.SetToolTip(this.cmdOK, resources.GetString("cmdOK.ToolTip"));
             this.cmdOK.Visible = ((bool)(resources.GetObject("cmdOK.Visible")));
             this.cmdOK.Click += new System.EventHandler(this.cmdOK_Click);
+            // DialogResult OK is set after cmdOK_Click, as Mono closes a dialog before a DialogResult button's Click
+            this.cmdOK.Click += delegate { this.DialogResult = System.Windows.Forms.DialogResult.OK; };
             // 
             // cmdCancel
             // 
@@ -1880,13 +1877,10 @@ namespace BackupMyFolder
                             {
                                 AOMTrace.TRACE("Data: " + _folderProperties.sLastDate);
                                 DateTime DT1;
-                                // The stored date is split on '/' into year, month, day, hour and
-                                // minute, in that order; seconds are set to 0. Fewer than five
-                                // parts, or a non-number, makes this throw and the label shows
-                                // "Unknown".
-                                string[] elements = (_folderProperties.sLastDate).Split('/');
-
-                                DT1 = new DateTime(int.Parse(elements[0]), int.Parse(elements[1]), int.Parse(elements[2]), int.Parse(elements[3]), int.Parse(elements[4]), 0);
+                                // The stored date is the current culture's short date and short
+                                // time (FolderProperties); text that does not parse, such as
+                                // "Unknown", makes this throw and the label shows "Unknown".
+                                DT1 = DateTime.Parse(_folderProperties.sLastDate);
                                 // 'g' is the short date with short time of the current culture.
                                 lblLastBackupDate.Text = DT1.GetDateTimeFormats('g')[0];
                                 G_LastBackupDate = lblLastBackupDate.Text;
@@ -2005,9 +1999,7 @@ namespace BackupMyFolder
                             {
                                 AOMTrace.TRACE("Data: " + _folderProperties.sLastDate);
                                 DateTime DT1;
-                                string[] elements = (_folderProperties.sLastDate).Split('/');
-
-                                DT1 = new DateTime(int.Parse(elements[0]), int.Parse(elements[1]), int.Parse(elements[2]), int.Parse(elements[3]), int.Parse(elements[4]), 0);
+                                DT1 = DateTime.Parse(_folderProperties.sLastDate);
                                 lblLastBackupDate.Text = DT1.GetDateTimeFormats('g')[0];
                                 G_LastBackupDate = lblLastBackupDate.Text;
                                 AOMTrace.TRACE("LastDate: " + lblLastBackupDate.Text);
@@ -2193,9 +2185,9 @@ namespace BackupMyFolder
 
                     // The first byte of each flag buffer is read as a character, and only the
                     // digit 1 counts as set.
-                    strBackup += (char)bBackupMyFolder[0];
-                    strNoBackup += (char)bBackupNoPST[0];
-                    strExcludeAttachments += (char)bIncludeSubFolders[0];
+                    strBackup = "" + (char)bBackupMyFolder[0];
+                    strNoBackup = "" + (char)bBackupNoPST[0];
+                    strExcludeAttachments = "" + (char)bIncludeSubFolders[0];
                     try
                     {
                         // A non-digit first byte, for example when the property is absent, throws
@@ -2214,9 +2206,9 @@ namespace BackupMyFolder
                     }
 
                     AOMTrace.TRACE("Read BackupMyFolder property: " + strBackup);
-                    // A zero read count means no property was found on this ancestor, so the walk
+                    // A nonzero return means this ancestor's properties were not read, so the walk
                     // goes on upward.
-                    if (readcount == 0)
+                    if (readcount != 0)
                         AOMTrace.TRACE("The PR_BACKUPMYFOLDER property is not set");
                     else if (bBool == true)
                     {

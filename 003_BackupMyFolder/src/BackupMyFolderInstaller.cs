@@ -40,27 +40,24 @@ namespace BackupMyFolder
         private static FensaVik AOMTrace = null;
 
         // Convert a StringSid to a Sid
-        [DllImport("advapi32.dll", SetLastError = true)]
 
         [return: MarshalAs(UnmanagedType.Bool)]
-        static extern bool ConvertStringSidToSid(string StringSid, out IntPtr ptrSid);
+        static bool ConvertStringSidToSid(string StringSid, out IntPtr ptrSid) { return Advapi32.ConvertStringSidToSid(StringSid, out ptrSid); }
 
         // Length in bytes of a binary SID
-        [DllImport("advapi32.dll")]
-        static extern int GetLengthSid(IntPtr pSid);
+        static int GetLengthSid(IntPtr pSid) { return Advapi32.GetLengthSid(pSid); }
 
         // Convert binary SID to account and domain name
-        [DllImport("advapi32", CharSet = CharSet.Auto, SetLastError = true)]
 
         [return: MarshalAs(UnmanagedType.Bool)]
-        static extern bool LookupAccountSid(
+        static bool LookupAccountSid(
            [In, MarshalAs(UnmanagedType.LPTStr)] string lpSystemName,
            [In, MarshalAs(UnmanagedType.LPArray)] byte[] Sid,
            StringBuilder lpName,
            ref UInt32 cchName,
            StringBuilder ReferencedDomainName,
            ref UInt32 cchReferencedDomainName,
-           out SID_NAME_USE peUse);
+           out SID_NAME_USE peUse) { int use; bool ok = Advapi32.LookupAccountSid(lpSystemName, Sid, lpName, ref cchName, ReferencedDomainName, ref cchReferencedDomainName, out use); peUse = (SID_NAME_USE)use; return ok; }
 
         public BackupMyFolderInstaller()
         {
@@ -292,7 +289,7 @@ namespace BackupMyFolder
             Process proc = new System.Diagnostics.Process();
             // regasm is taken from the running runtime directory so it matches the framework that
             // loaded this installer.
-            proc.StartInfo.FileName = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory() + "regasm.exe";
+            proc.StartInfo.FileName = Path.Combine(System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory(), "regasm.exe");
             proc.StartInfo.Arguments = "/unregister \"" + System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + @"\backupmyfolder.dll" + "\"";
             proc.StartInfo.UseShellExecute = false;
             proc.StartInfo.CreateNoWindow = true;
@@ -307,6 +304,12 @@ namespace BackupMyFolder
             if (Directory.Exists(DirName + @"\database"))
                 Directory.Delete(DirName + @"\database", true);
 
+            if (!Directory.Exists(DirName))
+            {
+                if (AOMTrace != null)
+                    AOMTrace.TRACE_EXIT();
+                return;
+            }
 
             String[] fileNames = Directory.GetFiles(DirName);
 
@@ -336,7 +339,7 @@ namespace BackupMyFolder
             dirNames = Directory.GetDirectories(DirName);
 
             // Parent folders are removed only once nothing is left under the version folder.
-            if (dirNames.Length == 0)
+            if (dirNames.Length == 0 && Directory.GetFiles(DirName).Length == 0)
             {
                 DirName = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\AddOnMail\BackupMyFolder";
                 Directory.Delete(DirName, true);
@@ -365,7 +368,7 @@ namespace BackupMyFolder
                 AOMTrace.TRACE("registering COM Addin");
             }
             Process proc = new System.Diagnostics.Process();
-            proc.StartInfo.FileName = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory() + "regasm.exe";
+            proc.StartInfo.FileName = Path.Combine(System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory(), "regasm.exe");
             // /codebase records the DLL's path so COM can load it from the install folder instead
             // of the GAC.
             proc.StartInfo.Arguments = "/codebase \"" + System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + @"\backupmyfolder.dll" + "\"";

@@ -232,46 +232,34 @@ namespace BackupMyFolder
 
 		#region "DLL import"
 
-		[DllImport("AOMMAPI.DLL")]
-		private static extern void OpenMAPISession();
+		private static void OpenMAPISession() { global::Module.GetMAPISession(); }
 
-		[DllImport("AOMMAPI.DLL")]
-		private static extern void CloseMAPISession();
+		private static void CloseMAPISession() { global::Module.CloseMAPISession(); }
 
-		[DllImport("AOMMAPI.DLL")]
-		private static extern bool IsMSPST(StringBuilder StoreID);
+		private static unsafe bool IsMSPST(StringBuilder StoreID) { using (AnsiBuffer a = new AnsiBuffer(StoreID)) return global::Module.IsMSPST(a); }
 
-		[DllImport("AOMMAPI.DLL")]
-		public static extern int GetLengthEntryPropertiesID();
+		public static int GetLengthEntryPropertiesID() { return global::Module.GetLengthEntryPropertiesID(); }
 
-		[DllImport("AOMMAPI.DLL")]
-		private static extern int GetLengthFolderEID(uint Property, StringBuilder StoreID, StringBuilder EntryIDS);
+		private static unsafe int GetLengthFolderEID(uint Property, StringBuilder StoreID, StringBuilder EntryIDS) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryIDS)) return global::Module.GetLengthFolderEID(Property, a, b); }
 
-		[DllImport("AOMMAPI.DLL")]
-		private static extern bool GetMsgStoresTable(StringBuilder entryPropertieID);
+		private static unsafe bool GetMsgStoresTable(StringBuilder entryPropertieID) { using (AnsiBuffer a = new AnsiBuffer(entryPropertieID)) return global::Module.GetMsgStoresTable(a); }
 
-		[DllImport("AOMMAPI.DLL")]
-		private static extern bool WritePropertiesToFolder(StringBuilder StoreID, StringBuilder EntryID, StringBuilder StoreEntryID,
+		private static unsafe bool WritePropertiesToFolder(StringBuilder StoreID, StringBuilder EntryID, StringBuilder StoreEntryID,
 														StringBuilder RootEntryID, bool BackupMyFolder, bool ExcludeAttachments, bool AddInfo,
-														bool IncludeSubfolders, StringBuilder txtPstFile, bool DoNotBackup);
+														bool IncludeSubfolders, StringBuilder txtPstFile, bool DoNotBackup)
+		{ using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID), c = new AnsiBuffer(StoreEntryID), d = new AnsiBuffer(RootEntryID), e = new AnsiBuffer(txtPstFile)) return global::Module.WritePropertiesToFolder(a, b, c, d, BackupMyFolder, ExcludeAttachments, AddInfo, IncludeSubfolders, e, DoNotBackup); }
 
-		[DllImport("AOMMAPI.DLL")]
-		private static extern bool ReadMapiPropertyFromFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID, StringBuilder Result);
+		private static unsafe bool ReadMapiPropertyFromFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID, StringBuilder Result) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID), c = new AnsiBuffer(Result)) return global::Module.ReadMapiPropertyFromFolder(Property, a, b, c); }
 
-		[DllImport("AOMMAPI.DLL")]
-		private static extern bool WriteMapiPropertyFromFolder(uint Property, StringBuilder Value, StringBuilder StoreID, StringBuilder EntryID);
+		private static unsafe bool WriteMapiPropertyFromFolder(uint Property, StringBuilder Value, StringBuilder StoreID, StringBuilder EntryID) { using (AnsiBuffer a = new AnsiBuffer(Value), b = new AnsiBuffer(StoreID), c = new AnsiBuffer(EntryID)) return global::Module.WriteMapiPropertyFromFolder(Property, a, b, c); }
 
-		[DllImport("AOMMAPI.DLL")]
-		private static extern bool DeletePropertyInFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID);
+		private static unsafe bool DeletePropertyInFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID)) return global::Module.DeletePropertyInFolder(Property, a, b); }
 
-		[DllImport("AOMMAPI.DLL")]
-		internal static extern bool GetPSTpath(StringBuilder StoreEntryID, StringBuilder txtPstFile);
+		internal static unsafe bool GetPSTpath(StringBuilder StoreEntryID, StringBuilder txtPstFile) { using (AnsiBuffer a = new AnsiBuffer(StoreEntryID), b = new AnsiBuffer(txtPstFile)) return global::Module.GetPSTpath(a, b); }
 
-		[DllImport("AOMMAPI.DLL")]
-		internal static extern int GetLengthPSTpath(StringBuilder StoreEntryID);
+		internal static unsafe int GetLengthPSTpath(StringBuilder StoreEntryID) { using (AnsiBuffer a = new AnsiBuffer(StoreEntryID)) return global::Module.GetLengthPSTpath(a); }
 
-		[DllImport("AOMMAPI.DLL")]
-		private static extern bool WriteIntPropertyToFolder(uint Property, int Value, StringBuilder StoreID, StringBuilder EntryID);
+		private static unsafe bool WriteIntPropertyToFolder(uint Property, int Value, StringBuilder StoreID, StringBuilder EntryID) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID)) return global::Module.WriteIntPropertyToFolder(Property, Value, a, b); }
 		#endregion
 
 
@@ -2186,6 +2174,131 @@ namespace BackupMyFolder
 
 		public void OnAddInsUpdate(ref System.Array custom)
 		{
+		}
+
+		/// <summary>
+		/// Outlook has started: the "BackupMyFolder!" menu (Backup, Stat, Conf, List, Help) goes
+		/// into the active explorer's menu bar, and the folder context menu gets its entry each time
+		/// it opens (oCommandBars_OnUpdate).
+		/// </summary>
+		public void OnStartupComplete(ref System.Array custom)
+		{
+			AOMTrace.TRACE_ENTER();
+			OpenMAPISession();
+			try
+			{
+				oActiveExplorer = applicationObject.GetType().InvokeMember("ActiveExplorer", BindingFlags.InvokeMethod, null, applicationObject, null);
+				oCommandBars = (CommandBars)oActiveExplorer.GetType().InvokeMember("CommandBars", BindingFlags.GetProperty, null, oActiveExplorer, null);
+
+				CommandBar menuBar = oCommandBars["Menu Bar"];
+				MyEditMenu_BackupTool = (CommandBarPopup)menuBar.Controls.Add(MsoControlType.msoControlPopup, Missing.Value, Missing.Value, Missing.Value, true);
+				MyEditMenu_BackupTool.Caption = "BackupMyFolder!";
+				MyEditMenu_BackupTool.Tag = MNU_Edit_BackupMyFolderTool_TAG;
+				MyEditMenu_Backup = AddMenuButton("Backup", MNU_Edit_BackupMyFolder_TAG, MyEditMenu_Backup_Click);
+				MyEditMenu_BackupStat = AddMenuButton("Stat", MNU_Edit_BackupMyFolderStat_TAG, MyEditMenu_Backup_Stat_Click);
+				MyEditMenu_BackupConf = AddMenuButton("Conf", MNU_Edit_BackupMyFolderConf_TAG, MyEditMenu_Backup_Conf_Click);
+				MyEditMenu_BackupList = AddMenuButton("List", MNU_Edit_BackupMyFolderList_TAG, MyEditMenu_Backup_Folder_view_Click);
+				MyEditMenu_BackupHelp = AddMenuButton("Help", MNU_Edit_BackupMyFolderHelp_TAG, MyEditMenu_Backup_Help_Click);
+
+				oCommandBars.OnUpdate += new _CommandBarsEvents_OnUpdateEventHandler(oCommandBars_OnUpdate);
+				AOMTrace.TRACE("BackupMyFolder! menu added");
+			}
+			catch (Exception e)
+			{
+				AOMTrace.TRACE_ERROR("Unable to add the BackupMyFolder! menu. Reason: " + e.Message);
+			}
+			AOMTrace.TRACE_EXIT();
+		}
+
+		private CommandBarButton AddMenuButton(string caption, string tag, _CommandBarButtonEvents_ClickEventHandler handler)
+		{
+			CommandBarButton button = (CommandBarButton)MyEditMenu_BackupTool.Controls.Add(MsoControlType.msoControlButton, Missing.Value, Missing.Value, Missing.Value, true);
+			button.Caption = caption;
+			button.Tag = tag;
+			button.Click += handler;
+			return button;
+		}
+
+		/// <summary>
+		/// When the folder context menu opens, it gets the "BackupMyFolder!" entry, and its "Open"
+		/// control (which opens the right-clicked folder and carries its name) is kept with that
+		/// name for the context-menu branch of MyEditMenu_Backup_Click.
+		/// </summary>
+		private void oCommandBars_OnUpdate()
+		{
+			try
+			{
+				CommandBar ctxMenu = oCommandBars["Folder Context Menu"];
+				if (!ctxMenu.Visible)
+				{
+					return;
+				}
+				if (ctxMenu.FindControl(Missing.Value, Missing.Value, CTX_BackupMyFolder_TAG, Missing.Value, Missing.Value) == null)
+				{
+					MyCtxMenu_Backup = (CommandBarButton)ctxMenu.Controls.Add(MsoControlType.msoControlButton, Missing.Value, Missing.Value, Missing.Value, true);
+					MyCtxMenu_Backup.Caption = "BackupMyFolder!";
+					MyCtxMenu_Backup.Tag = CTX_BackupMyFolder_TAG;
+					bCtxBackupEventRegistered = false;
+				}
+				if (!bCtxBackupEventRegistered)
+				{
+					MyCtxMenu_Backup.Click += new _CommandBarButtonEvents_ClickEventHandler(MyEditMenu_Backup_Click);
+					bCtxBackupEventRegistered = true;
+				}
+				oOpenControl = ctxMenu.FindControl(MsoControlType.msoControlButton, 23, Missing.Value, Missing.Value, Missing.Value);
+				if (oOpenControl != null)
+				{
+					selFolderName = oOpenControl.Parameter;
+				}
+			}
+			catch (Exception e)
+			{
+				AOMTrace.TRACE_ERROR("Unable to update the folder context menu. Reason: " + e.Message);
+			}
+		}
+
+		/// <summary>
+		/// Outlook is closing: the menu and the context-menu entry go, and the remoting channel
+		/// opened by OnConnection and the MAPI session opened by OnStartupComplete are closed.
+		/// </summary>
+		public void OnBeginShutdown(ref System.Array custom)
+		{
+			AOMTrace.TRACE_ENTER();
+			try
+			{
+				if (oCommandBars != null)
+				{
+					oCommandBars.OnUpdate -= new _CommandBarsEvents_OnUpdateEventHandler(oCommandBars_OnUpdate);
+					if (MyCtxMenu_Backup != null)
+					{
+						MyCtxMenu_Backup.Click -= new _CommandBarButtonEvents_ClickEventHandler(MyEditMenu_Backup_Click);
+						MyCtxMenu_Backup.Delete(Missing.Value);
+					}
+					if (MyEditMenu_BackupTool != null)
+					{
+						MyEditMenu_BackupTool.Delete(Missing.Value);
+					}
+				}
+				MyCtxMenu_Backup = MyEditMenu_Backup = MyEditMenu_BackupStat = MyEditMenu_BackupConf = MyEditMenu_BackupList = MyEditMenu_BackupHelp = null;
+				MyEditMenu_BackupTool = null;
+				oOpenControl = null;
+				oCommandBars = null;
+				oActiveExplorer = null;
+				bCtxBackupEventRegistered = false;
+
+				if (tcpServerChannel != null)
+				{
+					ChannelServices.UnregisterChannel(tcpServerChannel);
+					tcpServerChannel = null;
+					AOMTrace.TRACE("TcpChannel closed");
+				}
+			}
+			catch (Exception e)
+			{
+				AOMTrace.TRACE_ERROR("Error while shutting down. Reason: " + e.Message);
+			}
+			CloseMAPISession();
+			AOMTrace.TRACE_EXIT();
 		}
 
 		#endregion

@@ -157,7 +157,7 @@ namespace BackupMyFolder
                     if (nLength != 0)
                     {
                         // A zero length skips the lookup; the path then stays null and the size
-                        // falls back to 0.
+                        // is unknown (-1).
                         sPSTPath = new StringBuilder(nLength);
 
                         if (!Connect.GetPSTpath(storeEID, sPSTPath))
@@ -185,13 +185,13 @@ namespace BackupMyFolder
                         }
                     }
                     else
-                        currentFolderProperties.lFolderSize = 0;
+                        currentFolderProperties.lFolderSize = -1;
                 }
                 else
-                    currentFolderProperties.lFolderSize = 0;
+                    currentFolderProperties.lFolderSize = -1;
             }
             else
-                currentFolderProperties.lFolderSize = 0;
+                currentFolderProperties.lFolderSize = -1;
 
             AOMTrace.TRACE("The FolderSize property: " + currentFolderProperties.lFolderSize);
 

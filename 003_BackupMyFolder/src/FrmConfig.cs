@@ -312,7 +312,6 @@ namespace BackupMyFolder
 			// settingsSave_btn
 			// 
 			this.settingsSave_btn.BackColor = System.Drawing.SystemColors.Control;
-			this.settingsSave_btn.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.settingsSave_btn.ForeColor = System.Drawing.SystemColors.ControlText;
 			this.settingsSave_btn.ImeMode = System.Windows.Forms.ImeMode.NoControl;
 			this.settingsSave_btn.Location = new System.Drawing.Point(248, 304);
@@ -321,6 +320,8 @@ namespace BackupMyFolder
 			this.settingsSave_btn.TabIndex = 2;
 			this.settingsSave_btn.Text = "OK";
 			this.settingsSave_btn.Click += new System.EventHandler(this.cmdOK_Click);
+			// DialogResult OK is set after cmdOK_Click, as Mono closes a dialog before a DialogResult button's Click
+			this.settingsSave_btn.Click += delegate { this.DialogResult = System.Windows.Forms.DialogResult.OK; };
 			// 
 			// settingsCancel_btn
 			// 

@@ -503,6 +503,8 @@ namespace BackupMyFolder
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "BackupMyFolder! FolderView";
             this.Load += new System.EventHandler(this.FrmFolderView_Load);
+            // Closing with the title-bar button clears the view too, so the next Load does not add the tree twice
+            this.Closed += new System.EventHandler(this.Close_btn_Click);
             this.groupBox1.ResumeLayout(false);
             this.gpBMF.ResumeLayout(false);
             this.gpBMFStatus.ResumeLayout(false);
@@ -2449,8 +2451,7 @@ namespace BackupMyFolder
 		/// The return value is 0 on success, as the climb's stop condition assumes. The buffers
 		/// receive raw bytes.
 		/// </summary>
-		[ DllImport ("AOMMAPI.DLL") ]
-		private static extern int ReadPropertiesFromFolder(
+		private static unsafe int ReadPropertiesFromFolder(
 			StringBuilder storeID,
 			StringBuilder entryID, 
 			[MarshalAs(UnmanagedType.LPArray)] byte [] pBackupMyFolder,
@@ -2460,13 +2461,14 @@ namespace BackupMyFolder
 			[MarshalAs(UnmanagedType.LPArray)] byte [] pFolderSize,
 			[MarshalAs(UnmanagedType.LPArray)] byte [] pIncludeSubfolders,
 			[MarshalAs(UnmanagedType.LPArray)] byte [] pPstFiles,
-			[MarshalAs(UnmanagedType.LPArray)] byte [] pDoNotBackup);
+			[MarshalAs(UnmanagedType.LPArray)] byte [] pDoNotBackup)
+		{ using (AnsiBuffer a = new AnsiBuffer(storeID), b = new AnsiBuffer(entryID)) fixed (byte* p1 = pBackupMyFolder, p2 = pExcludeAttachments, p3 = pAddInfo, p4 = pLastDate, p5 = pFolderSize, p6 = pIncludeSubfolders, p7 = pPstFiles, p8 = pDoNotBackup) return global::Module.ReadPropertiesFromFolder(a, b, (sbyte*)p1, (sbyte*)p2, (sbyte*)p3, (sbyte*)p4, (sbyte*)p5, (sbyte*)p6, (sbyte*)p7, (sbyte*)p8); }
 
-		[ DllImport ("AOMMAPI.DLL") ]
-		private static extern bool IsPropertyInFolder(
+		private static unsafe bool IsPropertyInFolder(
 			uint Property,
 			StringBuilder storeID,
-			StringBuilder entryID);
+			StringBuilder entryID)
+		{ using (AnsiBuffer a = new AnsiBuffer(storeID), b = new AnsiBuffer(entryID)) return global::Module.IsPropertyInFolder(Property, a, b); }
 
 		private void btnHelp_Click(object sender, System.EventArgs e)
 		{

@@ -60,14 +60,10 @@ namespace PSTStation {
 		private ThreadJob[] tableauJob;                                                 // array of thread for all jobs
 
 		// Win32 functions
-		[DllImport( "Kernel32.dll", CharSet = CharSet.Auto )]
-		private static extern System.IntPtr OpenEvent( uint dwDesiredAccess, bool bInheritHandle, string lpName );
-		[DllImport( "Kernel32.dll", CharSet = CharSet.Auto )]
-		private static extern System.IntPtr CreateEvent( uint dwDesiredAccess, bool bManualReset, bool bInitialState, string lpName );
-		[DllImport( "Kernel32.dll", CharSet = CharSet.Auto )]
-		private static extern bool SetEvent( System.IntPtr hEvent );
-		[DllImport( "Kernel32.dll", CharSet = CharSet.Auto )]
-		private static extern bool CloseHandle( IntPtr hHandle );
+		private static System.IntPtr OpenEvent( uint dwDesiredAccess, bool bInheritHandle, string lpName ) { return Kernel32.OpenEvent( dwDesiredAccess, bInheritHandle, lpName ); }
+		private static System.IntPtr CreateEvent( uint dwDesiredAccess, bool bManualReset, bool bInitialState, string lpName ) { return Kernel32.CreateEvent( dwDesiredAccess, bManualReset, bInitialState, lpName ); }
+		private static bool SetEvent( System.IntPtr hEvent ) { return Kernel32.SetEvent( hEvent ); }
+		private static bool CloseHandle( IntPtr hHandle ) { return Kernel32.CloseHandle( hHandle ); }
 
 		// Required designer variable.
 		private System.ComponentModel.Container components = null;
@@ -146,7 +142,7 @@ namespace PSTStation {
 		/// Required method for Designer support - do not modify// the contents of this method with the code editor.
 		private void InitializeComponent() {
             this.CanShutdown = true;
-            this.ServiceName = "PSTStation";
+            this.ServiceName = "BackupMyFolder";
 		}
 
 		/// Clean up any resources being used.
@@ -640,8 +636,9 @@ namespace PSTStation {
             if (immediatelyCase == true) {
                 AOMTrace.TRACE("We have an immediately job to do : wake up refresh job stack");
                 // newImmediateJobEvent is set outside tabMutex, because RefreshJobsPile on the
-                // other thread needs tabMutex too.
-                this.newImmediateJobEvent.Set();
+                // other thread needs tabMutex too. GetJobsToRun makes it, and does not run for -job.
+                if (this.newImmediateJobEvent != null)
+                    this.newImmediateJobEvent.Set();
             }
             AOMTrace.TRACE_EXIT();
         }
@@ -1380,14 +1377,14 @@ namespace PSTStation {
 							                            break;
 							                    }
 							                }
-							                catch (PSTDoesNotExistException PSTDNEe)
+							                catch (PSTStationBackup.PSTDoesNotExistException PSTDNEe)
 							                {
 							                    AOMTrace.TRACE_ERROR("PSTDoesNotExistException : " + PSTDNEe.Message + " : " + PSTDNEe.StackTrace);
 							                    logpsttreated.SetPSTResultKO();
 							                    critSectionResult = false;
 							                    logpsttreated.Comment = PSTStationResources.GetString(AOMTrace, "log.pstfiledoesnotexist");
 							                }
-							                catch (PSTNotAccessibleException PSTNAe)
+							                catch (PSTStationBackup.PSTNotAccessibleException PSTNAe)
 							                {
 							                    AOMTrace.TRACE_ERROR("PSTNotAccessibleException : " + PSTNAe.Message + " : " + PSTNAe.StackTrace);
 							                    logpsttreated.SetPSTResultKO();

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using MapiStore;
+using Microsoft.Office.Core;
+using PSTStationCore;
+using Xunit;
+
+public class ConnectTests
+{
+    static string[] Lower(params string[] paths)
+    {
+        string[] lower = Array.ConvertAll(paths, p => Path.GetFullPath(p).ToLowerInvariant());
+        Array.Sort(lower);
+        return lower;
+    }
+
+    static void WithData(Action<string> test)
+    {
+        string dir = AddInHost.NewDir(), oldDefault = MapiProfiles.DefaultProfile;
+        try { test(dir); }
+        finally { AddInHost.Clean(dir, oldDefault); }
+    }
+
+    [Fact]
+    public void FirstStartCreatesJob1AndTheNextStartFollowsTheProfile()
+    {
+        WithData(dir =>
+        {
+            AddInHost.Run(dir, FirstStart);
+            AddInHost.Run(dir, NextStart);
+        });
+    }
+
+    static void FirstStart()
+    {
+        AddInHost.Within(host =>
+        {
+            string a = host.NewPst("a"), b = host.NewPst("b");
+            host.NewPst("c");
+            host.SetProfile(a, b);
+
+            host.Start(false);
+            Assert.Contains(host.Dialogs, d => d.Contains("There are no backup configured"));
+            Job job = Job.GetJobFromID(host.Trace, 1, true);
+            Assert.Equal("BackupMyFolder", job.Name);
+            Assert.Equal(ScheduleType.EveryDay, job.Schedule.Type);
+            Assert.Equal(Lower(a, b), AddInHost.Sources(host.Trace));
+
+            CommandBars bars = host.Outlook.ActiveExplorer().CommandBars;
+            CommandBarPopup menu = (CommandBarPopup)bars["Menu Bar"].FindControl(MsoControlType.msoControlPopup, null, "MNU_Edit_BackupMyFolderTool", null, null);
+            List<string> captions = new List<string>();
+            foreach (CommandBarControl control in menu.Controls)
+                captions.Add(control.Caption);
+            Assert.Equal(new[] { "Backup", "Stat", "Conf", "List", "Help" }, captions);
+            host.Stop();
+            Assert.Null(bars["Menu Bar"].FindControl(null, null, "MNU_Edit_BackupMyFolderTool", null, null));
+        });
+    }
+
+    /// <summary>b left the profile and c joined it: c is offered (Yes) and b's source is dropped.</summary>
+    static void NextStart()
+    {
+        AddInHost.Within(host =>
+        {
+            string a = Path.Combine(host.Dir, "a.pst"), c = Path.Combine(host.Dir, "c.pst");
+            host.SetProfile(a, c);
+            host.Start(true);
+            Assert.Contains("WelcomeScreen", host.Dialogs);
+            Assert.Contains(host.Dialogs, d => d.Contains("have been added in your profile"));
+            Assert.Equal(Lower(a, c), AddInHost.Sources(host.Trace));
+            host.Stop();
+        });
+    }
+
+    [Fact]
+    public void TheServiceRunsAJobThroughTheAddInUntilItCloses()
+    {
+        WithData(dir => AddInHost.Run(dir, RunJobThroughRemoting));
+    }
+
+    static void RunJobThroughRemoting()
+    {
+        AddInHost.Within(host =>
+        {
+            host.SetProfile(host.NewPst("a"));
+            string service = Path.Combine(Path.GetDirectoryName(typeof(BackupMyFolder.Connect).Assembly.Location), "BackupMyFolderService.exe");
+            string marker = Path.Combine(host.Dir, "started.txt");
+            File.WriteAllText(service, "#!/bin/sh\necho \"$@\" > " + marker + "\n");
+            Process.Start("chmod", "+x " + service).WaitForExit();
+            try
+            {
+                host.Start(false);
+                InterCommunicationPSTStation addIn = (InterCommunicationPSTStation)Activator.GetObject(typeof(InterCommunicationPSTStation), "tcp://localhost:" + host.Port + "/BackupMyFolder");
+                addIn.InterCommRefreshEvent();
+                addIn.InterCommRunJobFromID(7);
+                for (int i = 0; i < 100 && (!File.Exists(marker) || File.ReadAllText(marker).Length == 0); i++)
+                    Thread.Sleep(100);
+                Assert.Equal("-job 7", File.ReadAllText(marker).Trim());
+
+                host.Stop();
+                Assert.ThrowsAny<Exception>(() => addIn.InterCommRemotingValidated());
+            }
+            finally
+            {
+                File.Delete(service);
+            }
+        });
+    }
+}

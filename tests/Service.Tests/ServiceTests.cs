@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using PSTStationCore;
+using Xunit;
+
+// Each run starts its own service process on the same services database: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class ServiceTests
+{
+    const string AllBackedUp = "All PST files were backed up.";
+
+    static bool Ran(ServiceRun run, string job, JobResult result, int seconds)
+    {
+        return ServiceRun.WaitFor(() => run.Logs().Any(l => l.Item1 == job && l.Item2 == result), seconds);
+    }
+
+    [Fact]
+    public void AsAServiceADailyJobDueInTheComingMinuteBacksUpTheTwoPstsOfTheProfile()
+    {
+        using (ServiceRun run = new ServiceRun())
+        {
+            string mail = run.AddPst("Mail", 3), archive = run.AddPst("Archive", 2);
+            run.AddJob("Daily", ServiceRun.DailyInComingMinute(), mail, archive);
+            run.StartAsService();
+
+            Assert.True(Ran(run, "Daily", JobResult.OK, 150), string.Join("\n", run.Logs()));
+            Assert.Equal(AllBackedUp, run.Logs().Single().Item3);
+            Assert.Equal(new[] { JobResult.OK, JobResult.OK }, run.TreatedPsts().Select(p => p.Item2).ToArray());
+            Assert.Equal(2, Directory.GetFiles(run.Work, "*.pst", SearchOption.AllDirectories).Length);
+        }
+    }
+
+    [Fact]
+    public void JobOptionRunsThatOneJobNowAndExits()
+    {
+        using (ServiceRun run = new ServiceRun())
+        {
+            string mail = run.AddPst("Mail", 3);
+            run.AddJob("Other", "0", mail);  // an immediate job in the database: -job runs only its own
+            Job job = run.AddJob("Now", "2-1-00:00-20200101", mail);
+
+            Assert.True(run.Start("-job " + job.JobID).WaitForExit(60000));
+            Assert.Equal(new[] { Tuple.Create("Now", JobResult.OK, AllBackedUp) }, run.Logs());
+            Assert.Single(Directory.GetFiles(run.Work, "*.pst", SearchOption.AllDirectories));
+        }
+    }
+
+    [Fact]
+    public void AMissingPstIsLoggedHaltedWithItsComment()
+    {
+        using (ServiceRun run = new ServiceRun())
+        {
+            string missing = Path.Combine(run.Root, "Gone.pst");
+            Job job = run.AddJob("Missing", "2-1-00:00-20200101", missing);
+
+            Assert.True(run.Start("-job " + job.JobID).WaitForExit(60000));
+            Assert.Equal(new[] { Tuple.Create(missing, JobResult.Halted, "The PST file does not exist.") }, run.TreatedPsts());
+            Assert.Equal(JobResult.KO, run.Logs().Single().Item2);
+        }
+    }
+
+    [Fact]
+    public void Command128AfterAJobChangeRunsTheNewJob()
+    {
+        using (ServiceRun run = new ServiceRun())
+        {
+            string mail = run.AddPst("Mail", 2);
+            run.StartAsService();
+            run.AddJob("Added", "0", mail);
+
+            Assert.Equal("OK", ServiceRun.Control("custom 128"));
+            Assert.True(Ran(run, "Added", JobResult.OK, 60), string.Join("\n", run.Logs()));
+        }
+    }
+
+    [Fact]
+    public void Command129StopsTheRunningJobAsHalted()
+    {
+        using (ServiceRun run = new ServiceRun())
+        {
+            string big = run.AddPst("Big", 3000);
+            run.StartAsService();
+            Job job = run.AddJob("Long", "0", big);
+            ServiceRun.Control("custom 128");
+            // the backup has started once it writes its first folder row
+            Assert.True(ServiceRun.WaitFor(() => run.Rows("SELECT FolderResult FROM LogPSTFolderDetail;", db => 0).Count > 0, 60));
+
+            Assert.True(Job.GetJobFromID(ServiceRun.Trace, job.JobID).SetJobResultHalting(ServiceRun.Trace));
+            Assert.Equal("OK", ServiceRun.Control("custom 129"));
+            Assert.True(Ran(run, "Long", JobResult.Halted, 60), string.Join("\n", run.Logs()));
+            Assert.Equal("The job was halted.", run.Logs().Single().Item3);
+        }
+    }
+
+    [Fact]
+    public void Command130EndsTheServiceThreads()
+    {
+        using (ServiceRun run = new ServiceRun())
+        {
+            run.StartAsService();
+
+            Assert.Equal("OK", ServiceRun.Control("custom 130"));
+            Assert.True(ServiceRun.WaitFor(() => run.TraceText("backupMyFolderServiceJobsTraces.txt").Contains("Exit event received"), 30));
+            Assert.Contains("Exit event received", run.TraceText("backupMyFolderServiceEventsTraces.txt"));
+            Assert.Contains("Received the exit event", run.TraceText("backupMyFolderServiceStackTraces.txt"));
+        }
+    }
+
+    [Fact]
+    public void WithItsPortSetInterCommNewJobRunsTheNewJobAndInterCommExitEndsTheDebugRun()
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        using (ServiceRun run = new ServiceRun(port))
+        {
+            string mail = run.AddPst("Mail", 2);
+            run.Start("-debug");
+            if (ChannelServices.GetChannel("tcp") == null)
+                ChannelServices.RegisterChannel(new TcpClientChannel(), false);
+            InterCommunicationPSTStationService service = (InterCommunicationPSTStationService)Activator.GetObject(
+                typeof(InterCommunicationPSTStationService), "tcp://localhost:" + port + "/PSTStationService");
+            Assert.True(ServiceRun.WaitFor(() => { try { service.InterCommValidateRemoting(); return true; } catch (Exception) { return false; } }, 30));
+            run.AddJob("Remote", "0", mail);
+
+            service.InterCommNewJob();
+            Assert.True(Ran(run, "Remote", JobResult.OK, 60), string.Join("\n", run.Logs()));
+            service.InterCommExit();
+            Assert.True(run.Service.WaitForExit(60000));
+        }
+    }
+}
