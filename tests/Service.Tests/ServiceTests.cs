@@ -113,6 +113,25 @@ public class ServiceTests
     }
 
     [Fact]
+    public void TimeTracesInTheIniWriteMethodTimingsAtStop()
+    {
+        string ini = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backupmyfolderservice.ini");
+        File.WriteAllText(ini, "[ALL]\nTIMETRACES=1\n");
+        try
+        {
+            using (ServiceRun run = new ServiceRun())
+            {
+                run.StartAsService();
+                Assert.Equal("OK", ServiceRun.Control("stop"));
+                Assert.True(run.Service.WaitForExit(30000));
+                string timings = Directory.GetFiles(run.Traces, "*timeEval.txt").Single();
+                Assert.Contains("OnStart", File.ReadAllText(timings));
+            }
+        }
+        finally { File.Delete(ini); }
+    }
+
+    [Fact]
     public void WithItsPortSetInterCommNewJobRunsTheNewJobAndInterCommExitEndsTheDebugRun()
     {
         TcpListener free = new TcpListener(IPAddress.Loopback, 0);
