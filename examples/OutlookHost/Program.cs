@@ -2,8 +2,7 @@
 // the PST files given on the command line (a missing file is created, as Outlook does, with its
 // default folders, named after the file), starts the Outlook stand-in on it, loads the add-in (OnConnection,
 // OnStartupComplete), runs the explorer window until it is closed, then unloads the add-in
-// (OnBeginShutdown, OnDisconnection). The process is named OUTLOOK (/proc/self/comm), as the
-// service looks for that name.
+// (OnBeginShutdown, OnDisconnection).
 using System;
 using System.IO;
 using Extensibility;
@@ -30,8 +29,6 @@ static class Program
             store.Save();
         }
         MapiProfiles.CreateProfile("Outlook", true, args);
-        try { File.WriteAllText("/proc/self/comm", "OUTLOOK"); }
-        catch (Exception) { }
 
         Microsoft.Office.Interop.Outlook.Application outlook = new Microsoft.Office.Interop.Outlook.Application();
         IDTExtensibility2 addIn = new BackupMyFolder.Connect();
