@@ -52,16 +52,19 @@ public class ServiceTests
     }
 
     [Fact]
-    public void AMissingPstIsLoggedHaltedWithItsComment()
+    public void AMissingPstIsLoggedHaltedWithItsCommentAndTheOthersAreBackedUp()
     {
         using (ServiceRun run = new ServiceRun())
         {
-            string missing = Path.Combine(run.Root, "Gone.pst");
-            Job job = run.AddJob("Missing", "2-1-00:00-20200101", missing);
+            string mail = run.AddPst("Mail", 3), missing = Path.Combine(run.Root, "Gone.pst"), archive = run.AddPst("Archive", 2);
+            Job job = run.AddJob("Missing", "2-1-00:00-20200101", mail, missing, archive);
 
             Assert.True(run.Start("-job " + job.JobID).WaitForExit(60000));
-            Assert.Equal(new[] { Tuple.Create(missing, JobResult.Halted, "The PST file does not exist.") }, run.TreatedPsts());
+            Assert.Equal(new[] { JobResult.OK, JobResult.Halted, JobResult.OK }, run.TreatedPsts().Select(p => p.Item2).ToArray());
+            Assert.Equal("The PST file does not exist.", run.TreatedPsts()[1].Item3);
             Assert.Equal(JobResult.KO, run.Logs().Single().Item2);
+            string[] backups = Directory.GetFiles(run.Work, "*.pst", SearchOption.AllDirectories);
+            Assert.Equal(new[] { 2, 3 }, backups.Select(b => MapiStore.PstStore.Open(b).Root.Tree().Single(f => f.DisplayName == "Inbox").Messages.Count).OrderBy(n => n).ToArray());
         }
     }
 

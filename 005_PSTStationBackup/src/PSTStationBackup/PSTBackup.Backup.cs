@@ -92,7 +92,7 @@ namespace PSTStationBackup
         }
 
         /// <summary>
-        /// Backs up each PST of pstPaths into workingDir (below the source's own path when
+        /// Backs up each PST of pstPaths, but for those logged Halted, into workingDir (below the source's own path when
         /// constructPath is set; an earlier backup is replaced when overwrite is set, else kept
         /// beside the new one). Returns false when a marked folder could not be backed up; each
         /// other failure throws the exception named for it.
@@ -102,6 +102,8 @@ namespace PSTStationBackup
             this.AOMTrace.TRACE_ENTER();
             bool result = true;
             this._pstLogs = logs;
+            // a source the caller already logged Halted (missing or not accessible), or removed (""), is left out
+            pstPaths = Array.FindAll(pstPaths, path => path != "" && (this.GetLog(path) == null || this.GetLog(path).Result != JobResult.Halted));
             this._stop = false;
             this._isBackupRunning = true;
             this._iDemoFolderCount = 0;
