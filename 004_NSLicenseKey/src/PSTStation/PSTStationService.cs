@@ -88,8 +88,11 @@ namespace PSTStation {
                 szProcessName = AppDomain.CurrentDomain.FriendlyName.Substring( 0, AppDomain.CurrentDomain.FriendlyName.LastIndexOf( "." ) );
             var proc = Process.GetProcesses();
             foreach ( Process prc in proc )
-                if ( prc.ProcessName.ToLower().Equals( szProcessName.ToLower() ) )
-                    return true;
+                try {
+                    if ( prc.ProcessName.ToLower().Equals( szProcessName.ToLower() ) )
+                        return true;
+                }
+                catch ( InvalidOperationException ) { }     // exited since the list was taken: not counted
 
             return false;
         }
@@ -102,8 +105,11 @@ namespace PSTStation {
 		    if (prcs == null)
 		        return 0;
 		    foreach (Process prc in prcs)
-		        if (prc.ProcessName.ToLower().Equals(szProcessName.ToLower()))
-		            count++;
+		        try {
+		            if (prc.ProcessName.ToLower().Equals(szProcessName.ToLower()))
+		                count++;
+		        }
+		        catch (InvalidOperationException) { }   // exited since the list was taken: not counted
 		    return count;
 		}
 
