@@ -69,16 +69,20 @@ public class ServiceTests
     }
 
     [Fact]
-    public void Command128AfterAJobChangeRunsTheNewJob()
+    public void Command128AfterAJobChangeRunsTheNewJobEachTime()
     {
         using (ServiceRun run = new ServiceRun())
         {
-            string mail = run.AddPst("Mail", 2);
+            string mail = run.AddPst("Mail", 2), archive = run.AddPst("Archive", 1);
             run.StartAsService();
-            run.AddJob("Added", "0", mail);
+            run.AddJob("Added", "0", mail, archive);
 
             Assert.Equal("OK", ServiceRun.Control("custom 128"));
             Assert.True(Ran(run, "Added", JobResult.OK, 60), string.Join("\n", run.Logs()));
+            // the next run, in a new job thread, finds the PST list free again
+            Assert.Equal("OK", ServiceRun.Control("custom 128"));
+            Assert.True(ServiceRun.WaitFor(() => run.Logs().Count == 2 && run.Logs()[1].Item2 != JobResult.Running, 60));
+            Assert.Equal(new[] { JobResult.OK, JobResult.OK }, run.Logs().Select(l => l.Item2).ToArray());
         }
     }
 

@@ -1529,9 +1529,9 @@ namespace PSTStation {
 							                        AOMTrace.TRACE("The file in the TabTraitementPst is Removed");
 							                    else
 							                        AOMTrace.TRACE("The file in the TabTraitementPst is not Removed");
+                                                this.pstTabAddRemove.ReleaseMutex();
 							                }
 							                #endregion
-                                            this.pstTabAddRemove.ReleaseMutex();
 							                break;
 							            }else
                                         {
