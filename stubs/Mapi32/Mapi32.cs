@@ -17,22 +17,15 @@ public unsafe struct _MAPIUID { public fixed byte ab[16]; }
 [StructLayout(LayoutKind.Sequential)]
 public unsafe struct _ENTRYID { public fixed byte abFlags[4]; public fixed byte ab[1]; }
 
-[StructLayout(LayoutKind.Sequential)]
-public struct _FILETIME { public uint dwLowDateTime; public uint dwHighDateTime; }
-
 [StructLayout(LayoutKind.Explicit)]
 public unsafe struct _PV
 {
-    [FieldOffset(0)] public short i;
     [FieldOffset(0)] public int l;
-    [FieldOffset(0)] public uint ul;
     [FieldOffset(0)] public ushort b;
     [FieldOffset(0)] public long li;
-    [FieldOffset(0)] public _FILETIME ft;
     [FieldOffset(0)] public sbyte* lpszA;
     [FieldOffset(0)] public _SBinary bin;
     [FieldOffset(0)] public int err;
-    [FieldOffset(0)] public int x;
 }
 
 [StructLayout(LayoutKind.Sequential)]
@@ -97,11 +90,10 @@ public unsafe struct IMAPIFolder
     public int SetProps(uint cValues, _SPropValue* lpPropArray, void** lppProblems) { return Mapi32.SetProps(h, cValues, lpPropArray, lppProblems); }
     public int DeleteProps(_SPropTagArray* lpPropTagArray, void** lppProblems) { return Mapi32.DeleteProps(h, lpPropTagArray, lppProblems); }
     public int SaveChanges(uint ulFlags) { return Mapi32.SaveChanges(h); }
-    /// <summary>CONVENIENT_DEPTH (1) lists the whole subtree.</summary>
-    public int GetHierarchyTable(uint ulFlags, IMAPITable** lppTable) { return Mapi32.FolderTable(h, true, ulFlags, lppTable); }
-    public int GetContentsTable(uint ulFlags, IMAPITable** lppTable) { return Mapi32.FolderTable(h, false, ulFlags, lppTable); }
-    /// <summary>OPEN_IF_EXISTS (1) opens a subfolder of that name instead of failing with MAPI_E_COLLISION.</summary>
-    public int CreateFolder(uint ulFolderType, sbyte* lpszFolderName, sbyte* lpszFolderComment, _GUID* lpInterface, uint ulFlags, IMAPIFolder** lppFolder) { return Mapi32.CreateFolder(h, new string(lpszFolderName), ulFlags, lppFolder); }
+    public int GetHierarchyTable(uint ulFlags, IMAPITable** lppTable) { return Mapi32.FolderTable(h, true, lppTable); }
+    public int GetContentsTable(uint ulFlags, IMAPITable** lppTable) { return Mapi32.FolderTable(h, false, lppTable); }
+    /// <summary>Opens the subfolder of that name when there is one (the caller passes OPEN_IF_EXISTS).</summary>
+    public int CreateFolder(uint ulFolderType, sbyte* lpszFolderName, sbyte* lpszFolderComment, _GUID* lpInterface, uint ulFlags, IMAPIFolder** lppFolder) { return Mapi32.CreateFolder(h, new string(lpszFolderName), lppFolder); }
     /// <summary>The message joins the folder on its SaveChanges.</summary>
     public int CreateMessage(_GUID* lpInterface, uint ulFlags, IMessage** lppMessage) { return Mapi32.CreateMessage(h, lppMessage); }
     public uint Release() { return Mapi32.Release(h); }
@@ -121,7 +113,6 @@ public unsafe struct IMessage
 public unsafe struct IMAPITable
 {
     internal IntPtr h;
-    public int SetColumns(_SPropTagArray* lpPropTagArray, uint ulFlags) { Mapi32.Table(h).Columns = Mapi32.TagList(lpPropTagArray); return 0; }
     public int GetRowCount(uint ulFlags, uint* lpulCount) { *lpulCount = (uint)Mapi32.Table(h).Rows.Count; return 0; }
     public uint Release() { return Mapi32.Release(h); }
 }
@@ -153,9 +144,9 @@ public static unsafe class Mapi32
     public const int S_OK = 0, MAPI_W_ERRORS_RETURNED = 0x00040380;
     public const int MAPI_E_CALL_FAILED = unchecked((int)0x80004005), MAPI_E_NOT_ENOUGH_MEMORY = unchecked((int)0x8007000E), MAPI_E_INVALID_PARAMETER = unchecked((int)0x80070057);
     public const int MAPI_E_NO_SUPPORT = unchecked((int)0x80040102), MAPI_E_INVALID_ENTRYID = unchecked((int)0x80040107), MAPI_E_NOT_FOUND = unchecked((int)0x8004010F);
-    public const int MAPI_E_LOGON_FAILED = unchecked((int)0x80040111), MAPI_E_COLLISION = unchecked((int)0x80040604), MAPI_E_NOT_INITIALIZED = unchecked((int)0x80040605), MAPI_E_NO_ACCESS = unchecked((int)0x80070005);
+    public const int MAPI_E_LOGON_FAILED = unchecked((int)0x80040111), MAPI_E_NOT_INITIALIZED = unchecked((int)0x80040605), MAPI_E_NO_ACCESS = unchecked((int)0x80070005);
     public const uint MAPI_USE_DEFAULT = 0x40, MAPI_EXTENDED = 0x20, MAPI_NEW_SESSION = 0x2, MAPI_NO_MAIL = 0x8000;
-    public const uint MAPI_FOLDER = 3, MAPI_MESSAGE = 5, MAPI_STORE = 1, MDB_WRITE = 0x4, MAPI_BEST_ACCESS = 0x10, OPEN_IF_EXISTS = 0x1, CONVENIENT_DEPTH = 0x1;
+    public const uint MAPI_FOLDER = 3, MAPI_MESSAGE = 5, MAPI_STORE = 1, MDB_WRITE = 0x4, MAPI_BEST_ACCESS = 0x10;
 
     /// <summary>PR_MDB_PROVIDER of personal folder (PST) stores.</summary>
     public static readonly byte[] MSPST_UID_PROVIDER = PstStore.PstProviderUid;
@@ -227,8 +218,8 @@ public static unsafe class Mapi32
     {
         if (pres != null || psos != null) return MAPI_E_NO_SUPPORT;
         TableObj t = Table(ptable->h);
-        List<uint> cols = ptaga != null ? TagList(ptaga) : t.Columns;
-        int n = crowsMax > 0 ? Math.Min(crowsMax, t.Rows.Count) : t.Rows.Count;
+        List<uint> cols = TagList(ptaga);
+        int n = t.Rows.Count;
         _SRowSet* rows;
         MAPIAllocateBuffer((uint)(sizeof(_SRowSet) + Math.Max(n - 1, 0) * sizeof(_SRow)), (void**)&rows);
         rows->cRows = (uint)n;
@@ -298,7 +289,6 @@ public static unsafe class Mapi32
     internal class TableObj : MapiObj
     {
         public List<MapiObj> Rows = new List<MapiObj>();
-        public List<uint> Columns;
     }
 
     internal class StoreObj : MapiObj
@@ -393,7 +383,7 @@ public static unsafe class Mapi32
         public int GetMsgStoresTable(IMAPITable** lppTable)
         {
             if (LoggedOff) return MAPI_E_CALL_FAILED;
-            TableObj t = new TableObj { Columns = new List<uint> { Tags.PR_ENTRYID, Tags.PR_DISPLAY_NAME, Tags.PR_MDB_PROVIDER } };
+            TableObj t = new TableObj();
             foreach (PstStore s in Stores()) t.Rows.Add(new StoreObj { Store = s });
             *lppTable = (IMAPITable*)Wrap(t);
             return S_OK;
@@ -550,15 +540,15 @@ public static unsafe class Mapi32
         return S_OK;
     }
 
-    internal static int FolderTable(IntPtr h, bool hierarchy, uint ulFlags, IMAPITable** lppTable)
+    internal static int FolderTable(IntPtr h, bool hierarchy, IMAPITable** lppTable)
     {
         PstFolder folder = ((FolderObj)Obj(h)).Folder;
-        TableObj t = new TableObj { Columns = new List<uint> { Tags.PR_ENTRYID, Tags.PR_DISPLAY_NAME } };
+        TableObj t = new TableObj();
         lock (PstStore.Sync)
             if (hierarchy)
             {
-                foreach (PstFolder f in (ulFlags & CONVENIENT_DEPTH) != 0 ? folder.Tree() : folder.Folders)
-                    if (f != folder) t.Rows.Add(new FolderObj { Folder = f });
+                foreach (PstFolder f in folder.Folders)
+                    t.Rows.Add(new FolderObj { Folder = f });
             }
             else
                 foreach (PstMessage m in folder.Messages) t.Rows.Add(new MessageObj { Message = m });
@@ -566,14 +556,13 @@ public static unsafe class Mapi32
         return S_OK;
     }
 
-    internal static int CreateFolder(IntPtr h, string name, uint ulFlags, IMAPIFolder** lppFolder)
+    internal static int CreateFolder(IntPtr h, string name, IMAPIFolder** lppFolder)
     {
         PstFolder parent = ((FolderObj)Obj(h)).Folder;
         PstFolder f;
         lock (PstStore.Sync)
         {
             f = parent.FindFolder(name);
-            if (f != null && (ulFlags & OPEN_IF_EXISTS) == 0) return MAPI_E_COLLISION;
             if (f == null) { f = parent.CreateFolder(name); parent.Store.Save(); }
         }
         *lppFolder = (IMAPIFolder*)Wrap(new FolderObj { Folder = f });
@@ -603,7 +592,7 @@ public static unsafe class Mapi32
 
     internal static int ProfileTable(IMAPITable** lppTable)
     {
-        TableObj t = new TableObj { Columns = new List<uint> { Tags.PR_DISPLAY_NAME, Tags.PR_DEFAULT_PROFILE } };
+        TableObj t = new TableObj();
         string def = MapiProfiles.DefaultProfile;
         foreach (string name in MapiProfiles.GetProfileNames())
         {
@@ -632,7 +621,7 @@ public static unsafe class Mapi32
 
     internal static int ServiceTable(IntPtr h, IMAPITable** lppTable)
     {
-        TableObj t = new TableObj { Columns = new List<uint> { Tags.PR_SERVICE_UID, Tags.PR_SERVICE_NAME, Tags.PR_DISPLAY_NAME } };
+        TableObj t = new TableObj();
         foreach (KeyValuePair<byte[], string[]> s in MapiProfiles.GetServices(((ServiceAdminObj)Obj(h)).Profile))
         {
             RowObj r = new RowObj();

@@ -1,6 +1,6 @@
 // Stand-in for Office's command bars (Microsoft.Office.Core in Office.dll), the members the add-in
 // calls: the explorer's bars by name, their controls (buttons, popups), Click and OnUpdate events.
-// The explorer window (ExplorerWindow.cs) draws the "Menu Bar" bar as its menu and the
+// The explorer window (Explorer.cs) draws the "Menu Bar" bar as its menu and the
 // "Folder Context Menu" bar as the tree's context menu. That bar holds the built-in "Open" control
 // (Id 23): its Parameter is the name of the right-clicked folder, and executing it opens that folder.
 namespace Microsoft.Office.Core
@@ -19,7 +19,7 @@ namespace Microsoft.Office.Core
 
     public delegate void _CommandBarButtonEvents_ClickEventHandler(CommandBarButton Ctrl, ref bool CancelDefault);
 
-    public class CommandBars : IEnumerable
+    public class CommandBars
     {
         private readonly List<CommandBar> bars = new List<CommandBar>();
 
@@ -36,15 +36,11 @@ namespace Microsoft.Office.Core
             return bar;
         }
 
-        public int Count { get { return bars.Count; } }
-
-        /// <summary>A bar by name or by 1-based position.</summary>
+        /// <summary>A bar by name.</summary>
         public CommandBar this[object Index]
         {
             get
             {
-                if (Index is int)
-                    return bars[(int)Index - 1];
                 foreach (CommandBar bar in bars)
                     if (string.Equals(bar.Name, Index as string, StringComparison.OrdinalIgnoreCase))
                         return bar;
@@ -57,8 +53,6 @@ namespace Microsoft.Office.Core
             _CommandBarsEvents_OnUpdateEventHandler handler = OnUpdate;
             if (handler != null) handler();
         }
-
-        public IEnumerator GetEnumerator() { return bars.GetEnumerator(); }
     }
 
     public class CommandBar
@@ -79,10 +73,10 @@ namespace Microsoft.Office.Core
 
         public bool Visible { get { return visible; } set { visible = value; Bars.Version++; } }
 
-        /// <summary>The first control matching every criterion given; Type.Missing or null leaves one out.</summary>
+        /// <summary>The first control of the bar matching the type, id and tag given; Type.Missing or null leaves one out.</summary>
         public CommandBarControl FindControl(object Type, object Id, object Tag, object Visible, object Recursive)
         {
-            return Controls.Find(Type, Id, Tag, Visible, Recursive is bool && (bool)Recursive);
+            return Controls.Find(Type, Id, Tag);
         }
     }
 
@@ -97,10 +91,6 @@ namespace Microsoft.Office.Core
             this.bars = bars;
             this.parent = parent;
         }
-
-        public int Count { get { return Items.Count; } }
-
-        public CommandBarControl this[object Index] { get { return Items[Convert.ToInt32(Index) - 1]; } }
 
         /// <summary>Adds a button (the default) or a popup; Before is a 1-based position.</summary>
         public CommandBarControl Add(object Type, object Id, object Parameter, object Before, object Temporary)
@@ -126,22 +116,13 @@ namespace Microsoft.Office.Core
             bars.Version++;
         }
 
-        internal CommandBarControl Find(object type, object id, object tag, object visible, bool recursive)
+        internal CommandBarControl Find(object type, object id, object tag)
         {
             foreach (CommandBarControl control in Items)
-            {
                 if ((!Given(type) || (int)control.Type == Convert.ToInt32(type))
                     && (!Given(id) || control.Id == Convert.ToInt32(id))
-                    && (!Given(tag) || control.Tag == (string)tag)
-                    && (!Given(visible) || control.Visible == (bool)visible))
+                    && (!Given(tag) || control.Tag == (string)tag))
                     return control;
-                CommandBarPopup popup = control as CommandBarPopup;
-                if (recursive && popup != null)
-                {
-                    CommandBarControl found = popup.Controls.Find(type, id, tag, visible, true);
-                    if (found != null) return found;
-                }
-            }
             return null;
         }
 

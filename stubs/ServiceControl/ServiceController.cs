@@ -21,8 +21,6 @@ namespace System.ServiceProcess
 
         public ServiceController(string name) { this.name = name; }
 
-        public string ServiceName { get { return name; } }
-
         public string DisplayName { get { return (string)Value("DisplayName") ?? name; } }
 
         public ServiceControllerStatus Status
@@ -88,7 +86,7 @@ namespace System.ServiceProcess
         }
 
         /// <summary>One request to the service's host; null when no host answers.</summary>
-        private string Send(string request, bool mustRun)
+        internal string Send(string request, bool mustRun)
         {
             object port = Value("HostPort");
             try

@@ -83,8 +83,12 @@ public static unsafe class Kernel32
         return dest;
     }
 
-    /// <summary>No Windows module is loaded here: IntPtr.Zero, as for a module that is absent.</summary>
-    public static IntPtr GetModuleHandle(string moduleName) { return IntPtr.Zero; }
+    /// <summary>The one module loaded here is MAPI's resource module (MAPIR.DLL, its strings in User32.LoadString);
+    /// IntPtr.Zero for any other, as for a module that is absent.</summary>
+    public static IntPtr GetModuleHandle(string moduleName)
+    {
+        return string.Equals(moduleName, "MAPIR.DLL", StringComparison.OrdinalIgnoreCase) ? User32.MapiResources : IntPtr.Zero;
+    }
 }
 
 [StructLayout(LayoutKind.Sequential)]

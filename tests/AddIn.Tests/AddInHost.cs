@@ -91,7 +91,6 @@ sealed class AddInHost : IDisposable
         profile = ProfileOf(dir);
         bool first = !File.Exists(Path.Combine(dir, "Settings.xml"));
         typeof(PSTStationConfiguration).GetField("_ConfigPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Dir);
-        typeof(DBMgr).GetField("_databasePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         PSTStationConfiguration.currentConfig = null;
         PSTStationConfiguration.LoadConfig(null);
         Trace = FensaVik.InitTraces(Path.Combine(Dir, "tests.txt"), "AddInTests", TRACELVL.ERROR, true);
@@ -127,21 +126,17 @@ sealed class AddInHost : IDisposable
         MapiProfiles.CreateProfile(profile, true, pstPaths);
     }
 
-    /// <summary>Loads the add-in as Outlook does at its start; dialogs get Yes (or No) and OK.</summary>
+    /// <summary>Loads the add-in as Outlook does at its start; dialogs get Yes (or No) and OK, other forms are closed.</summary>
     public void Start(bool answerYes)
     {
-        typeof(Connect).GetField("newJob", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        Dialogs.Clear();
-        using (Timer answer = new Timer())
+        using (Driver driver = new Driver { Yes = answerYes, CloseOthers = true })
         {
-            answer.Interval = 100;
-            answer.Tick += delegate { Answer(answerYes); };
-            answer.Start();
             Outlook = new Microsoft.Office.Interop.Outlook.Application();
             AddIn = new Connect();
             Array custom = new object[0];
             AddIn.OnConnection(Outlook, ext_ConnectMode.ext_cm_Startup, AddIn, ref custom);
             AddIn.OnStartupComplete(ref custom);
+            Dialogs.AddRange(driver.Said);
         }
     }
 
@@ -150,27 +145,6 @@ sealed class AddInHost : IDisposable
         Array custom = new object[0];
         AddIn.OnBeginShutdown(ref custom);
         AddIn.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
-    }
-
-    private void Answer(bool yes)
-    {
-        List<Form> open = new List<Form>();
-        foreach (Form form in Application.OpenForms)
-            open.Add(form);
-        foreach (Form form in open)
-        {
-            if (!form.Visible)
-                continue;
-            if (form.GetType().Name != "BackupMessage")
-            {
-                Dialogs.Add(form.GetType().Name);
-                form.Close();
-                continue;
-            }
-            Dialogs.Add(form.Controls.Find("label2", true)[0].Text);
-            string button = form.Controls.Find("ok_panel", true)[0].Visible ? "ok_bttn" : yes ? "yesBttn" : "noBttn";
-            ((Button)form.Controls.Find(button, true)[0]).PerformClick();
-        }
     }
 
     public static string[] Sources(FensaVik trace)
@@ -186,4 +160,62 @@ sealed class AddInHost : IDisposable
     {
         Trace.CloseTraces();
     }
+}
+
+/// <summary>Answers the dialogs that open while an action runs: a form named in On gets its
+/// action, BackupMessage questions get Yes (or No), messages get OK, any other form is closed when
+/// CloseOthers is set; what they said (or the form's type name) is kept.</summary>
+sealed class Driver : IDisposable
+{
+    readonly Timer timer = new Timer { Interval = 100 };
+    readonly HashSet<Form> seen = new HashSet<Form>(), shown = new HashSet<Form>();
+    public readonly Dictionary<string, Action<Form>> On = new Dictionary<string, Action<Form>>();
+    public readonly List<string> Said = new List<string>();
+    public bool Yes = true, CloseOthers;
+
+    public Driver() { timer.Tick += Tick; timer.Start(); }
+
+    void Tick(object sender, EventArgs e)
+    {
+        List<Form> open = new List<Form>();
+        foreach (Form form in Application.OpenForms)
+            open.Add(form);
+        foreach (Form form in open)
+        {
+            // a form is answered on the tick after the one that first sees it, once its Load is over
+            if (!form.Visible || seen.Contains(form) || shown.Add(form))
+                continue;
+            string name = form.GetType().Name;
+            Action<Form> act;
+            if (name == "BackupMessage")
+            {
+                string text = form.Controls.Find("label2", true)[0].Text;
+                if (text.Contains("Please wait"))
+                    continue;
+                seen.Add(form);
+                Said.Add(text);
+                string button = form.Controls.Find("ok_panel", true)[0].Visible ? "ok_bttn" : Yes ? "yesBttn" : "noBttn";
+                form.BeginInvoke(new MethodInvoker(((Button)form.Controls.Find(button, true)[0]).PerformClick));
+            }
+            else if (On.TryGetValue(name, out act))
+            {
+                seen.Add(form);
+                form.BeginInvoke(new MethodInvoker(() => act(form)));
+            }
+            else if (name == "MessageBoxForm")
+            {
+                seen.Add(form);
+                Said.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+                form.BeginInvoke(new MethodInvoker(form.Close));
+            }
+            else if (CloseOthers)
+            {
+                seen.Add(form);
+                Said.Add(name);
+                form.BeginInvoke(new MethodInvoker(form.Close));
+            }
+        }
+    }
+
+    public void Dispose() { timer.Dispose(); }
 }

@@ -94,7 +94,6 @@ public class ConnectTests
             {
                 host.Start(false);
                 InterCommunicationPSTStation addIn = (InterCommunicationPSTStation)Activator.GetObject(typeof(InterCommunicationPSTStation), "tcp://localhost:" + host.Port + "/BackupMyFolder");
-                addIn.InterCommRefreshEvent();
                 addIn.InterCommRunJobFromID(7);
                 for (int i = 0; i < 100 && (!File.Exists(marker) || File.ReadAllText(marker).Length == 0); i++)
                     Thread.Sleep(100);

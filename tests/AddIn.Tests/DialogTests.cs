@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using MapiStore;
@@ -29,57 +30,6 @@ public class DialogTests
         finally { AddInHost.Clean(dir, oldDefault); }
     }
 
-    /// <summary>Answers the dialogs that open while an action runs: a form named in On gets its
-    /// action, BackupMessage questions get Yes (or No), messages get OK; what they said is kept.</summary>
-    sealed class Driver : IDisposable
-    {
-        readonly Timer timer = new Timer { Interval = 100 };
-        readonly HashSet<Form> seen = new HashSet<Form>(), shown = new HashSet<Form>();
-        public readonly Dictionary<string, Action<Form>> On = new Dictionary<string, Action<Form>>();
-        public readonly List<string> Said = new List<string>();
-        public bool Yes = true;
-
-        public Driver() { timer.Tick += Tick; timer.Start(); }
-
-        void Tick(object sender, EventArgs e)
-        {
-            List<Form> open = new List<Form>();
-            foreach (Form form in Application.OpenForms)
-                open.Add(form);
-            foreach (Form form in open)
-            {
-                // a form is answered on the tick after the one that first sees it, once its Load is over
-                if (!form.Visible || seen.Contains(form) || shown.Add(form))
-                    continue;
-                string name = form.GetType().Name;
-                Action<Form> act;
-                if (name == "BackupMessage")
-                {
-                    string text = form.Controls.Find("label2", true)[0].Text;
-                    if (text.Contains("Please wait"))
-                        continue;
-                    seen.Add(form);
-                    Said.Add(text);
-                    string button = form.Controls.Find("ok_panel", true)[0].Visible ? "ok_bttn" : Yes ? "yesBttn" : "noBttn";
-                    form.BeginInvoke(new MethodInvoker(((Button)form.Controls.Find(button, true)[0]).PerformClick));
-                }
-                else if (On.TryGetValue(name, out act))
-                {
-                    seen.Add(form);
-                    form.BeginInvoke(new MethodInvoker(() => act(form)));
-                }
-                else if (name == "MessageBoxForm")
-                {
-                    seen.Add(form);
-                    Said.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
-                    form.BeginInvoke(new MethodInvoker(form.Close));
-                }
-            }
-        }
-
-        public void Dispose() { timer.Dispose(); }
-    }
-
     /// <summary>Runs the action half a second later, if the dialog's message loop still runs.</summary>
     static void Later(Action action)
     {
@@ -99,11 +49,11 @@ public class DialogTests
     static CommandBarButton Menu(AddInHost host, int index)
     {
         CommandBarPopup menu = (CommandBarPopup)host.Outlook.ActiveExplorer().CommandBars["Menu Bar"].FindControl(MsoControlType.msoControlPopup, null, "MNU_Edit_BackupMyFolderTool", null, null);
-        return (CommandBarButton)menu.Controls[index];
+        return (CommandBarButton)menu.Controls.Cast<CommandBarControl>().ElementAt(index - 1);
     }
 
-    /// <summary>Runs a menu entry (1 Backup, 2 Stat, 3 Conf, 4 List) with the folder selected, answering with the driver.</summary>
-    static void Execute(AddInHost host, int index, string folder, Driver driver)
+    /// <summary>Runs a menu entry (1 Backup, 2 Stat, 3 Conf, 4 List) with the folder selected.</summary>
+    static void Execute(AddInHost host, int index, string folder)
     {
         if (folder != null)
             host.Outlook.ActiveExplorer().SelectFolder(Folder(host, folder));
@@ -153,7 +103,7 @@ public class DialogTests
                 if (!C<CheckBox>(f, "chkExcludeAttach").Checked) Click(C<CheckBox>(f, "chkExcludeAttach"));
                 C<Button>(f, "cmdOK").PerformClick();
             };
-            Execute(host, 1, folder, driver);
+            Execute(host, 1, folder);
         }
     }
 
@@ -181,7 +131,7 @@ public class DialogTests
                     C<Button>(f, "cmdOK").PerformClick();
                     Later(() => { stayedOpen = f.Visible; C<Button>(f, "cmdCancel").PerformClick(); });
                 };
-                Execute(host, 1, "Inbox", driver);
+                Execute(host, 1, "Inbox");
             }
             Assert.True(stayedOpen);
             Assert.Null(Prop(host, "Inbox", PR_BACKUPMYFOLDER));
@@ -209,7 +159,7 @@ public class DialogTests
                     C<TextBox>(f, "txtPstFile").Text = Path.Combine(host.Dir, "2024.pst");
                     C<Button>(f, "cmdOK").PerformClick();
                 };
-                Execute(host, 1, "2024", driver);
+                Execute(host, 1, "2024");
             }
             Assert.True(inherited);
             Assert.True(parentFound);
@@ -225,7 +175,7 @@ public class DialogTests
                     size = C<Label>(f, "lblBackupFileSize").Text;
                     C<Button>(f, "cmdOK").PerformClick();
                 };
-                Execute(host, 1, "2024", driver);
+                Execute(host, 1, "2024");
                 Assert.Contains(driver.Said, s => s.Contains("managed as its parent"));
             }
             Assert.True(parentFoundOnLoad);
@@ -241,7 +191,7 @@ public class DialogTests
                     C<RadioButton>(f, "rdoNotBackup").PerformClick();
                     C<Button>(f, "cmdOK").PerformClick();
                 };
-                Execute(host, 1, "Inbox", driver);
+                Execute(host, 1, "Inbox");
             }
             Assert.Null(Prop(host, "Inbox", PR_BACKUPMYFOLDER));
             Assert.Empty(AddInHost.Sources(host.Trace));
@@ -269,7 +219,7 @@ public class DialogTests
                     Click(C<CheckBox>(f, "chkResetBackupPST"));
                     C<Button>(f, "cmdOK").PerformClick();
                 };
-                Execute(host, 1, "Inbox", driver);
+                Execute(host, 1, "Inbox");
             }
             Assert.Equal(1, Prop(host, "Inbox", PR_BACKUPMYFOLDER));
             Assert.Null(Prop(host, "Projects", PR_BACKUPMYFOLDER));
@@ -316,7 +266,7 @@ public class DialogTests
             string report = Path.Combine(Path.GetTempPath(), "ExportLast10.Generated.htm");
             File.Delete(report);
             using (Driver driver = new Driver())
-                Execute(host, 2, null, driver);
+                Execute(host, 2, null);
             string html = File.ReadAllText(report);
             Assert.True(html.IndexOf(second.ToShortDateString() + " " + second.ToShortTimeString()) < html.IndexOf(first.ToShortDateString() + " " + first.ToShortTimeString()));
             Assert.Equal(2, html.Split(new[] { "<p><b>PST:</b> " + Path.Combine(host.Dir, "a.pst") }, StringSplitOptions.None).Length - 1);
@@ -361,7 +311,7 @@ public class DialogTests
                         C<Button>(f, "settingsSave_btn").PerformClick();
                     });
                 };
-                Execute(host, 3, null, driver);
+                Execute(host, 3, null);
                 Assert.Contains(driver.Said, s => s.Contains("right clic on folder"));
             }
             Assert.True(refused);
@@ -387,7 +337,7 @@ public class DialogTests
                     readOnly = !C<GroupBox>(f, "groupBox1").Enabled;
                     C<Button>(f, "settingsCancel_btn").PerformClick();
                 };
-                Execute(host, 1, "Inbox", driver);
+                Execute(host, 1, "Inbox");
             }
             Assert.True(readOnly);
             using (Driver driver = new Driver())
@@ -398,7 +348,7 @@ public class DialogTests
                     C<RadioButton>(f, "radDoNotSchedule").PerformClick();
                     C<Button>(f, "settingsSave_btn").PerformClick();
                 };
-                Execute(host, 3, null, driver);
+                Execute(host, 3, null);
                 Assert.Contains(driver.Said, s => s.Contains("will be lost"));
             }
             PSTStationConfiguration.LoadConfig(host.Trace);
@@ -425,35 +375,48 @@ public class DialogTests
             Mark(host, "Inbox", Path.Combine(host.Dir, "inbox.pst"));
             Mark(host, "Projects", Path.Combine(host.Dir, "projects.pst"));
             AddLog(host, DateTime.Now.AddHours(-1), JobResult.KO, "Inbox", JobResult.OK, false, "Projects", JobResult.KO, false);
-            Dictionary<string, System.Drawing.Color> colors = new Dictionary<string, System.Drawing.Color>();
+            List<Dictionary<string, System.Drawing.Color>> colors = new List<Dictionary<string, System.Drawing.Color>>();
             List<int> roots = new List<int>();
             for (int run = 0; run < 2; run++)
             {
+                bool askRefresh = run == 1;
                 using (Driver driver = new Driver())
                 {
                     driver.On["FrmFolderView"] = f =>
                     {
                         TreeView tree = C<TreeView>(f, "trFolderView");
                         Timer wait = new Timer { Interval = 200 };
+                        System.Threading.Thread refresh = null;
                         int ticks = 0;
                         wait.Tick += delegate
                         {
-                            if (C<Label>(f, "txt_Updating_FolderView").Visible && ++ticks < 100)
+                            if ((C<Label>(f, "txt_Updating_FolderView").Visible || (refresh != null && refresh.IsAlive)) && ++ticks < 100)
                                 return;
+                            if (askRefresh && refresh == null)
+                            {
+                                // a later run backs Projects up, and the service asks the open view to refresh (O7)
+                                AddLog(host, DateTime.Now, JobResult.OK, "Inbox", JobResult.OK, false, "Projects", JobResult.OK, false);
+                                refresh = new System.Threading.Thread(() => ((InterCommunicationPSTStation)Activator.GetObject(typeof(InterCommunicationPSTStation),
+                                    "tcp://localhost:" + host.Port + "/BackupMyFolder")).InterCommRefreshEvent());
+                                refresh.Start();
+                                return;
+                            }
                             wait.Dispose();
+                            colors.Add(new Dictionary<string, System.Drawing.Color>());
                             roots.Add(tree.Nodes.Count);
                             foreach (TreeNode node in Nodes(tree.Nodes))
-                                colors[node.Text] = node.ForeColor;
+                                colors[colors.Count - 1][node.Text] = node.ForeColor;
                             f.Close();
                         };
                         wait.Start();
                     };
-                    Execute(host, 4, null, driver);
+                    Execute(host, 4, null);
                 }
             }
             Assert.Equal(new[] { 1, 1 }, roots);
-            Assert.Equal(System.Drawing.Color.DarkGreen, colors["Inbox"]);
-            Assert.Equal(System.Drawing.Color.Red, colors["Projects"]);
+            Assert.Equal(System.Drawing.Color.DarkGreen, colors[0]["Inbox"]);
+            Assert.Equal(System.Drawing.Color.Red, colors[0]["Projects"]);
+            Assert.Equal(System.Drawing.Color.DarkGreen, colors[1]["Projects"]);
             host.Stop();
         });
     }

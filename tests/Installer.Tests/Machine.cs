@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 
 namespace Installer.Tests
@@ -51,17 +49,10 @@ namespace Installer.Tests
             }
         }
 
-        /// <summary>One request to a service host over loopback (status, stop, custom N).</summary>
-        public static string Ask(int port, string request)
+        /// <summary>A request to the service's host (status, stop, N), sent as the README does.</summary>
+        public static string Ask(string request)
         {
-            using (TcpClient client = new TcpClient())
-            {
-                client.Connect(IPAddress.Loopback, port);
-                StreamWriter writer = new StreamWriter(client.GetStream());
-                writer.WriteLine(request);
-                writer.Flush();
-                return new StreamReader(client.GetStream()).ReadLine();
-            }
+            return Run("mono", "\"" + Path.Combine(Bin, "ServiceHost.exe") + "\" BackupMyFolder " + request).Trim();
         }
 
         /// <summary>The permission bits of a file or folder, in octal (stat %a).</summary>

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using Microsoft.Win32;
 using Xunit;
@@ -27,7 +28,7 @@ namespace Installer.Tests
             }
             try
             {
-                Assert.Equal("Running", Machine.Ask(port, "status"));
+                Assert.Equal("Running", Machine.Ask("status"));
             }
             finally
             {
@@ -35,7 +36,7 @@ namespace Installer.Tests
             }
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ServiceKey))
                 Assert.Null(key);
-            Assert.Throws<SocketException>(() => Machine.Ask(port, "status"));
+            Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, port));  // its host has ended
         }
     }
 }

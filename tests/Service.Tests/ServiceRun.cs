@@ -26,7 +26,7 @@ public sealed class ServiceRun : IDisposable
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
     }
 
-    public ServiceRun(int servicePort = -1)
+    public ServiceRun(int servicePort = -1, int addInPort = 3831)
     {
         Root = Path.Combine(Path.GetTempPath(), "ServiceTests-" + Guid.NewGuid().ToString("N"));
         Work = Path.Combine(Root, "work");
@@ -43,10 +43,20 @@ public sealed class ServiceRun : IDisposable
             "  <backupmyfolder.tracePath>" + Path.Combine(Traces, "BackupMyFolder.txt") + "</backupmyfolder.tracePath>\n" +
             "  <backupWorkingPath>" + Work + "</backupWorkingPath>\n" +
             "  <pststationservice.port>" + servicePort + "</pststationservice.port>\n" +
+            "  <pststation.port>" + addInPort + "</pststation.port>\n" +
             "</PSTStationConfiguration>\n");
         PSTStationConfiguration.currentConfig = new PSTStationConfiguration { dbPath = Db, backupWorkingPath = Work, pststationServiceRemotePort = servicePort };
         if (!new DBMgr(Trace, Db).CreateDB(Trace))
             throw new InvalidOperationException("database not created");
+    }
+
+    public static int FreePort()
+    {
+        System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        return port;
     }
 
     /// <summary>A store file of the run's profile holding one folder of messages.</summary>
@@ -123,24 +133,18 @@ public sealed class ServiceRun : IDisposable
         return Service;
     }
 
-    /// <summary>A request to the host of the service (status, stop, custom N); null when it does not answer.</summary>
+    /// <summary>A request to the host of the service (status, stop, N), sent as the README does; null when it does not answer.</summary>
     public static string Control(string request)
     {
-        object port;
-        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Services\BackupMyFolder"))
-            port = key == null ? null : key.GetValue("HostPort");
-        if (port == null) return null;
-        try
+        ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(binDir, "ServiceHost.exe") + "\" BackupMyFolder " + request);
+        info.UseShellExecute = false;
+        info.RedirectStandardOutput = true;
+        using (Process host = Process.Start(info))
         {
-            using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient("127.0.0.1", Convert.ToInt32(port)))
-            {
-                StreamWriter writer = new StreamWriter(client.GetStream());
-                writer.WriteLine(request);
-                writer.Flush();
-                return new StreamReader(client.GetStream()).ReadLine();
-            }
+            string answer = host.StandardOutput.ReadLine();
+            host.WaitForExit();
+            return host.ExitCode == 0 ? answer : null;
         }
-        catch (System.Net.Sockets.SocketException) { return null; }
     }
 
     /// <summary>Rows of a query on the run's database.</summary>

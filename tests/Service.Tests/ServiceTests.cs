@@ -1,8 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
+using System.Threading;
+using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using PSTStationCore;
@@ -69,7 +70,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public void Command128AfterAJobChangeRunsTheNewJobEachTime()
+    public void TheAddInsWakeUpAfterAJobChangeRunsTheNewJobEachTime()
     {
         using (ServiceRun run = new ServiceRun())
         {
@@ -77,12 +78,35 @@ public class ServiceTests
             run.StartAsService();
             run.AddJob("Added", "0", mail, archive);
 
-            Assert.Equal("OK", ServiceRun.Control("custom 128"));
+            BackupMyFolder.Connect.WakeUpBMFService(ServiceRun.Trace);  // as the add-in does after a job change: 128
             Assert.True(Ran(run, "Added", JobResult.OK, 60), string.Join("\n", run.Logs()));
             // the next run, in a new job thread, finds the PST list free again
-            Assert.Equal("OK", ServiceRun.Control("custom 128"));
+            Assert.Equal("OK", ServiceRun.Control("128"));
             Assert.True(ServiceRun.WaitFor(() => run.Logs().Count == 2 && run.Logs()[1].Item2 != JobResult.Running, 60));
             Assert.Equal(new[] { JobResult.OK, JobResult.OK }, run.Logs().Select(l => l.Item2).ToArray());
+        }
+    }
+
+    [Fact]
+    public void Command131CallsTheAddInWhileItServesItsPort()
+    {
+        int port = ServiceRun.FreePort();
+        using (ServiceRun run = new ServiceRun(addInPort: port))
+        {
+            run.StartAsService();
+            // the add-in's remote object, served as Connect serves it while Outlook runs
+            TcpChannel addIn = new TcpChannel(new Hashtable { { "name", "addin" }, { "port", port } }, null, null);
+            ChannelServices.RegisterChannel(addIn, false);
+            RemotingConfiguration.RegisterWellKnownServiceType(typeof(BackupMyFolder.Connect).Assembly.GetType("BackupMyFolder.RemoteFunctions"), "BackupMyFolder", WellKnownObjectMode.SingleCall);
+            Assert.Equal("OK", ServiceRun.Control("131"));
+            Thread.Sleep(2000);
+            ChannelServices.UnregisterChannel(addIn);  // Outlook closed
+            Assert.Equal("OK", ServiceRun.Control("131"));
+
+            Func<int> failures = () => run.TraceText("backupMyFolderServiceEventsTraces.txt").Split(new[] { "InterCommRemotingValidated failed" }, StringSplitOptions.None).Length - 1;
+            Assert.True(ServiceRun.WaitFor(() => failures() > 0, 30));
+            Thread.Sleep(1000);
+            Assert.Equal(1, failures());
         }
     }
 
@@ -94,12 +118,12 @@ public class ServiceTests
             string big = run.AddPst("Big", 3000);
             run.StartAsService();
             Job job = run.AddJob("Long", "0", big);
-            ServiceRun.Control("custom 128");
+            ServiceRun.Control("128");
             // the backup has started once it writes its first folder row
             Assert.True(ServiceRun.WaitFor(() => run.Rows("SELECT FolderResult FROM LogPSTFolderDetail;", db => 0).Count > 0, 60));
 
             Assert.True(Job.GetJobFromID(ServiceRun.Trace, job.JobID).SetJobResultHalting(ServiceRun.Trace));
-            Assert.Equal("OK", ServiceRun.Control("custom 129"));
+            Assert.Equal("OK", ServiceRun.Control("129"));
             Assert.True(Ran(run, "Long", JobResult.Halted, 60), string.Join("\n", run.Logs()));
             Assert.Equal("The job was halted.", run.Logs().Single().Item3);
         }
@@ -112,7 +136,7 @@ public class ServiceTests
         {
             run.StartAsService();
 
-            Assert.Equal("OK", ServiceRun.Control("custom 130"));
+            Assert.Equal("OK", ServiceRun.Control("130"));
             Assert.True(ServiceRun.WaitFor(() => run.TraceText("backupMyFolderServiceJobsTraces.txt").Contains("Exit event received"), 30));
             Assert.Contains("Exit event received", run.TraceText("backupMyFolderServiceEventsTraces.txt"));
             Assert.Contains("Received the exit event", run.TraceText("backupMyFolderServiceStackTraces.txt"));
@@ -141,10 +165,7 @@ public class ServiceTests
     [Fact]
     public void WithItsPortSetInterCommNewJobRunsTheNewJobAndInterCommExitEndsTheDebugRun()
     {
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        int port = ServiceRun.FreePort();
         using (ServiceRun run = new ServiceRun(port))
         {
             string mail = run.AddPst("Mail", 2);

@@ -105,28 +105,11 @@ static class ServiceHost
         int command;
         if (int.TryParse(request, out command))
             request = "custom " + command;
-        object port;
-        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ServicesKey + name))
-            port = key == null ? null : key.GetValue("HostPort");
-        try
-        {
-            if (port == null)
-                throw new SocketException();
-            using (TcpClient client = new TcpClient())
-            {
-                client.Connect(IPAddress.Loopback, Convert.ToInt32(port));
-                StreamWriter writer = new StreamWriter(client.GetStream());
-                writer.WriteLine(request);
-                writer.Flush();
-                Console.WriteLine(new StreamReader(client.GetStream()).ReadLine());
-                return 0;
-            }
-        }
-        catch (SocketException)
-        {
-            Console.WriteLine(request == "status" ? "Stopped" : "Service " + name + " is not running");
-            return request == "status" ? 0 : 1;
-        }
+        string answer;
+        try { answer = new ServiceController(name).Send(request, false); }
+        catch (InvalidOperationException) { answer = null; }   // not installed
+        Console.WriteLine(answer ?? (request == "status" ? "Stopped" : "Service " + name + " is not running"));
+        return answer != null || request == "status" ? 0 : 1;
     }
 
     static void Call(ServiceBase service, string method, object[] args)

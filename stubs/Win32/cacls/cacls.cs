@@ -1,8 +1,8 @@
 // Stand-in for Windows' cacls.exe (edits a file's or folder's access list), which Linux lacks. Here an
-// access right is a permission bit: Everyone is every class of user (chmod "a"); F (full) and C (change)
-// are read, write and folder traversal, R read (and traversal), W write, N none. /G adds the rights,
-// /P replaces them, /T applies to the whole tree; /E (edit rather than replace) is what chmod always does.
-// Usage: mono cacls.exe <path> [/T] [/E] [/G user:perm]... [/P user:perm]...
+// access right is a permission bit: Everyone is every class of user (chmod "a"); F (full) is read, write
+// and folder traversal. /P sets the rights, /T applies to the whole tree; /E (edit rather than replace)
+// is what chmod always does.
+// Usage: mono cacls.exe <path> [/T] [/E] [/P user:F]...
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -11,13 +11,13 @@ using System.IO;
 static class Cacls
 {
     static readonly Dictionary<string, string> classes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { "Everyone", "a" } };
-    static readonly Dictionary<char, string> rights = new Dictionary<char, string> { { 'F', "rwX" }, { 'C', "rwX" }, { 'R', "rX" }, { 'W', "w" }, { 'N', "" } };
+    static readonly Dictionary<char, string> rights = new Dictionary<char, string> { { 'F', "rwX" } };
 
     static int Main(string[] args)
     {
         if (args.Length == 0)
         {
-            Console.WriteLine("Usage: cacls filename [/T] [/E] [/G user:perm] [/P user:perm]");
+            Console.WriteLine("Usage: cacls filename [/T] [/E] [/P user:F]");
             return 87;
         }
         string path = args[0].Replace('\\', '/');
@@ -33,7 +33,7 @@ static class Cacls
             string option = args[i].ToUpperInvariant();
             if (option == "/T")
                 tree = true;
-            else if ((option == "/G" || option == "/P") && i + 1 < args.Length)
+            else if (option == "/P" && i + 1 < args.Length)
             {
                 string grant = args[++i];
                 int colon = grant.LastIndexOf(':');
@@ -43,9 +43,9 @@ static class Cacls
                     Console.Error.WriteLine("No mapping between account names and security IDs was done: " + grant);
                     return 1332;
                 }
-                modes.Add(who + (option == "/G" ? "+" : "=") + what);
+                modes.Add(who + "=" + what);
             }
-            else if (option != "/E" && option != "/C")
+            else if (option != "/E")
             {
                 Console.Error.WriteLine("Invalid parameter: " + args[i]);
                 return 87;
