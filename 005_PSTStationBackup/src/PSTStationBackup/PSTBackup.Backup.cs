@@ -103,7 +103,7 @@ namespace PSTStationBackup
             bool result = true;
             this._pstLogs = logs;
             // a source the caller already logged Halted (missing or not accessible), or removed (""), is left out
-            pstPaths = Array.FindAll(pstPaths, path => path != "" && (this.GetLog(path) == null || this.GetLog(path).Result != JobResult.Halted));
+            pstPaths = Array.FindAll(pstPaths, path => { LogPSTTreated log = this.GetLog(path); return path != "" && (log == null || log.Result != JobResult.Halted); });
             this._stop = false;
             this._isBackupRunning = true;
             this._iDemoFolderCount = 0;
