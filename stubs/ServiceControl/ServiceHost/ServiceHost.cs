@@ -14,7 +14,6 @@ using Microsoft.Win32;
 
 static class ServiceHost
 {
-    const string ServicesKey = @"System\CurrentControlSet\Services\";
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
     static string name;
     static string status = "StartPending";
@@ -30,7 +29,7 @@ static class ServiceHost
         if (args.Length == 2)
             return Send(args[1]);
         string image;
-        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ServicesKey + name))
+        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ServiceController.ServicesKey + @"\" + name))
             image = key == null ? null : ((string)key.GetValue("ImagePath")).Trim('"');
         if (image == null)
         {
@@ -47,7 +46,7 @@ static class ServiceHost
         }
         finally
         {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ServicesKey + name, true))
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ServiceController.ServicesKey + @"\" + name, true))
                 if (key != null) key.DeleteValue("HostPort", false);
         }
         // Threads the service left behind do not keep a stopped service alive.
@@ -60,7 +59,7 @@ static class ServiceHost
     {
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ServicesKey + name, true))
+        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ServiceController.ServicesKey + @"\" + name, true))
             key.SetValue("HostPort", ((IPEndPoint)listener.LocalEndpoint).Port);
         foreach (ServiceBase service in services)
             Call(service, "OnStart", new object[] { new string[0] });
