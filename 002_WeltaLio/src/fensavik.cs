@@ -105,10 +105,10 @@ namespace WeltaLio
 			}
 			
 			// Must be set before the header TRACE, or the header would go only to the debug
-			// output. _firstWrite is cleared afterwards so every later write appends.
+			// output. _firstWrite is cleared by the first write to the file, so every later write
+			// appends.
 			trace.initialised = true;
 			trace.TRACE("Traces of "+appName);
-			trace._firstWrite = false;
 			
 			trace._evalMethods  = methodsEval;
 			if(trace._evalMethods)
@@ -190,7 +190,7 @@ namespace WeltaLio
 								{
 									fs = new FileStream(_filename, FileMode.Create);
 								}
-								catch(FileNotFoundException)
+								catch(DirectoryNotFoundException)
 								{
 									int length = _filename.LastIndexOf(@"\");
 									string directory = _filename.Substring(0, length);
@@ -207,6 +207,7 @@ namespace WeltaLio
 									return;
 								}
 							}
+							_firstWrite = false;
 						}
 						else
 						{
@@ -499,7 +500,7 @@ namespace WeltaLio
 		    
 		    try
 		    {
-			    if(!Directory.Exists(Path.GetDirectoryName(_methodEvalFile)))
+			    if(Path.GetDirectoryName(_methodEvalFile) != "" && !Directory.Exists(Path.GetDirectoryName(_methodEvalFile)))
 				{
 					Directory.CreateDirectory(Path.GetDirectoryName(_methodEvalFile));
 				}
