@@ -180,4 +180,14 @@ public class BackupTests : IDisposable
         Assert.IsType<HaltJobException>(e.InnerException);
         Assert.True(PstStore.Open(IOPath.Combine(work, "stop.pst")).Root.FindFolder("Inbox").Messages.Count < 400);
     }
+
+    [Fact]
+    public void ToolBoxConvertsBigEndianBytesAndAnEmptyArrayToZero()
+    {
+        ToolBox box = new ToolBox(trace);
+        Assert.Equal(513, box.ToInt32(new byte[] { 0x02, 0x01 }));
+        Assert.Equal(0, box.ToInt32(new byte[0]));
+        Assert.Equal(0L, box.ToInt64(new byte[0]));
+        Assert.Equal(0UL, box.ToUInt64(new byte[0]));
+    }
 }

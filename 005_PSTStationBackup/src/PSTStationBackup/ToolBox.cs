@@ -35,9 +35,9 @@ namespace PSTStationBackup
         {
             try
             {
-                // Null or empty input returns null, so the ToInt and ToUInt callers throw on
-                // Length for such input.
-                if ((inBuff != null) && (inBuff.Length > 0))
+                // Null input returns null; an empty input gives an empty array, which the ToInt
+                // and ToUInt callers pad to zero.
+                if (inBuff != null)
                 {
                     byte[] array = new byte[inBuff.Length];
                     array.Initialize();
@@ -64,7 +64,7 @@ namespace PSTStationBackup
         {
             int num;
             // After reversing, a big-endian input becomes little-endian for BitConverter on x86.
-            // Example: {0x01, 0x02} becomes {0x02, 0x01, 0, 0}, which gives 0x0201 = 513.
+            // Example: {0x01, 0x02} becomes {0x02, 0x01, 0, 0}, which gives 0x0102 = 258.
             inBuff = this.Revert(inBuff);
             // Inputs shorter than 4 bytes are padded with zero high bytes; longer inputs use only
             // their first 4 reversed bytes.
