@@ -1,6 +1,7 @@
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using OleDbMgr;
 using PSTStationCore;
 using Xunit;
@@ -77,5 +78,38 @@ public class DatabaseTests
         Assert.Equal(1, Log.GetNbLogs(Db.Trace));
         Assert.True(Log.ResetLogs(Db.Trace));
         Assert.Equal(0, Log.GetNbLogs(Db.Trace));
+    }
+
+    [Fact]
+    public void GetDBOpensAfterCreateAndResetAndNoManagerKeepsTheLock()
+    {
+        DBMgr mgr = Db.Fresh("getdb");
+        Db.AddJob("one", @"C:\pst\a.pst");
+        Db.AddJob("two", @"C:\pst\b.pst");
+        OleDBMgr db = mgr.GetDB(Db.Trace);
+        Assert.Equal(ConnectionState.Open, db.Connection.State);
+        Assert.NotNull(db.GetDataSetFromQuery("SELECT * FROM Jobs"));
+        Assert.Equal(2, db.GetCount());
+        // ResetTables closes the manager GetDB left open; GetDB then opens a new one.
+        Assert.True(mgr.ResetTables(Db.Trace, new[] { "JobPSTSources" }));
+        db = mgr.GetDB(Db.Trace);
+        Assert.Equal(ConnectionState.Open, db.Connection.State);
+        db.Dispose();
+        // Nothing holds the database now: another thread gets it.
+        Assert.True(Task.Run(() => Job.GetNbJobs(Db.Trace, WeltaLio.TRACELVL.NONE)).Wait(10000));
+    }
+
+    [Fact]
+    public void OpeningWaitsWhileAnotherProcessHoldsTheLockFile()
+    {
+        Db.Fresh("lockfile");
+        Task<int> count;
+        using (File.Open(Path.Combine(PSTStationConfiguration.ConfigurationPath, "lock.lck"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
+        {
+            count = Task.Run(() => Job.GetNbJobs(Db.Trace, WeltaLio.TRACELVL.NONE));
+            Assert.False(count.Wait(1000));
+        }
+        Assert.True(count.Wait(10000));
+        Assert.Equal(0, count.Result);
     }
 }

@@ -31,11 +31,16 @@ namespace OleDbMgr
         private string LastErrorDescription;
         private SQLTrace _sqlTrace;
         private FileStream _fsTr = null;
+        private FensaVik _traces;
         /// <summary>
         /// The mutex is unnamed and static, so it only serializes threads within this process; the
-        /// lock file guards across processes.
+        /// lock file guards across processes. It is made once, before any thread can lock.
         /// </summary>
-        private static Mutex sembd;
+        private static Mutex sembd = new Mutex();
+        /// <summary>
+        /// LockDatabase calls not yet unlocked, changed only by the thread that holds the mutex.
+        /// </summary>
+        private static int lockDepth = 0;
 	    
         /// <summary>
         /// Initialize component
@@ -69,8 +74,8 @@ namespace OleDbMgr
         /// </summary>
 		public void Dispose() 
 		{
-			// Dispose does not release the mutex or the lock file, so Close must be called before
-			// Dispose to unlock.
+			// An instance still open is closed first, which also releases the mutex and the lock file.
+			if (_oleConn != null && _oleConn.State == ConnectionState.Open) Close(_traces);
 			if (_oleConn != null) _oleConn.Dispose();
 			if (_oleCmd != null) _oleCmd.Dispose();
 			_oleReader = null;
@@ -115,7 +120,11 @@ namespace OleDbMgr
                 if (oConnectType != null)
                 {
                     object ocat = Activator.CreateInstance(oConnectType);
-                    ocat.GetType().InvokeMember("Create", BindingFlags.InvokeMethod, null, ocat, new object[] { @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + databasePath + @";" });
+                    // Create returns the catalog's open connection: it is closed, and the catalog
+                    // released, so the new file is not held open.
+                    object oconn = ocat.GetType().InvokeMember("Create", BindingFlags.InvokeMethod, null, ocat, new object[] { @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + databasePath + @";" });
+                    if (oconn != null) oconn.GetType().InvokeMember("Close", BindingFlags.InvokeMethod, null, oconn, null);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(ocat)) System.Runtime.InteropServices.Marshal.ReleaseComObject(ocat);
                 }
 
                 // Every exit path must unlock, because LockDatabase has taken the mutex, and a
@@ -143,8 +152,6 @@ namespace OleDbMgr
         public void LockDatabase(FensaVik traces)
         {
             traces.TRACE_ENTER(TRACELVL.DATABASE);
-            // The null check and creation are not atomic, so two threads reaching this first at
-            // the same time could each create their own mutex.
             if (sembd == null)
             {
                 traces.TRACE(TRACELVL.DATABASE, "Mutex is null ==> New");
@@ -155,7 +162,9 @@ namespace OleDbMgr
             // again, but each lock needs its own release.
             sembd.WaitOne();
             traces.TRACE(TRACELVL.DATABASE, "The Mutex is kept");
-            bool waitLock = true;
+            // Only the outermost lock of the thread that holds the mutex takes the lock file; the
+            // nested ones, such as an ID lookup inside an open connection, are covered by it.
+            bool waitLock = lockDepth++ == 0;
 
             // Création du fichier lock
             try
@@ -171,13 +180,12 @@ namespace OleDbMgr
             catch (Exception)
             {
             }
-            if (waitLock)
+            while (waitLock)
             {
                 try
                 {
-                    // FileShare.None makes the open fail while another process holds the file.
-                    // That failure is only traced, and execution goes on without the cross-process
-                    // lock.
+                    // FileShare.None makes the open fail while another process holds the file:
+                    // it is tried again until that process lets it go.
                     _fsTr = File.Open(PSTStationConfiguration.ConfigurationPath + @"\" + LOCKFILENAME, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
                     lockCount++;
                     traces.TRACE(TRACELVL.DATABASE, "LOCK COUNT : " + lockCount.ToString());
@@ -188,7 +196,6 @@ namespace OleDbMgr
                 {
                     System.Console.WriteLine(e.Message);
                     traces.TRACE(TRACELVL.DATABASE, "ALREADY LOCKED !");
-                    waitLock = false;
                     System.Threading.Thread.Sleep(100);
                 }
             }
@@ -201,6 +208,7 @@ namespace OleDbMgr
             traces.TRACE(TRACELVL.DATABASE, "Release the mutex");
             // ReleaseMutex throws if the calling thread does not own the mutex, so lock and unlock
             // must run on the same thread, with one unlock per lock.
+            lockDepth--;
             sembd.ReleaseMutex();
             try
             {
@@ -227,6 +235,7 @@ namespace OleDbMgr
             traces.TRACE_ENTER(TRACELVL.DATABASE);
 
 			// Create OleDB Connection
+            _traces = traces;
             this.LockDatabase(traces);
 			_oleConn = new OleDbConnection();
 			_oleConn.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + DatabasePath;
@@ -321,9 +330,8 @@ namespace OleDbMgr
 			_oleCmd = _oleConn.CreateCommand(); 
 			_oleCmd.CommandType = CommandType.Text;
 			_oleCmd.Connection = _oleConn;
-			// The command gets a nested transaction from oleTrans.Begin, while commit and rollback
-			// are done on the outer one.
-			_oleCmd.Transaction = oleTrans.Begin();
+			// The command runs in oleTrans, which is committed or rolled back below.
+			_oleCmd.Transaction = oleTrans;
 			
 			foreach(string TableName in TableNameList)
 			{
@@ -393,8 +401,8 @@ namespace OleDbMgr
                 oleDba.SelectCommand = _oleCmd;
                 dataSet = new DataSet();
                 oleDba.Fill(dataSet); 
-				// This counts tables in the DataSet, not rows.
-				_iRecordCount = dataSet.Tables.Count;
+				// The rows of the query's result table.
+				_iRecordCount = dataSet.Tables.Count > 0 ? dataSet.Tables[0].Rows.Count : 0;
 				_hasError = false;
 			}
 			catch (OleDbException e)

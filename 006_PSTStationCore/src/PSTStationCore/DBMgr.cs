@@ -14,8 +14,8 @@ namespace PSTStationCore
 	public class DBMgr
 	{
 		/// <summary>
-		/// Created on demand by GetDB and reused on later calls; ResetTables and CreateDB replace
-		/// it with a new instance.
+		/// Created on demand by GetDB and reused on later calls while open; ResetTables and
+		/// CreateDB close it and replace it with a new instance.
 		/// </summary>
 		private OleDBMgr _myManager;
 		/// <summary>
@@ -82,10 +82,10 @@ namespace PSTStationCore
 		public OleDBMgr GetDB (FensaVik traces)
 		{
 			// Create the Database manager
-			if (_myManager == null)
+			if (_myManager == null || _myManager.Connection == null || _myManager.Connection.State != ConnectionState.Open)
 			{
-				// Opened once and cached. Later calls return the same manager without reopening
-				// it.
+				// Opened once and cached. Later calls return the same manager while it is open;
+				// one that failed to open, or that CreateDB or ResetTables closed, is replaced.
 				_myManager = new OleDBMgr(traces);
 				// Open the Database
 				if (!_myManager.Open (_databasePath, traces))
@@ -116,7 +116,9 @@ namespace PSTStationCore
 
 			traces.TRACE_ENTER();
 
-			// Create the Database manager
+			// Create the Database manager, after closing the one GetDB may have left open
+			if (_myManager != null && _myManager.Connection != null && _myManager.Connection.State == ConnectionState.Open)
+				_myManager.Close(traces);
 			this._myManager = new OleDBMgr(traces);
 
 			// Open the Database
@@ -154,7 +156,9 @@ namespace PSTStationCore
 			string myQuery;
 			traces.TRACE_ENTER();
 
-			// Create the Database manager
+			// Create the Database manager, after closing the one GetDB may have left open
+			if (_myManager != null && _myManager.Connection != null && _myManager.Connection.State == ConnectionState.Open)
+				_myManager.Close(traces);
 			this._myManager = new OleDBMgr(traces);
 
 			// Tables are created only for a brand-new file. An existing file is never recreated;
@@ -200,12 +204,12 @@ namespace PSTStationCore
 					"JobSchedule VARCHAR(255) NOT NULL," +
 					"JobRunWithoutOutlook YESNO);";
 
-				// On any failure the half-built file stays on disk. Because the file now exists,
-				// the next CreateDB call takes the integrity branch instead of creating the
-				// missing tables.
+				// On any failure the half-built file is deleted, so the next CreateDB call creates
+				// the database again instead of taking the integrity branch.
 				if (!this._myManager.ExecuteSQL(myQuery))
 				{
 					this._myManager.Close(traces);
+					System.IO.File.Delete(DatabasePath);
 					traces.TRACE_EXIT_ERROR("Table cannot be created : Jobs. " + _myManager.GetLastError());
 					return false;
 				}
@@ -224,6 +228,7 @@ namespace PSTStationCore
 				if (!this._myManager.ExecuteSQL(myQuery))
 				{
 					this._myManager.Close(traces);
+					System.IO.File.Delete(DatabasePath);
 					traces.TRACE_EXIT_ERROR("Table cannot be created : JobPSTSources." + _myManager.GetLastError());
 					return false;
 				}
@@ -249,6 +254,7 @@ namespace PSTStationCore
 				if (!this._myManager.ExecuteSQL(myQuery))
 				{
 					this._myManager.Close(traces);
+					System.IO.File.Delete(DatabasePath);
 					traces.TRACE_EXIT_ERROR("Table cannot be created : Logs." + _myManager.GetLastError());
 					return false;
 				}
@@ -267,6 +273,7 @@ namespace PSTStationCore
 				if (!this._myManager.ExecuteSQL(myQuery))
 				{
 					this._myManager.Close(traces);
+					System.IO.File.Delete(DatabasePath);
 					traces.TRACE_EXIT_ERROR("Table cannot be created : LogPSTSourceConfigured." + _myManager.GetLastError());
 					return false;
 				}
@@ -295,6 +302,7 @@ namespace PSTStationCore
 				if (!this._myManager.ExecuteSQL(myQuery))
 				{
 					this._myManager.Close(traces);
+					System.IO.File.Delete(DatabasePath);
 					traces.TRACE_EXIT_ERROR("Table cannot be created : LogPSTTreated." + _myManager.GetLastError());
 					return false;
 				}
@@ -315,6 +323,7 @@ namespace PSTStationCore
 				if (!this._myManager.ExecuteSQL(myQuery))
 				{
 					this._myManager.Close(traces);
+					System.IO.File.Delete(DatabasePath);
 					traces.TRACE_EXIT_ERROR("Table cannot be created : LogPSTDetail." + _myManager.GetLastError());
 					return false;
 				}
@@ -332,6 +341,7 @@ namespace PSTStationCore
 				if (!this._myManager.ExecuteSQL(myQuery))
 				{
 					this._myManager.Close(traces);
+					System.IO.File.Delete(DatabasePath);
 					traces.TRACE_EXIT_ERROR("Table cannot be created : Version." + _myManager.GetLastError());
 					return false;
 				}
@@ -346,6 +356,7 @@ namespace PSTStationCore
 				if (!this._myManager.ExecuteSQL(myQuery))
 				{
 					this._myManager.Close(traces);
+					System.IO.File.Delete(DatabasePath);
 					traces.TRACE_EXIT_ERROR("Can not insert Version. ERROR: " + 
 						_myManager.GetLastError());
 					return false;
@@ -373,6 +384,7 @@ namespace PSTStationCore
 				if (!this._myManager.ExecuteSQL(myQuery))
 				{
 					this._myManager.Close(traces);
+					System.IO.File.Delete(DatabasePath);
 					traces.TRACE_EXIT_ERROR("Table cannot be created : LogPSTTreated." + _myManager.GetLastError());
 					return false;
 				}
@@ -430,10 +442,11 @@ namespace PSTStationCore
 				// 2.2 Version
 				if(!Upgrd_1_To_2(DBMgr, traces))
 				{
-					// Copies the pre-upgrade file back over the database, undoing every step
-					// already applied in this pass, not just the one that failed.
-					RestoreBackup(DatabasePath, traces);
+					// Closes the connection, then copies the pre-upgrade file back over the
+					// database, undoing every step already applied in this pass, not just the one
+					// that failed.
 					DBMgr.Close(traces);
+					RestoreBackup(DatabasePath, traces);
 					traces.TRACE_EXIT_ERROR("While updating DB");
 					return;
 				}
@@ -442,8 +455,8 @@ namespace PSTStationCore
 				// 2.2.0.1 Version
 				if(!Upgrd_2_To_3(DBMgr, traces))
 				{
-					RestoreBackup(DatabasePath, traces);
 					DBMgr.Close(traces);
+					RestoreBackup(DatabasePath, traces);
 					traces.TRACE_EXIT_ERROR("While updating DB");
 					return;
 				}
@@ -451,8 +464,8 @@ namespace PSTStationCore
 				// 2.4.0.b3 Version
 				if(!Upgrd_3_To_4(DBMgr, traces))
 				{
-					RestoreBackup(DatabasePath, traces);
 					DBMgr.Close(traces);
+					RestoreBackup(DatabasePath, traces);
 					traces.TRACE_EXIT_ERROR("While updating DB");
 					return;
 				}
@@ -460,8 +473,8 @@ namespace PSTStationCore
 				// 2.5.0.b0 Version
 				if(!Upgrd_4_To_5(DBMgr, traces))
 				{
-					RestoreBackup(DatabasePath, traces);
 					DBMgr.Close(traces);
+					RestoreBackup(DatabasePath, traces);
 					traces.TRACE_EXIT_ERROR("While updating DB");
 					return;
 				}
