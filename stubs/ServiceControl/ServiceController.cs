@@ -75,6 +75,9 @@ namespace System.ServiceProcess
                 throw new InvalidOperationException("Cannot control service " + name + ": " + answer);
         }
 
+        /// <summary>Each request above opens and closes its own connection: there is no handle left to release.</summary>
+        public void Close() { }
+
         private object Value(string valueName)
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ServicesKey + @"\" + name))

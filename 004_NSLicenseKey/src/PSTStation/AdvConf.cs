@@ -30,9 +30,8 @@ namespace PSTStation
                 FileInfo confFile = new FileInfo(fileName);
                 if (confFile.Exists)
                 {
-                    // The reader is never closed, so the file handle stays open until the reader
-                    // is finalized.
-                    StreamReader aFile = new StreamReader(confFile.FullName);
+                    // The reader is closed when this block is left, on success or exception.
+                    using StreamReader aFile = new StreamReader(confFile.FullName);
                     string section = "[]";
                     string line;
                     while ((line = aFile.ReadLine()) != null)

@@ -49,7 +49,7 @@ namespace PSTStation {
 		private System.Threading.AutoResetEvent exitJobManager;					            // exit event for job manager thread
 		private System.Threading.AutoResetEvent pollJobTermThreadEvent; 					// event set by the pollJobTermThreadTimerFunc to manage all thread that run a job were all terminated or for adding jobs in the pile
 		private System.Threading.AutoResetEvent stopJobManager;                             // stop jobs event
-		private System.Threading.Mutex pileMutex;											// mutex on pile
+		private System.Threading.Mutex pileMutex = new System.Threading.Mutex();			// mutex on pile, for GetJobsToRun and JobManager alike
 		private System.Threading.Mutex tabMutex; 											// mutex on jobs	
 		private System.Threading.Mutex tabJobsThread; 										// mutex on TableauJob
 		private System.Threading.Mutex tabAddJobThread;										// mutex on add/remove of a job present on PST list in the add tableaujob
@@ -202,6 +202,7 @@ namespace PSTStation {
                         sw1.Close();
                     }
                     catch (Exception) { }
+                    return;
                 }
             }
             catch (Exception e)
@@ -696,8 +697,7 @@ namespace PSTStation {
 			// fourth is the one who tell us to stop all running jobs
 			_waitHandles[3] = this.stopJobsEvent;
 
-			// mutex creation (pileMutex allows access to the job stack)
-			pileMutex = new System.Threading.Mutex();
+			// pileMutex, which allows access to the job stack, is made with the service: JobManager takes it too
 
             while (true) {
                 // wait for the next date...
@@ -996,9 +996,9 @@ namespace PSTStation {
 				if (n == 0 || n == 2)
 					AOMTrace.TRACE("Look for jobs to do");
 
-				tabAddJobThread.WaitOne();
+				pileMutex.WaitOne();
 					removeDuplicatesJobs(AOMTrace, ref pile);
-				tabAddJobThread.ReleaseMutex();
+				pileMutex.ReleaseMutex();
 
 				Job currentPile = pile;
 				while (currentPile != null) {
@@ -1014,9 +1014,9 @@ namespace PSTStation {
 						string ThreadName = "Job_" + currentPile.JobID;
 						AOMTrace.TRACE("jobid:" + this.tableauJob[indexOfFreeTabElement].jobThread.JobID);
 						
-						tabAddJobThread.WaitOne();
+						pileMutex.WaitOne();
 						currentPile = Job.RemoveJobAndGetNext(AOMTrace, ref pile, currentPile);
-						tabAddJobThread.ReleaseMutex();
+						pileMutex.ReleaseMutex();
 
 						if(currentPile != null)
 							AOMTrace.TRACE("Thread Start:" + currentPile.Name);
@@ -1430,7 +1430,7 @@ namespace PSTStation {
 							                    AOMTrace.TRACE_ERROR("CanNotCopyOriginalFileException");
 							                    logpsttreated.SetPSTResultKO();
 							                    critSectionResult = false;
-							                    logpsttreated.Comment = PSTStationResources.GetString(AOMTrace, "log.cannotcopyoriginalpst" + CopyBackupexc.Message);
+							                    logpsttreated.Comment = PSTStationResources.GetString(AOMTrace, "log.cannotcopyoriginalpst") + CopyBackupexc.Message;
 							                }
 							                catch (MigrateFileAlreadyExistsException Me)
 							                {
@@ -1516,8 +1516,8 @@ namespace PSTStation {
 							                    // refresh nodemo interface
 							                    RefreshIHM(AOMTrace);
 							                }
-							                //remove psts from our lists
-							                for (int i = 0; i < pstList.NumberPST; i++)
+							                //remove psts from our lists, from the last one so that a removal shifts no entry still to remove
+							                for (int i = pstList.NumberPST - 1; i >= 0; i--)
 							                {
 							                    if (pstList.RemovePST(pstList.GetPST(i)))
 							                        AOMTrace.TRACE("The file in the list of Pst is Removed");

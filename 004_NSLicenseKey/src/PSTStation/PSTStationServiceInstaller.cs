@@ -161,6 +161,11 @@ public class PSTStationServiceInstaller : Installer
         {
             bRet = false;
         }
+        finally
+        {
+            if (sController != null)
+                sController.Close();
+        }
 
         return bRet;
 
