@@ -965,9 +965,10 @@ namespace BackupMyFolder
                 }
                 catch (Exception e1)
                 {
-                    // A COM failure while walking ends the search. _folderProperties keeps
-                    // whatever was assigned before the failure.
+                    // A COM failure while walking ends the search; no ancestor was found, so the
+                    // folder's own properties are shown.
                     AOMTrace.TRACE("Exception :" + e1.ToString());
+                    _folderProperties = props;
                 }
                 #endregion
             }
@@ -2391,6 +2392,7 @@ namespace BackupMyFolder
             FrmConfig.bfrmGlobalSettings = true;
             FrmConfig frmConfig = new FrmConfig(AOMTrace);
             frmConfig.ShowDialog();
+            frmConfig.Dispose();
             FrmConfig.bfrmGlobalSettings = false;
             AOMTrace.TRACE_EXIT();
 

@@ -260,6 +260,7 @@ namespace BackupMyFolder
 
             // Display dialogue box (Modal form - thread stop)
             statusMsg.ShowDialog();
+            statusMsg.Dispose();
 
 
 

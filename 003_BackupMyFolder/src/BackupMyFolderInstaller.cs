@@ -181,6 +181,7 @@ namespace BackupMyFolder
                 int retlen = GetLengthSid(sid);
                 if (retlen <= 0)
                 {
+                    Marshal.FreeHGlobal(sid);
                     if (AOMTrace != null)
                     {
                         AOMTrace.TRACE("RetLen <= 0");
@@ -190,6 +191,8 @@ namespace BackupMyFolder
                 }
                 sid_byte_array = new byte[retlen];
                 Marshal.Copy(sid, sid_byte_array, 0, retlen);
+                // The SID that ConvertStringSidToSid allocated is released (LocalFree) once copied.
+                Marshal.FreeHGlobal(sid);
 
                 int ret_attempt = 0;
 

@@ -420,6 +420,7 @@ namespace BackupMyFolder
 						{
 							FrmConfig config = new FrmConfig(AOMTrace);
 							config.ShowDialog();
+							config.Dispose();
 						}
 						WakeUpBMFService(AOMTrace);
 						AOMTrace.TRACE_EXIT();
@@ -497,7 +498,17 @@ namespace BackupMyFolder
 							StringBuilder rootEID = new StringBuilder(tabSB[i].Substring(48).ToString());
 
 							//retrieve current pst
-							string pState = oNS.GetFolderFromID(StoreEID.ToString(), rootEID.ToString()).Name;
+							string pState = null;
+							try
+							{
+								pState = oNS.GetFolderFromID(StoreEID.ToString(), rootEID.ToString()).Name;
+							}
+							catch (Exception e)
+							{
+								AOMTrace.TRACE("Exception raised. Folder doest not exists (Maybe PST deleted)");
+								AOMTrace.TRACE("Reason: " + e.Message);
+								continue;
+							}
 							AOMTrace.TRACE("The current PST is : " + pState.ToString());
 
 	                        MAPIFolder oFolder = oNS.GetFolderFromID(StoreEID.ToString(), rootEID.ToString());
@@ -755,7 +766,7 @@ namespace BackupMyFolder
 								foreach (JobPSTSource source in newJob.GetSourceFromJob())
 								{
 									string pathPstLow2 = source.SourceValue.ToString();
-									if (!_List2MapiFoldersInBMFProf.ContainsKey(pathPstLow2.ToString()))
+									if (!_List2MapiFoldersInBMFProf.ContainsKey(pathPstLow2.ToLower()))
 									{
 										AOMTrace.TRACE("PST source " + pathPstLow2.ToString() + " is present to the DB");
 										_List2MapiFoldersInBMFProf.Add(pathPstLow2.ToLower(), pathPstLow2.ToLower());
@@ -782,6 +793,7 @@ namespace BackupMyFolder
 	                                        string pProfileJob = Connect.GetCurrentProfile(AOMTrace) ;
 	                                        AOMTrace.TRACE("Current profile: " + pProfileJob.ToString());
 	                                        newJob.AddPSTSource(new JobPSTSource(AOMTrace, SourceType.PST_DataBase, pathPstItem, pProfileJob));
+	                                        _List2MapiFoldersInBMFProf.Add(pathPstItem, pathPstItem);
 
 	                                        isModified2 = true;
 	                                    }
@@ -854,7 +866,7 @@ namespace BackupMyFolder
 				for (int k = 0; k < sources.Length; k++)
 				{
 					string pathPstLow = sources[k].SourceValue.ToString();
-					if (!_ListMapiFoldersInJob.ContainsKey(pathPstLow.ToString()))
+					if (!_ListMapiFoldersInJob.ContainsKey(pathPstLow.ToLower()))
 					{
 						AOMTrace.TRACE("PST source " + pathPstLow.ToString() + " is present to the DB");
 						_ListMapiFoldersInJob.Add(pathPstLow.ToLower(), pathPstLow.ToLower());
@@ -1689,15 +1701,15 @@ namespace BackupMyFolder
 							//verifier si la source est dans le job
 							int jobID = 1;
 							// Job 1 is re-read from the database to check existing sources. The
-							// comparison is exact and case-sensitive, unlike the lower-case checks
-							// in InitFoldersToBackupList.
+							// comparison ignores case, as InitFoldersToBackupList stores paths in
+							// lower case.
 							Job job = Job.GetJobFromID(AOMTrace, jobID, true);
 
 							if (job != null)
 							{
 								foreach (JobPSTSource source in job.GetSourceFromJob())
 								{
-									if (source.SourceValue.ToString().Equals(path_1.ToString()))
+									if (source.SourceValue.ToString().ToLower().Equals(path_1.ToString().ToLower()))
 									{
 										AOMTrace.TRACE("PST file path : " + path_1.ToString());
 										AOMTrace.TRACE("PST source is already added in DB");
@@ -1739,8 +1751,16 @@ namespace BackupMyFolder
 					}
 					else
 					{
-						string currentFolder2 = oNS.GetFolderFromID(folderEID.ToString(), StoreEntryIDCur.ToString()).Name;
-						AOMTrace.TRACE("It is not the current Folder --> Folder already treated: " + currentFolder2.ToString());
+						try
+						{
+							string currentFolder2 = oNS.GetFolderFromID(folderEID.ToString(), StoreEntryIDCur.ToString()).Name;
+							AOMTrace.TRACE("It is not the current Folder --> Folder already treated: " + currentFolder2.ToString());
+						}
+						catch (Exception e)
+						{
+							AOMTrace.TRACE("Exception raised. Folder doest not exists (Maybe Folder deleted)");
+							AOMTrace.TRACE("Reason: " + e.Message);
+						}
 					}
 				}
 
@@ -2163,6 +2183,14 @@ namespace BackupMyFolder
             // Nettoyage de Outlook
 			applicationObject = null;
 
+			// The remoting channel opened by OnConnection is closed, also when the add-in is
+			// unloaded without OnBeginShutdown (for example by the user in Outlook's add-in list).
+			if (tcpServerChannel != null)
+			{
+				ChannelServices.UnregisterChannel(tcpServerChannel);
+				tcpServerChannel = null;
+			}
+
 			// trace object
 			AOMTrace.TRACE_ENTER();
 
@@ -2546,6 +2574,7 @@ namespace BackupMyFolder
 			AOMTrace.TRACE("Display BackupMyFolder Conf dialog");
 			FrmConfig dlg = new FrmConfig(AOMTrace);
 			dlg.ShowDialog();
+			dlg.Dispose();
 
 
 		}
@@ -2630,6 +2659,7 @@ namespace BackupMyFolder
 			{
 				pAOMTrace.TRACE(e.Message + ", " + e.StackTrace);
 			}
+			controller.Close();
 			pAOMTrace.TRACE_EXIT();
 
 		}

@@ -217,9 +217,9 @@ namespace BackupMyFolder
             // null.
             if (sPstFile[0] != 0)
             {
-                // All 255 bytes are copied once the first is non-zero, so any zero padding after
-                // the name stays in the string.
-                for (int c = 0; c <= 254; c++)
+                // The bytes are copied up to the first zero, so the padding after the name is
+                // left out.
+                for (int c = 0; c <= 254 && sPstFile[c] != 0; c++)
                 {
                     currentFolderProperties.sPstFile += (char)sPstFile[c];
                 }

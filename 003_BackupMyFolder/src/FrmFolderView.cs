@@ -1744,7 +1744,7 @@ namespace BackupMyFolder
 
 			string pstname = NS.GetFolderFromID(rootentryID.ToString(),storeID.ToString()).Name;
 			AOMTrace.TRACE("The PST is :"+ pstname.ToString());
-			labnoFolder.Hide();
+			labnoFolder.Invoke(new MethodInvoker(labnoFolder.Hide));
 
 
 			//Add the folder to the ArrayList
@@ -2169,7 +2169,7 @@ namespace BackupMyFolder
 						{
 							string pstname = NS.GetFolderFromID(nodeConfig.entryID.ToString(),nodeConfig.storeID.ToString()).Name;
 							
-							if(pstname.Equals(strPst))
+							if(storeID.ToString().Equals(strPst))
 								AOMTrace.TRACE("The PST :------>"+ pstname + "is already added to the FolderView" );
 							else
 							{
@@ -2178,7 +2178,7 @@ namespace BackupMyFolder
 								//dans tn on a le stock le treenode concernant le pst
 								trFolderView.Nodes.Add(tn);
 								trFolderView.SelectedNode = tn;
-								strPst = pstname;
+								strPst = storeID.ToString();
 								AOMTrace.TRACE("The PST :------>"+ pstname + "------>is added to the FolderView ");
 							}
 						}			
@@ -2279,7 +2279,8 @@ namespace BackupMyFolder
 			this.trFolderView.EndInvoke(Result);
 			}
 			// An empty tree shows the "no folder" label and hides the detail boxes. Otherwise the
-			// tree gets a white background.
+			// tree gets a white background. The controls are changed on the form's thread.
+			this.Invoke(new MethodInvoker(delegate {
 			if(trFolderView.Nodes.Count == 0)
 			{
 				this.txt_Updating_FolderView.Hide();
@@ -2301,6 +2302,7 @@ namespace BackupMyFolder
 				this.txt_Updating_FolderView.Hide();
 				this.labnoFolder.Hide();
 			}
+			}));
 			AOMTrace.TRACE_EXIT();
 		}
        
@@ -2389,7 +2391,8 @@ namespace BackupMyFolder
 				else
 				{
 					AOMTrace.TRACE("MAPIFolder exists or is backped-up");
-					foreach(TreeNode tnChild in tn.Nodes)
+					// A copy is walked, as a check may remove the child from tn.Nodes.
+					foreach(TreeNode tnChild in new ArrayList(tn.Nodes))
 					{
 						RefreshFolderViewSupp(tnChild);				
 					}

@@ -69,11 +69,15 @@ namespace BackupMyFolder
                 {
                    pProcess.Start();
                 }
+                // Only a started process holds an OS handle: it is released here.
+                pProcess.Dispose();
             
             
             }
             catch
             {
+                // A start that fails (access denied, not an executable) goes back to the remote caller.
+                throw;
             }
 
 

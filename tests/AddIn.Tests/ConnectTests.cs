@@ -89,11 +89,13 @@ public class ConnectTests
             string service = Path.Combine(Path.GetDirectoryName(typeof(BackupMyFolder.Connect).Assembly.Location), "BackupMyFolderService.exe");
             string marker = Path.Combine(host.Dir, "started.txt");
             File.WriteAllText(service, "#!/bin/sh\necho \"$@\" > " + marker + "\n");
-            Process.Start("chmod", "+x " + service).WaitForExit();
             try
             {
                 host.Start(false);
                 InterCommunicationPSTStation addIn = (InterCommunicationPSTStation)Activator.GetObject(typeof(InterCommunicationPSTStation), "tcp://localhost:" + host.Port + "/BackupMyFolder");
+                // a service file that cannot run: the caller is told
+                Assert.ThrowsAny<Exception>(() => addIn.InterCommRunJobFromID(7));
+                Process.Start("chmod", "+x " + service).WaitForExit();
                 addIn.InterCommRunJobFromID(7);
                 for (int i = 0; i < 100 && (!File.Exists(marker) || File.ReadAllText(marker).Length == 0); i++)
                     Thread.Sleep(100);
@@ -106,6 +108,25 @@ public class ConnectTests
             {
                 File.Delete(service);
             }
+        });
+    }
+
+    [Fact]
+    public void UnloadingTheAddInClosesItsRemotingPort()
+    {
+        WithData(dir => AddInHost.Run(dir, UnloadByTheUser));
+    }
+
+    /// <summary>The user unloads the add-in while Outlook runs: OnDisconnection without OnBeginShutdown.</summary>
+    static void UnloadByTheUser()
+    {
+        AddInHost.Within(host =>
+        {
+            host.SetProfile(host.NewPst("a"));
+            host.Start(false);
+            Array custom = new object[0];
+            host.AddIn.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_UserClosed, ref custom);
+            Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient().Connect(System.Net.IPAddress.Loopback, host.Port));
         });
     }
 }

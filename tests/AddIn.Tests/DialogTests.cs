@@ -228,6 +228,92 @@ public class DialogTests
         });
     }
 
+    /// <summary>
+    /// A store whose path has capitals, with two folders marked, leaves the profile and comes back:
+    /// it is one source of the job, also after one more folder is marked. A job that holds its path
+    /// twice (in two cases) still loads, and drops a PST left out of the profile.
+    /// </summary>
+    [Fact]
+    public void AStoreBackInTheProfileIsOneSourceOfTheJob()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "AddIn-" + Guid.NewGuid().ToString("N")), oldDefault = MapiProfiles.DefaultProfile;
+        Directory.CreateDirectory(dir);
+        try
+        {
+            AddInHost.Run(dir, MarkTwo);
+            AddInHost.Run(dir, WithoutA);
+            AddInHost.Run(dir, BackInTheProfile);
+            AddInHost.Run(dir, TwiceInTheJob);
+        }
+        finally { AddInHost.Clean(dir, oldDefault); }
+    }
+
+    static string A(AddInHost host) { return Path.Combine(host.Dir, "a.pst"); }
+
+    static void MarkTwo()
+    {
+        AddInHost.Within(host =>
+        {
+            string a = host.NewPst("a"), b = host.NewPst("b");
+            PstStore store = PstStore.Open(a);
+            foreach (string name in new[] { "Notes", "Later" })
+                store.Root.CreateFolder(name);
+            store.Save();
+            host.SetProfile(a, b);
+            host.Start(false);
+            PSTStationConfiguration.currentConfig.bFullPstBackup = false;
+            PSTStationConfiguration.SaveConfig(host.Trace);
+            BackupMyFolder.Connect.ClearPstDB(host.Trace);
+            foreach (string name in new[] { "Inbox", "Notes" })
+                Mark(host, name, Path.Combine(host.Dir, name + ".pst"));
+            Assert.Equal(new[] { a.ToLowerInvariant() }, AddInHost.Sources(host.Trace));
+            host.Stop();
+        });
+    }
+
+    static void WithoutA()
+    {
+        AddInHost.Within(host =>
+        {
+            host.SetProfile(Path.Combine(host.Dir, "b.pst"));
+            host.Start(false);
+            Assert.Empty(AddInHost.Sources(host.Trace));
+            host.Stop();
+        });
+    }
+
+    static void BackInTheProfile()
+    {
+        AddInHost.Within(host =>
+        {
+            host.SetProfile(A(host), Path.Combine(host.Dir, "b.pst"));
+            host.Start(false);
+            Assert.Equal(new[] { A(host).ToLowerInvariant() }, AddInHost.Sources(host.Trace));
+
+            Mark(host, "Later", Path.Combine(host.Dir, "later.pst"));
+            Assert.Equal(new[] { A(host).ToLowerInvariant() }, AddInHost.Sources(host.Trace));
+
+            // what an earlier version left: the path in its own case too, and a PST since removed
+            Job job = Job.GetJobFromID(host.Trace, 1, true);
+            job.AddPSTSource(new JobPSTSource(host.Trace, SourceType.PST_DataBase, A(host), "Outlook"));
+            job.AddPSTSource(new JobPSTSource(host.Trace, SourceType.PST_DataBase, Path.Combine(host.Dir, "gone.pst"), "Outlook"));
+            Assert.True(BackupMyFolder.Connect.UpdateToDB(host.Trace, job));
+            host.Stop();
+        });
+    }
+
+    static void TwiceInTheJob()
+    {
+        AddInHost.Within(host =>
+        {
+            host.SetProfile(A(host), Path.Combine(host.Dir, "b.pst"));
+            host.Start(false);
+            Assert.DoesNotContain(Path.Combine(host.Dir, "gone.pst").ToLowerInvariant(), AddInHost.Sources(host.Trace));
+            Assert.Contains(A(host).ToLowerInvariant(), AddInHost.Sources(host.Trace));
+            host.Stop();
+        });
+    }
+
     /// <summary>A finished job run as the service logs it: one PST, its folders (name, result, not backed up).</summary>
     static void AddLog(AddInHost host, DateTime start, JobResult result, params object[] folders)
     {
@@ -417,6 +503,60 @@ public class DialogTests
             Assert.Equal(System.Drawing.Color.DarkGreen, colors[0]["Inbox"]);
             Assert.Equal(System.Drawing.Color.Red, colors[0]["Projects"]);
             Assert.Equal(System.Drawing.Color.DarkGreen, colors[1]["Projects"]);
+            host.Stop();
+        });
+    }
+
+    [Fact]
+    public void FolderViewShowsTwoStoresOfTheSameName()
+    {
+        Run(SameNames);
+    }
+
+    static void SameNames()
+    {
+        AddInHost.Within(host =>
+        {
+            string a = host.NewPst("a"), b = Path.Combine(host.Dir, "b.pst");
+            PstStore other = PstStore.Create(b, "a");
+            other.Root.CreateFolder("Inbox");
+            other.Save();
+            host.SetProfile(a, b);
+            host.Start(false);
+            PSTStationConfiguration.currentConfig.bFullPstBackup = false;
+            BackupMyFolder.Connect.ClearPstDB(host.Trace);
+            Mark(host, "Inbox", Path.Combine(host.Dir, "inbox.pst"));
+            using (Driver driver = new Driver())
+            {
+                driver.On["BMFOptions"] = f =>
+                {
+                    C<RadioButton>(f, "rdoBackup").PerformClick();
+                    C<TextBox>(f, "txtPstFile").Text = Path.Combine(host.Dir, "inbox-b.pst");
+                    C<Button>(f, "cmdOK").PerformClick();
+                };
+                host.Outlook.ActiveExplorer().SelectFolder(host.Outlook.GetNamespace("MAPI").GetFolderFromID(Find(PstStore.Open(b), "Inbox").EntryIdHex, null));
+                Menu(host, 1).Execute();
+            }
+            int roots = -1;
+            using (Driver driver = new Driver())
+            {
+                driver.On["FrmFolderView"] = f =>
+                {
+                    Timer wait = new Timer { Interval = 200 };
+                    int ticks = 0;
+                    wait.Tick += delegate
+                    {
+                        if (C<Label>(f, "txt_Updating_FolderView").Visible && ++ticks < 100)
+                            return;
+                        wait.Dispose();
+                        roots = C<TreeView>(f, "trFolderView").Nodes.Count;
+                        f.Close();
+                    };
+                    wait.Start();
+                };
+                Execute(host, 4, null);
+            }
+            Assert.Equal(2, roots);
             host.Stop();
         });
     }
