@@ -82,6 +82,39 @@ public class LogTests
     }
 
     [Fact]
+    public void DetailsOfANewPSTAreWrittenOnceUnderItsIDAndReadBackAsStored()
+    {
+        Db.Fresh("newdetails");
+        Log log = Log.CreateLogFromJob(Db.Trace, Db.AddJob("job", @"C:\pst\a.pst"));
+        LogPSTTreated pst = new LogPSTTreated(Db.Trace, log.LogID, @"C:\pst\a.pst", JobAction.Backup, JobResult.Running, "",
+            DateTime.MinValue, DateTime.MinValue, 0, @"C:\backup", 0);
+        Assert.True(pst.AddLogPSTDetails(new LogPSTDetails(Db.Trace, -1, "info", 3, 42)));
+        Assert.True(pst.AddLogPSTFolderDetail(new LogPSTFolderDetail(Db.Trace, -1, "00AB", -1, "", 40, false, true, false, (int)JobResult.Processing, "Inbox", 100, "")));
+        Assert.True(pst.AddLogPSTTreatedToDB());
+
+        Assert.Empty(LogPSTDetails.GetLogPSTDetailsListFromID(Db.Trace, -1));
+        Assert.Empty(LogPSTFolderDetail.GetLogPSTFolderDetailListFromID(Db.Trace, -1));
+        Assert.Equal(40, Assert.Single(LogPSTFolderDetail.GetLogPSTFolderDetailListFromID(Db.Trace, pst.PSTID)).FolderPercentComp);
+
+        // Counters of loaded details are saved back to their own row.
+        LogPSTDetails details = LogPSTDetails.GetLogPSTDetailsFromID(Db.Trace, pst.PSTID);
+        details.AfterEltCount = 41;
+        Assert.True(details.UpdateLogPSTDetailsToDB());
+        LogPSTDetails listed = Assert.Single(LogPSTDetails.GetLogPSTDetailsListFromID(Db.Trace, pst.PSTID));
+        Assert.Equal(41, listed.AfterEltCount);
+        listed.AfterFolderCount = 2;
+        Assert.True(listed.UpdateLogPSTDetailsToDB());
+        Assert.Equal(2, LogPSTDetails.GetLogPSTDetailsFromID(Db.Trace, pst.PSTID).AfterFolderCount);
+
+        DateTime estimate = new DateTime(638412345678901234);
+        Assert.True(pst.SetEstimatedLogStopRunDate(estimate));
+        Assert.Equal(estimate.Ticks, Log.GetLogFromID(Db.Trace, log.LogID).StopRun);
+
+        // A folder that cannot be written is reported so.
+        Assert.False(new LogPSTFolderDetail(Db.Trace, -1, "00CD", pst.PSTID, null, 0, false, true, false, (int)JobResult.Processing, "Sent", 200, "").AddLogPSTFolderDetailToDB(pst.PSTID));
+    }
+
+    [Fact]
     public void AtStartRunningJobsLogsAndPSTsAreHaltedAndFinishedOnesKept()
     {
         Db.Fresh("halt");
@@ -108,11 +141,14 @@ public class LogTests
     }
 
     [Fact]
-    public async Task AFailedAddLeavesTheDatabaseToOtherThreads()
+    public async Task AFailedWriteLeavesTheDatabaseToOtherThreads()
     {
         Db.Fresh("unlock");
         Job job = Db.AddJob("job", @"C:\pst\a.pst");
         Log log = Log.CreateLogFromJob(Db.Trace, job);
+        LogPSTTreated pst = AddPST(log, @"C:\pst\a.pst", JobResult.Running);
+        pst.MigrateFilename = null;
+        Assert.Throws<NullReferenceException>(() => pst.UpdateLogPSTTreatedToDB());
         OleDBMgr db = new OleDBMgr(Db.Trace);
         Assert.True(db.Open(DBMgr.DatabasePath, Db.Trace));
         Assert.True(db.ExecuteSQL("DROP TABLE Jobs"));

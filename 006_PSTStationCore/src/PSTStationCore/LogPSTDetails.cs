@@ -77,6 +77,13 @@ namespace PSTStationCore
             set { _pstAfterEltCount = value; }
         }
         /// <summary>
+        /// The row ID of a record read back from the database, so its updates reach that row.
+        /// </summary>
+        internal int LogPSTDetailsID
+        {
+            set { _logPSTDetailsID = value; }
+        }
+        /// <summary>
         /// This is the highest stored JobID. It returns -1 on failure, and 0 or 1 when the table
         /// holds no job.
         /// </summary>
@@ -176,6 +183,7 @@ namespace PSTStationCore
 
 			LogPSTDetails LogPSTDetailsFromDB = new LogPSTDetails(AOMTrace, PSTID, PSTInfo, PSTFolderCount, PSTEltCount, 
 				PSTAfterFolderCount, PSTAfterEltCount);
+			LogPSTDetailsFromDB.LogPSTDetailsID = LogPSTDetailID;
 
 			oleDBmgr.Close(AOMTrace);
 			AOMTrace.TRACE_EXIT();
@@ -245,6 +253,7 @@ namespace PSTStationCore
 
 				LogPSTDetails LogPSTDetailsElt = new LogPSTDetails(AOMTrace, PSTID, PSTInfo, PSTFolderCount, PSTEltCount, 
 					PSTAfterFolderCount, PSTAfterEltCount);
+				LogPSTDetailsElt.LogPSTDetailsID = LogPSTDetailID;
 				LogPSTDetailsFromDB[i] = LogPSTDetailsElt;
 			}
 

@@ -267,6 +267,7 @@ namespace PSTStationCore
 			int pstAfterElt = AccessDB.GetInt32("PSTAfterEltCount");
 
 			LogPSTDetails details = new LogPSTDetails(AOMTrace, PSTID, pst, pstFolder, pstElt, pstAfterFolder, pstAfterElt);
+			details.LogPSTDetailsID = id;
 			AccessDB.Close(AOMTrace);
 			AOMTrace.TRACE_EXIT();
 			return details;
@@ -334,9 +335,7 @@ namespace PSTStationCore
 				int folderSize = AccessDB.GetInt32("FolderSize");
 				string comment = AccessDB.GetString("FolderComment");
 
-				// Rows are built with the row-loading constructor, so FolderPercentComp is always
-				// -1 in the result.
-				f[i] = new LogPSTFolderDetail(AOMTrace, id, eid, pstID, target, noBackup, includeSub, deleteAttachment, result, name, folderSize, comment);
+				f[i] = new LogPSTFolderDetail(AOMTrace, id, eid, pstID, target, percentComp, noBackup, includeSub, deleteAttachment, result, name, folderSize, comment);
 			}
 			AccessDB.Close(AOMTrace);
 			AOMTrace.TRACE_EXIT();
@@ -450,8 +449,10 @@ namespace PSTStationCore
 			}
 			catch(Exception exc)
 			{
-				// An exception is only traced; the method still closes and returns true.
+				// No row is inserted: the method closes and returns false.
 				AOMTrace.TRACE("Erreur :" + exc.ToString());
+				AccessDB.Close(AOMTrace);
+				return false;
 			}
 
 			AccessDB.Close(AOMTrace);

@@ -126,6 +126,12 @@ namespace PSTStationCore
 
       //Last log PST SouceID
       int lastProfileStorageSourcesValuesID = GetLastLogPSTSourceConfiguredID(AOMTrace);
+      if(lastProfileStorageSourcesValuesID == -1)
+      {
+        DB.Close(AOMTrace);
+        AOMTrace.TRACE_EXIT_ERROR("Problem occured while retrieving next ID.");
+        return false;
+      }
       // The new identifier is one past the largest stored one, so a table whose highest ID is 41
       // gets 42. The lookup returns 0 when the stored maximum reads as -1, which gives 1 here.
       _logPSTSourceConfiguredID = lastProfileStorageSourcesValuesID + 1;

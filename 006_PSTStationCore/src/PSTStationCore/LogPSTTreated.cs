@@ -610,7 +610,7 @@ namespace PSTStationCore
 			}
 			AOMTrace.TRACE("Database " + DBMgr.DatabasePath + " opened");
 			// Acces au job
-			string request = "UPDATE Logs SET LogStopRun=" + _pstStopRun.Ticks + " WHERE LogID=" + _logID + ";";
+			string request = "UPDATE Logs SET LogStopRun=" + date.Ticks + " WHERE LogID=" + _logID + ";";
 			if (!db.ExecuteSQL(request))
 			{
 				db.Close(AOMTrace);
@@ -791,11 +791,12 @@ namespace PSTStationCore
 		/// </summary>
 		public bool UpdateLogPSTTreatedToDB()
 		{
+			OleDbMgr.OleDBMgr db = null;
 			try
 			{
 				AOMTrace.TRACE_ENTER();
 				//ouverture de la base de donn?es
-				OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
+				db = new OleDbMgr.OleDBMgr(AOMTrace);
 				if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 				{
 					AOMTrace.TRACE_EXIT_ERROR("Database cannot be openned.");
@@ -828,8 +829,9 @@ namespace PSTStationCore
 			catch (Exception e)
 			{
 				AOMTrace.TRACE_EXIT_ERROR(e.Message);
-				// Rethrowing with "throw e" resets the stack trace to this line. The database is
-				// not closed on this path.
+				// Rethrowing with "throw e" resets the stack trace to this line.
+				if (db != null)
+					db.Close(AOMTrace);
 				throw e;
 			}
 			AOMTrace.TRACE_EXIT();
@@ -847,10 +849,10 @@ namespace PSTStationCore
 				AOMTrace.TRACE_EXIT_ERROR("No LogPSTDetails source ...");
 				return false;
 			}
-			// The row is written right away with the current _pstID. If this runs before
-			// AddLogPSTTreatedToDB assigns the ID, it is written with the constructor ID, for
-			// example -1, and written a second time when AddLogPSTTreatedToDB loops over the list.
-			src.AddLogPSTDetailsToDB(_pstID);
+			// The row is written right away only once this PST has its ID; before that, with the
+			// constructor's placeholder -1, AddLogPSTTreatedToDB writes it under the new ID.
+			if (_pstID != -1)
+				src.AddLogPSTDetailsToDB(_pstID);
 			_pstDetailsList.Add(src);
 			AOMTrace.TRACE_EXIT();
 			return true;
@@ -867,9 +869,10 @@ namespace PSTStationCore
 				AOMTrace.TRACE_EXIT_ERROR("No LogPSTFolderDetail source ...");
 				return false;
 			}
-			// Same ordering rule as AddLogPSTDetails: the ID in effect at call time is used, and
-			// AddLogPSTTreatedToDB writes this entry again.
-			src.AddLogPSTFolderDetailToDB(_pstID);
+			// Same ordering rule as AddLogPSTDetails: written now under an assigned ID, else by
+			// AddLogPSTTreatedToDB.
+			if (_pstID != -1)
+				src.AddLogPSTFolderDetailToDB(_pstID);
 			_pstFolderDetailsList.Add(src);
 			AOMTrace.TRACE_EXIT();
 			return true;
