@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
+using OleDbMgr;
 using PSTStationCore;
 using WeltaLio;
 using Xunit;
@@ -66,5 +68,29 @@ public class JobTests
 
         Assert.False(job.SetJobResultRunning(Db.Trace));
         Assert.Equal(0, Job.GetNbJobs(Db.Trace, TRACELVL.NONE));
+    }
+
+    [Fact]
+    public async Task FailedJobQueriesLeaveTheDatabaseAndItsTracesToOthers()
+    {
+        Db.Fresh("failedjob");
+        OleDBMgr db = new OleDBMgr(Db.Trace);
+        Assert.True(db.Open(DBMgr.DatabasePath, Db.Trace));
+        Assert.True(db.ExecuteSQL("DROP TABLE JobPSTSources"));
+        db.Close(Db.Trace);
+        Job job = new Job(Db.Trace, "job", JobAction.Backup, @"C:\work", false, true, Db.Daily);
+        job.AddPSTSource(new JobPSTSource(Db.Trace, SourceType.File, @"C:\pst\a.pst", "Outlook"));
+        Assert.False(job.AddJobToDB());
+
+        Task<int> other = Task.Run(() => Job.GetNbJobs(Db.Trace, TRACELVL.NONE));
+        Assert.Same(other, await Task.WhenAny(other, Task.Delay(10000)));
+        Assert.Equal(0, await other);
+
+        // A failed poll at TEXT level puts the SQL traces back to the caller's level.
+        Assert.True(db.Open(DBMgr.DatabasePath, Db.Trace));
+        Assert.True(db.ExecuteSQL("DROP TABLE Jobs"));
+        db.Close(Db.Trace);
+        Assert.Null(Job.GetNextScheduledJob(Db.Trace, TRACELVL.TEXT));
+        Assert.Equal(Db.Trace.CurrentTracelvl, SQLTrace.currentTracelvl);
     }
 }

@@ -1586,12 +1586,13 @@ namespace PSTStationCore
 
 			if(!_oleDBMgr.ExecuteQuery(SQLString))
 			{
+				if (tracelvl == WeltaLio.TRACELVL.TEXT)
+					OleDbMgr.SQLTrace.UnSetPolling(AOMTrace.CurrentTracelvl);
 				_oleDBMgr.Close(AOMTrace); 
 				AOMTrace.TRACE_EXIT_ERROR("SQL Query did not succeed : "+SQLString+" -- "+_oleDBMgr.GetLastError());
 				return null;
 			}
-			// Polling mode is undone only when the query succeeds. The failure path returns
-			// earlier without undoing it.
+			// Polling mode is undone once the query has run, on the failure path above too.
 			if (tracelvl == WeltaLio.TRACELVL.TEXT)
 				OleDbMgr.SQLTrace.UnSetPolling(AOMTrace.CurrentTracelvl);
 
@@ -2059,6 +2060,7 @@ namespace PSTStationCore
 					// deleted, so no half set remains for a job that is not inserted.
 					if (!src.AddPSTSourceToDB(_jobID, AOMTrace))
 					{
+						_oleDBMgr.Close(AOMTrace);
 						// remove old references
 						if (!JobPSTSource.DeletePSTSourcesWithJobIDFromDB(AOMTrace, _jobID))
 						{

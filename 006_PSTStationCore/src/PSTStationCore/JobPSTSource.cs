@@ -111,11 +111,16 @@ namespace PSTStationCore
 			// The number is read before this insert through a separate connection, so two callers
 			// adding at the same time can both read the same maximum.
 			int maxID = GetLastPSTSourceID(traces);
+			if (maxID == -1)
+			{
+				dbMgr.Close(traces);
+				traces.TRACE_EXIT_ERROR("Problem occured while retrieving next ID.");
+				return false;
+			}
 			traces.TRACE("Database " + DBMgr.DatabasePath + " opened");
 
 			// GetLastPSTSourceID returns 0 for an empty table, so the first entry gets 1; if it
-			// returns the max, say 7, the new entry gets 8. A failed lookup returns -1 and gives
-			// 0.
+			// returns the max, say 7, the new entry gets 8.
 			_jobPSTSourceID = maxID + 1;
 			// Single quotes in the value and profile are doubled so they stay inside the SQL
 			// string literals; both must be non-null or Replace throws before the insert.
