@@ -16,6 +16,30 @@ public class DatabaseTests
     }
 
     [Fact]
+    public void AnUnreadableSettingsFileIsReplacedByTheDefaults()
+    {
+        PSTStationConfiguration loaded = PSTStationConfiguration.LoadConfig(Db.Trace);
+        string file = PSTStationConfiguration.ConfigurationPath + @"\Settings.xml";
+        try
+        {
+            foreach (bool freeware in new[] { false, true })
+            {
+                File.WriteAllText(file, "<PSTStationConfiguration");
+                PSTStationConfiguration.currentConfig = null;
+                PSTStationConfiguration config = freeware
+                    ? PSTStationConfiguration.LoadConfig(Db.Trace, "")
+                    : PSTStationConfiguration.LoadConfig(Db.Trace);
+                Assert.Equal(3831, config.pststationRemotePort);
+                Assert.Contains("</PSTStationConfiguration>", File.ReadAllText(file));
+            }
+        }
+        finally
+        {
+            PSTStationConfiguration.currentConfig = loaded;
+        }
+    }
+
+    [Fact]
     public void CreateDBMakesADatabaseAtTheCurrentVersion()
     {
         Db.Fresh("create");

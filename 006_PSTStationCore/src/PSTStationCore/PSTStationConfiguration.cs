@@ -240,9 +240,16 @@ namespace PSTStationCore
 						r.XmlResolver = null;
 						// Only public members not marked XmlIgnore come from the file; every
 						// XmlIgnore field keeps its initializer here, so the derived values below
-						// must be rebuilt after each load.
-						currentConfig = (PSTStationConfiguration)s.Deserialize(r);
-						fs.Close();
+						// must be rebuilt after each load. The file is closed even when it cannot
+						// be read, so the defaults can be saved over it.
+						try
+						{
+							currentConfig = (PSTStationConfiguration)s.Deserialize(r);
+						}
+						finally
+						{
+							fs.Close();
+						}
 						// dbPath is stored under its own element too, but this overload always
 						// replaces it with the value from backupmyfolder.dbPath.
 						currentConfig.dbPath = currentConfig.bmfdbPath;
@@ -352,11 +359,17 @@ namespace PSTStationCore
 						FileStream fs = new FileStream(ConfigurationPath+@"\"+CONFIGURATION_FILE, FileMode.Open);
 						XmlTextReader r = new XmlTextReader(fs);
 						r.XmlResolver = null;
-						currentConfig = (PSTStationConfiguration)s.Deserialize(r);
+						try
+						{
+							currentConfig = (PSTStationConfiguration)s.Deserialize(r);
+						}
+						finally
+						{
+							fs.Close();
+						}
 						// _ConfigPathToDBFreeWare is XmlIgnore, so it has to be set after
 						// deserializing and is lost on the next load.
 						currentConfig._ConfigPathToDBFreeWare = ConfigPathToDBFreeWare;
-						fs.Close();
 						// SaveConfig below dumps the settings again.
 						dumpConfiguration(AOMTrace);
 						PSTStationConfiguration.SaveConfig(AOMTrace);
