@@ -60,7 +60,8 @@ namespace PSTStationCore
 
 		#region Destructor
 		/// <summary>
-		/// The finalizer calls Dispose too, so an explicitly disposed object is counted down twice.
+		/// The finalizer calls Dispose too; an explicitly disposed object is not finalized, so
+		/// each object is counted down once.
 		/// </summary>
 		~MAPIProfileList()
 		{
@@ -69,8 +70,10 @@ namespace PSTStationCore
 		public void Dispose()
 		{
 			_nbProfileListObject--;
-			// Dispose rebuilds the list from the registry instead of releasing it.
-			GetProfileList();
+			// Dispose releases the list of profiles.
+			_list = null;
+			_profNb = 0;
+			GC.SuppressFinalize(this);
 		}
 		#endregion
 
@@ -108,6 +111,7 @@ namespace PSTStationCore
 						_list.Add(p);
 						iResult++;
 					}
+					rkMainKey.Close();
 				}
 				else
 				{

@@ -23,7 +23,7 @@ namespace PSTStationCore
         /// </summary>
         private ArrayList _List;
         /// <summary>
-        /// Mirrors _List.Count for adds and index removals. Loops use this count rather than
+        /// Mirrors _List.Count for adds and removals. Loops use this count rather than
         /// _List.Count, so the two must move together.
         /// </summary>
         private int _nbPST;
@@ -113,14 +113,14 @@ namespace PSTStationCore
                 removedOK = false;
             }
             AOMTrace.TRACE(TRACELVL.Detailed, "Remove PST file from list");
-            // Does not take the item out of the list or lower the count; it only blanks the path.
-            // The entry still counts in NumberPST and still appears in GetAllPSTPath, and the null
-            // case above falls through to this loop.
+            // Takes the entry out of the list and lowers the count to match; the null case above
+            // falls through to this loop and matches no entry.
             for (int i = 0; i < _nbPST; i++)
             {
                 if (pst == (PST)_List[i])
                 {
-                    ((PST)_List[i]).Path = "";
+                    _List.RemoveAt(i);
+                    _nbPST--;
                     AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "File removed");
                     removedOK = true;
                 }
@@ -363,6 +363,7 @@ namespace PSTStationCore
             RegistryKey subKey = key.OpenSubKey(PROFILE_MAPI_SPECIFIC_GUID, false);
             if (subKey == null)
             {
+                key.Close();
                 AOMTrace.TRACE(@"the registry key has not been found : 9207f3e0a3b11019908b08002b2a56c2.How could it be ?");
                 AOMTrace.TRACE_EXIT();
                 return false;
@@ -371,6 +372,8 @@ namespace PSTStationCore
             object valeur = subKey.GetValue(entryName);
             if (valeur == null)
             {
+                subKey.Close();
+                key.Close();
                 AOMTrace.TRACE("no services !!!");
                 AOMTrace.TRACE_EXIT();
                 return false;
@@ -382,6 +385,8 @@ namespace PSTStationCore
             AOMTrace.TRACE("nb of services : " + nbServices);
             if (nbServices == 0)
             {
+                subKey.Close();
+                key.Close();
                 AOMTrace.TRACE("no services into priofile to serach for. Aborting");
                 AOMTrace.TRACE_EXIT();
                 return false;
@@ -408,10 +413,12 @@ namespace PSTStationCore
                 AOMTrace.TRACE("current service GUID = " + guidService);
                 // On se place dans la sous clef (Pour chaque guid de la liste)
                 RegistryKey keyService = key.OpenSubKey(guidService);
-                // One missing service subkey ends the whole scan and returns false, leaving
-                // already-open keys unclosed and PST files found so far still in the list.
+                // One missing service subkey ends the whole scan and returns false, closing the
+                // open keys and leaving PST files found so far in the list.
                 if (keyService == null)
                 {
+                    subKey.Close();
+                    key.Close();
                     AOMTrace.TRACE("the registry key has not been found : " + guidService);
                     AOMTrace.TRACE_EXIT();
                     return false;
@@ -605,8 +612,7 @@ namespace PSTStationCore
             long taille = 0;
             for (int i = 0; i < _nbPST; i++)
             {
-                // Files that are missing count as 0 bytes; entries blanked by RemovePST(PST) are
-                // still summed.
+                // Files that are missing count as 0 bytes.
                 taille += GetPST(i).Size;
             }
             return taille;
