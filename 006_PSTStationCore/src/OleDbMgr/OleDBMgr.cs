@@ -196,6 +196,9 @@ namespace OleDbMgr
                 {
                     System.Console.WriteLine(e.Message);
                     traces.TRACE(TRACELVL.DATABASE, "ALREADY LOCKED !");
+                    // Only a sharing violation (another holder of the file) is waited out; any
+                    // other failure, such as a lock file that cannot be made, goes on without it.
+                    waitLock = e.HResult == unchecked((int)0x80070020);
                     System.Threading.Thread.Sleep(100);
                 }
             }
