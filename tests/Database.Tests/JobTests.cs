@@ -25,6 +25,9 @@ public class JobTests
         Assert.Equal(Db.Daily, loaded.Schedule.ScheduleString);
         Assert.Equal(new[] { @"C:\pst\a.pst", @"C:\pst\b.pst" },
             loaded.GetSourceFromJob().Select(s => s.SourceValue).OrderBy(s => s));
+        // The service's job thread loads the sources of the loaded job again: each is held once.
+        Assert.True(loaded.LoadJobSourcesFromDB());
+        Assert.Equal(2, loaded.GetSourceFromJob().Length);
 
         // The add-in's edit: the sources are deleted, then the job is saved with its new ones.
         loaded.Name = "renamed";

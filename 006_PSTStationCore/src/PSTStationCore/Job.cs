@@ -1910,8 +1910,9 @@ namespace PSTStationCore
 			}
 			AOMTrace.TRACE("Database "+DBMgr.DatabasePath+" opened");
 
-			// Rows are added to the sources already in memory. Calling this twice, or after
-			// AddPSTSource, gives duplicate entries.
+			// The sources in memory are replaced by the rows read, so a job loaded with its
+			// sources and loaded again by the service's job thread holds each source once.
+			_sourceList.Clear();
 			string SQLString= "SELECT * FROM JobPSTSources WHERE JobID="+JobID.ToString()+";"; 
 			if(!_oleDBMgr.ExecuteQuery(SQLString))
 				{
