@@ -19,6 +19,13 @@ namespace PSTStationCore
 		/// </summary>
 		private OleDBMgr _myManager;
 		/// <summary>
+		/// True while _myManager holds an open connection (and so the database lock).
+		/// </summary>
+		private bool ManagerIsOpen
+		{
+			get { return _myManager != null && _myManager.Connection != null && _myManager.Connection.State == ConnectionState.Open; }
+		}
+		/// <summary>
 		/// Static, so the path given to any DBMgr constructor applies to every instance and to the
 		/// static DatabasePath and CheckVersion members.
 		/// </summary>
@@ -82,7 +89,7 @@ namespace PSTStationCore
 		public OleDBMgr GetDB (FensaVik traces)
 		{
 			// Create the Database manager
-			if (_myManager == null || _myManager.Connection == null || _myManager.Connection.State != ConnectionState.Open)
+			if (!ManagerIsOpen)
 			{
 				// Opened once and cached. Later calls return the same manager while it is open;
 				// one that failed to open, or that CreateDB or ResetTables closed, is replaced.
@@ -117,7 +124,7 @@ namespace PSTStationCore
 			traces.TRACE_ENTER();
 
 			// Create the Database manager, after closing the one GetDB may have left open
-			if (_myManager != null && _myManager.Connection != null && _myManager.Connection.State == ConnectionState.Open)
+			if (ManagerIsOpen)
 				_myManager.Close(traces);
 			this._myManager = new OleDBMgr(traces);
 
@@ -157,7 +164,7 @@ namespace PSTStationCore
 			traces.TRACE_ENTER();
 
 			// Create the Database manager, after closing the one GetDB may have left open
-			if (_myManager != null && _myManager.Connection != null && _myManager.Connection.State == ConnectionState.Open)
+			if (ManagerIsOpen)
 				_myManager.Close(traces);
 			this._myManager = new OleDBMgr(traces);
 
