@@ -69,70 +69,70 @@ public unsafe class Module
     /// and the terminator, e.g. 12 bytes for any 32-bit value in base 10.
     /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    public static sbyte* _itoa(int p0, sbyte* p1, int p2) { return Msvcrt._itoa(p0, p1, p2); }
+    public static sbyte* _itoa(int value, sbyte* buffer, int radix) { return Msvcrt._itoa(value, buffer, radix); }
     /// <summary>
     /// Copies without a length bound; the destination must already be large enough for the source
     /// and its terminator.
     /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    public static sbyte* lstrcpyA(sbyte* p0, sbyte* p1) { return Kernel32.lstrcpyA(p0, p1); }
+    public static sbyte* lstrcpyA(sbyte* destination, sbyte* source) { return Kernel32.lstrcpyA(destination, source); }
     [DllImport("msvcrt.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int memcmp(void* p0, void* p1, uint p2);
+    public static extern int memcmp(void* first, void* second, uint count);
     [DllImport("msvcrt.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int strcmp(sbyte* p0, sbyte* p1);
+    public static extern int strcmp(sbyte* first, sbyte* second);
     /// <summary>
     /// Appends without a length bound; the destination must have room for both strings and one
     /// terminator.
     /// </summary>
     [DllImport("msvcrt.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern sbyte* strcat(sbyte* p0, sbyte* p1);
+    public static extern sbyte* strcat(sbyte* destination, sbyte* source);
     [DllImport("msvcrt.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int strncmp(sbyte* p0, sbyte* p1, uint p2);
+    public static extern int strncmp(sbyte* first, sbyte* second, uint count);
     [DllImport("msvcrt.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern uint strlen(sbyte* p0);
+    public static extern uint strlen(sbyte* text);
    
     [DllImport("kernel32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int CloseHandle(void* p0);
+    public static extern int CloseHandle(void* handle);
     /// <summary>
     /// A failed open returns INVALID_HANDLE_VALUE (-1), not null, so results must be compared with
     /// that value.
     /// </summary>
     [DllImport("kernel32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void* CreateFileA(sbyte* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6);
+    public static extern void* CreateFileA(sbyte* fileName, uint desiredAccess, uint shareMode, _SECURITY_ATTRIBUTES* securityAttributes, uint creationDisposition, uint flagsAndAttributes, void* templateFile);
     [DllImport("kernel32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void* LocalFree(void* p0);
+    public static extern void* LocalFree(void* memory);
     /// <summary>
     /// A return of 0xFFFFFFFF is a failure only when GetLastError is also nonzero, because the same
     /// value is a valid low half of a large offset.
     /// </summary>
     [DllImport("kernel32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern uint SetFilePointer(void* p0, int p1, int* p2, uint p3);
+    public static extern uint SetFilePointer(void* file, int distanceToMove, int* distanceToMoveHigh, uint moveMethod);
     /// <summary>
-    /// Copies at most p2 - 1 characters and always terminates the string, so p2 is the full size of
-    /// the destination buffer.
+    /// Copies at most maxLength - 1 characters and always terminates the string, so maxLength is the
+    /// full size of the destination buffer.
     /// </summary>
     [DllImport("kernel32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern sbyte* lstrcpynA(sbyte* p0, sbyte* p1, int p2);
+    public static extern sbyte* lstrcpynA(sbyte* destination, sbyte* source, int maxLength);
     /// <summary>
     /// The copy is allocated with LocalAlloc and is released with LocalFree.
     /// </summary>
     [DllImport("shlwapi.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern sbyte* StrDupA(sbyte* p0);
+    public static extern sbyte* StrDupA(sbyte* source);
     
     [DllImport("kernel32.dll")]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int WriteFile(void* p0, void* p1, uint p2, uint* p3, _OVERLAPPED* p4);
+    public static extern int WriteFile(void* file, void* buffer, uint bytesToWrite, uint* bytesWritten, _OVERLAPPED* overlapped);
 
     /// <summary>
     /// PSTPath must be sized beforehand from GetLengthPSTpath with the same StoreEntryID.
@@ -170,9 +170,9 @@ public unsafe class Module
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    public static bool GetMsgStoresTable(sbyte* entryPropertieIDs)
+    public static bool GetMsgStoresTable(sbyte* entryPropertiesIDs)
     {
-        return new NS_AOMMAPI.CAOMMAPI().GetMsgStoresTable_Class(entryPropertieIDs);
+        return new NS_AOMMAPI.CAOMMAPI().GetMsgStoresTable_Class(entryPropertiesIDs);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]

@@ -155,9 +155,9 @@ namespace NS_AOMMAPI
             return length < 0 ? 0 : length;
         }
 
-        public bool GetMsgStoresTable_Class(sbyte* entryPropertieIDs)
+        public bool GetMsgStoresTable_Class(sbyte* entryPropertiesIDs)
         {
-            return this.MsgStoresTable(entryPropertieIDs) >= 0;
+            return this.MsgStoresTable(entryPropertiesIDs) >= 0;
         }
 
         public int GetLengthPSTpath_Class(sbyte* StoreEntryID)
