@@ -31,7 +31,7 @@ namespace PSTStationBackup
         /// </summary>
         /// <param name="inBuff">In input the allocated array of bytes</param>
         /// <returns>Returns the passed bytes array in the reverse order</returns>
-        public byte[] Revert(byte[] inBuff)
+        public byte[] Reverse(byte[] inBuff)
         {
             try
             {
@@ -39,14 +39,13 @@ namespace PSTStationBackup
                 // and ToUInt callers pad to zero.
                 if (inBuff != null)
                 {
-                    byte[] array = new byte[inBuff.Length];
-                    array.Initialize();
-                    byte[] buffer2 = array;
+                    byte[] reversed = new byte[inBuff.Length];
+                    reversed.Initialize();
                     // The bytes are copied before reversing, so the caller's array is left
                     // unchanged.
-                    Buffer.BlockCopy(inBuff, 0, array, 0, inBuff.Length);
-                    Array.Reverse(array);
-                    return buffer2;
+                    Buffer.BlockCopy(inBuff, 0, reversed, 0, inBuff.Length);
+                    Array.Reverse(reversed);
+                    return reversed;
                 }
             }
             catch (Exception)
@@ -62,27 +61,27 @@ namespace PSTStationBackup
         /// <returns>int</returns>
         public int ToInt32(byte[] inBuff)
         {
-            int num;
+            int index;
             // After reversing, a big-endian input becomes little-endian for BitConverter on x86.
             // Example: {0x01, 0x02} becomes {0x02, 0x01, 0, 0}, which gives 0x0102 = 258.
-            inBuff = this.Revert(inBuff);
+            inBuff = this.Reverse(inBuff);
             // Inputs shorter than 4 bytes are padded with zero high bytes; longer inputs use only
             // their first 4 reversed bytes.
             if (inBuff.Length < 4)
             {
-                byte[] buffer = new byte[4];
-                buffer.Initialize();
-                num = 0;
+                byte[] padded = new byte[4];
+                padded.Initialize();
+                index = 0;
                 if (0 < inBuff.Length)
                 {
                     do
                     {
-                        buffer[num] = inBuff[num];
-                        num++;
+                        padded[index] = inBuff[index];
+                        index++;
                     }
-                    while (num < inBuff.Length);
+                    while (index < inBuff.Length);
                 }
-                return BitConverter.ToInt32(buffer, 0);
+                return BitConverter.ToInt32(padded, 0);
             }
             return BitConverter.ToInt32(inBuff, 0);
         }
@@ -94,24 +93,24 @@ namespace PSTStationBackup
         /// <returns>long</returns>
         public long ToInt64(byte[] inBuff)
         {
-            int num;
-            inBuff = this.Revert(inBuff);
+            int index;
+            inBuff = this.Reverse(inBuff);
             // The input is padded to 8 bytes in the same way, so {0x01} gives 1.
             if (inBuff.Length < 8)
             {
-                byte[] buffer = new byte[8];
-                buffer.Initialize();
-                num = 0;
+                byte[] padded = new byte[8];
+                padded.Initialize();
+                index = 0;
                 if (0 < inBuff.Length)
                 {
                     do
                     {
-                        buffer[num] = inBuff[num];
-                        num++;
+                        padded[index] = inBuff[index];
+                        index++;
                     }
-                    while (num < inBuff.Length);
+                    while (index < inBuff.Length);
                 }
-                return BitConverter.ToInt64(buffer, 0);
+                return BitConverter.ToInt64(padded, 0);
             }
             return BitConverter.ToInt64(inBuff, 0);
         }
@@ -123,25 +122,25 @@ namespace PSTStationBackup
         /// <returns>ulong</returns>
         public ulong ToUInt64(byte[] inBuff)
         {
-            int num;
-            inBuff = this.Revert(inBuff);
+            int index;
+            inBuff = this.Reverse(inBuff);
             // Same padding as ToInt64, but read unsigned, so {0xFF x8} gives ulong.MaxValue and
             // not -1.
             if (inBuff.Length < 8)
             {
-                byte[] buffer = new byte[8];
-                buffer.Initialize();
-                num = 0;
+                byte[] padded = new byte[8];
+                padded.Initialize();
+                index = 0;
                 if (0 < inBuff.Length)
                 {
                     do
                     {
-                        buffer[num] = inBuff[num];
-                        num++;
+                        padded[index] = inBuff[index];
+                        index++;
                     }
-                    while (num < inBuff.Length);
+                    while (index < inBuff.Length);
                 }
-                return BitConverter.ToUInt64(buffer, 0);
+                return BitConverter.ToUInt64(padded, 0);
             }
             return BitConverter.ToUInt64(inBuff, 0);
         }
@@ -149,23 +148,23 @@ namespace PSTStationBackup
         /// <summary>
         /// Convert an unsigned int 64 integer to a byta array of 8 bytes
         /// </summary>
-        /// <param name="inint">In input the unsigned integer to convert</param>
+        /// <param name="value">In input the unsigned integer to convert</param>
         /// <returns>array of bytes</returns>
-        public byte[] ToByte(ulong inint)
+        public byte[] ToByte(ulong value)
         {
-            byte[] buffer = new byte[8];
-            buffer.Initialize();
+            byte[] bytes = new byte[8];
+            bytes.Initialize();
             // Writes big-endian, most significant byte first, the inverse of ToUInt64. Example:
             // 0x0102 gives {0,0,0,0,0,0,0x01,0x02}.
-            buffer[0] = (byte)(inint >> 0x38);
-            buffer[1] = (byte)(inint >> 0x30);
-            buffer[2] = (byte)(inint >> 40);
-            buffer[3] = (byte)(inint >> 0x20);
-            buffer[4] = (byte)(inint >> 0x18);
-            buffer[5] = (byte)(inint >> 0x10);
-            buffer[6] = (byte)(inint >> 8);
-            buffer[7] = (byte)inint;
-            return buffer;
+            bytes[0] = (byte)(value >> 0x38);
+            bytes[1] = (byte)(value >> 0x30);
+            bytes[2] = (byte)(value >> 40);
+            bytes[3] = (byte)(value >> 0x20);
+            bytes[4] = (byte)(value >> 0x18);
+            bytes[5] = (byte)(value >> 0x10);
+            bytes[6] = (byte)(value >> 8);
+            bytes[7] = (byte)value;
+            return bytes;
         }
     }
 }
