@@ -89,7 +89,7 @@ namespace PSTStationBackup
         /// A single enumerator is shared by GetFirst and GetNext; GetFirst must be called before
         /// GetNext, and adding to the table in between makes GetNext throw.
         /// </summary>
-        private System.Collections.IEnumerator ie;
+        private System.Collections.IEnumerator valuesEnumerator;
         private WeltaLio.FensaVik AOMTrace;
         public PSTArray(WeltaLio.FensaVik AOMTrace)
         {
@@ -107,78 +107,77 @@ namespace PSTStationBackup
         {
             this.AOMTrace.TRACE_ENTER();
             // Hashtable order is not insertion order, so the PSTs are visited in hash order.
-            this.ie = this.Values.GetEnumerator();
-            object o;
-            OPST o2 = null;
-            if(this.ie.MoveNext())
+            this.valuesEnumerator = this.Values.GetEnumerator();
+            object current;
+            OPST pst = null;
+            if(this.valuesEnumerator.MoveNext())
             {
-                o = this.ie.Current;
-                if(o != null)
+                current = this.valuesEnumerator.Current;
+                if(current != null)
                 {
-                    o2 = o as OPST;
+                    pst = current as OPST;
                 }
             }
             this.AOMTrace.TRACE_EXIT();
-            return o2;
+            return pst;
         }
 
         public PSTStationBackup.OPST GetNext()
         {
             this.AOMTrace.TRACE_ENTER();
-            object o;
-            OPST o2 = null;
-            if(this.ie.MoveNext())
+            object current;
+            OPST pst = null;
+            if(this.valuesEnumerator.MoveNext())
             {
-                o = this.ie.Current;
-                if(o != null)
+                current = this.valuesEnumerator.Current;
+                if(current != null)
                 {
-                    o2 = o as OPST;
+                    pst = current as OPST;
                 }
             }
             this.AOMTrace.TRACE_EXIT();
-            return o2;
+            return pst;
         }
 
         public PSTStationBackup.OPST GetPST(int index)
         {
             this.AOMTrace.TRACE_ENTER();
-            uint num;
-            System.Collections.ICollection values = this.Values;
-            System.Collections.IEnumerator enumerator = values.GetEnumerator();
+            uint steps;
+            System.Collections.IEnumerator enumerator = this.Values.GetEnumerator();
             // Moves index+1 steps, so index 0 returns the first value. A negative index leaves the
             // enumerator before its start, and reading Current then throws.
             if(0 <= index)
             {
-                num = (uint) (index + 1);
+                steps = (uint) (index + 1);
                 do
                 {
                     enumerator.MoveNext();
-                    num--;
+                    steps--;
                 }
-                while(num > 0);
+                while(steps > 0);
             }
-            PSTStationBackup.OPST oPST = null;
-            object obj2 = enumerator.Current;
-            if(obj2 != null)
+            PSTStationBackup.OPST pst = null;
+            object current = enumerator.Current;
+            if(current != null)
             {
-                oPST = obj2 as OPST;
+                pst = current as OPST;
             }
             this.AOMTrace.TRACE_EXIT();
-            return oPST;
+            return pst;
         }
 
         public PSTStationBackup.OPST GetPSTFromName(string pstName)
         {
             this.AOMTrace.TRACE_ENTER();
-            object o;
-            OPST o2 = null;
+            object value;
+            OPST pst = null;
             try
             {
                 // Hashtable returns null for a missing name; the catch handles a null key.
-                o = this[pstName];
-                if(o != null)
+                value = this[pstName];
+                if(value != null)
                 {
-                    o2 = o as OPST;
+                    pst = value as OPST;
                 }
             }
             catch(Exception e)
@@ -187,14 +186,13 @@ namespace PSTStationBackup
                 return null;
             }
             this.AOMTrace.TRACE_EXIT();
-            return o2;
+            return pst;
         }
 
         public int ReleaseFolders()
         {
             this.AOMTrace.TRACE_ENTER();
-            System.Collections.ICollection values = this.Values;
-            System.Collections.IEnumerator enumerator = values.GetEnumerator();
+            System.Collections.IEnumerator enumerator = this.Values.GetEnumerator();
             int ret = 0;
             if(enumerator.MoveNext())
             {
@@ -203,10 +201,10 @@ namespace PSTStationBackup
                     object current = enumerator.Current;
                     if(current != null)
                     {
-                        PSTStationBackup.OPST oPST = (OPST)current;
+                        PSTStationBackup.OPST pst = (OPST)current;
                         // Only the result of the last PST released is returned; earlier results
                         // are overwritten.
-                        ret = oPST.ReleaseMAPIFolder();
+                        ret = pst.ReleaseMAPIFolder();
                     }
                 }
                 while(enumerator.MoveNext());
@@ -218,8 +216,7 @@ namespace PSTStationBackup
         public int ReleaseAllMAPIObjects()
         {
             this.AOMTrace.TRACE_ENTER();
-            System.Collections.ICollection values = this.Values;
-            System.Collections.IEnumerator enumerator = values.GetEnumerator();
+            System.Collections.IEnumerator enumerator = this.Values.GetEnumerator();
             int ret = 0;
             if(enumerator.MoveNext())
             {
@@ -228,10 +225,10 @@ namespace PSTStationBackup
                     object current = enumerator.Current;
                     if(current != null)
                     {
-                        PSTStationBackup.OPST oPST = (OPST)current;
+                        PSTStationBackup.OPST pst = (OPST)current;
                         // The folder is released before its message store.
-                        oPST.ReleaseMAPIFolder();
-                        ret = oPST.ReleaseMsgStore();
+                        pst.ReleaseMAPIFolder();
+                        ret = pst.ReleaseMsgStore();
                     }
                 }
                 while(enumerator.MoveNext());
