@@ -34,9 +34,9 @@ namespace PSTStationBackup
     {
         private WeltaLio.FensaVik AOMTrace;
 
-        public EIDs(WeltaLio.FensaVik AOMTraces)
+        public EIDs(WeltaLio.FensaVik AOMTrace)
         {
-            this.AOMTrace = AOMTraces;
+            this.AOMTrace = AOMTrace;
         }
         /// <summary>
         /// Returns the PSTStationBackup.EID located at index position
@@ -45,22 +45,22 @@ namespace PSTStationBackup
         /// <returns>PSTStationBackup.EID</returns>
         public PSTStationBackup.EID GetAt(int index)
         {
-            EID _eID = null;
+            EID eid = null;
             // Any failure, such as an index out of range, yields null instead of an exception, as
             // does an element that is not an EID.
             try
             {
-                object o = this[index];
-                if(o != null)
+                object value = this[index];
+                if(value != null)
                 {
-                    _eID = o as EID;
+                    eid = value as EID;
                 }
             }
             catch(Exception)
             {
             }
 
-            return _eID;
+            return eid;
         }
     }
 }
