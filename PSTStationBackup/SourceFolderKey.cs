@@ -21,9 +21,9 @@ namespace PSTStationBackup
             this.AOMTrace = AOMTrace;
             // Starts as 8 zero bytes, the same width as the ulong date, so it can be converted
             // with ToolBox.ToUInt64 and ToByte.
-            byte [] by = new byte[8];
-            by.Initialize();
-            this._LastModificationDateBinary = by;
+            byte [] zeroDate = new byte[8];
+            zeroDate.Initialize();
+            this._LastModificationDateBinary = zeroDate;
         }
 
         /// <summary>
@@ -55,7 +55,6 @@ namespace PSTStationBackup
         public int AddKey(PSTStationBackup.SourceFolderKey key)
         {
             this.AOMTrace.TRACE_ENTER();
-            int ret = 0;
             try
             {
                 if (key != null)
@@ -71,7 +70,7 @@ namespace PSTStationBackup
                 this.AOMTrace.TRACE_ERROR(e.Message);
             }
             this.AOMTrace.TRACE_EXIT();
-            return ret;
+            return 0;
         }
 
         protected override int GetHash(object obj)
