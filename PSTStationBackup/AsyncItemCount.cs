@@ -22,10 +22,10 @@ namespace PSTStationBackup
         private bool _firstFold;
         private bool _recurseSubFolders;
 
-        public AsyncItemCount(WeltaLio.FensaVik AOMTraceObject, IMsgStore* lppMDB, PSTStationBackup.EIDs eids)
+        public AsyncItemCount(WeltaLio.FensaVik AOMTraceObject, IMsgStore* msgStore, PSTStationBackup.EIDs eids)
         {
             this.AOMTrace = AOMTraceObject;
-            this._msgStore = lppMDB;
+            this._msgStore = msgStore;
             this._EIDs = eids;
         }
 
