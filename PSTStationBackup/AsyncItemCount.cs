@@ -33,7 +33,6 @@ namespace PSTStationBackup
         /// Create and launch the asynchrone thread that will be used to count items
         /// </summary>
         /// <returns>bool for success</returns>
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public bool Launch()
         {
             try
@@ -57,7 +56,6 @@ namespace PSTStationBackup
         /// Kill the thread
         /// </summary>
         /// <returns>bool for success</returns>
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public bool Kill()
         {
             if(this.oThread != null)

@@ -61,7 +61,6 @@ namespace PSTStationBackup
         /// Checks whether the calling application has set the variable _stop to true
         /// </summary>
         /// <returns></returns>
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         private bool Stop()
         {
             return this._stop;
