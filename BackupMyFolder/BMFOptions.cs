@@ -67,7 +67,7 @@ namespace BackupMyFolder
         private static extern bool DeletePropertyInFolder(uint Property, StringBuilder StoreID, StringBuilder RootEntryID);
 
         public static unsafe int ReadPropertiesFromFolder(StringBuilder StoreID, StringBuilder EntryID, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pBackupMyFolder, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pExcludeAttachments, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pAddInfo, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pLastDate, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pFolderSize, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pIncludeSubfolders, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pPstFiles, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPArray)] byte[] pDoNotBackup)
-        { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID)) fixed (byte* p1 = pBackupMyFolder, p2 = pExcludeAttachments, p3 = pAddInfo, p4 = pLastDate, p5 = pFolderSize, p6 = pIncludeSubfolders, p7 = pPstFiles, p8 = pDoNotBackup) return global::Module.ReadPropertiesFromFolder(a, b, (sbyte*)p1, (sbyte*)p2, (sbyte*)p3, (sbyte*)p4, (sbyte*)p5, (sbyte*)p6, (sbyte*)p7, (sbyte*)p8); }
+        { using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID), entryIDAnsi = new AnsiBuffer(EntryID)) fixed (byte* backupMyFolderPtr = pBackupMyFolder, excludeAttachmentsPtr = pExcludeAttachments, addInfoPtr = pAddInfo, lastDatePtr = pLastDate, folderSizePtr = pFolderSize, includeSubfoldersPtr = pIncludeSubfolders, pstFilesPtr = pPstFiles, doNotBackupPtr = pDoNotBackup) return global::Module.ReadPropertiesFromFolder(storeIDAnsi, entryIDAnsi, (sbyte*)backupMyFolderPtr, (sbyte*)excludeAttachmentsPtr, (sbyte*)addInfoPtr, (sbyte*)lastDatePtr, (sbyte*)folderSizePtr, (sbyte*)includeSubfoldersPtr, (sbyte*)pstFilesPtr, (sbyte*)doNotBackupPtr); }
 
         /// <summary>
         /// The first bool marks the folder as handled by BackupMyFolder and the last bool marks it
@@ -75,7 +75,7 @@ namespace BackupMyFolder
         /// settings, so it falls back to its parent.
         /// </summary>
         private static unsafe bool WritePropertiesToFolder(StringBuilder StoreID, StringBuilder EntryID, StringBuilder StoreEntryID, StringBuilder RootEntryID, bool BackupMyFolder, bool ExcludeAttachments, bool AddInfo, bool IncludeSubfolders, StringBuilder txtPstFile, bool DoNotBackup)
-        { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID), c = new AnsiBuffer(StoreEntryID), d = new AnsiBuffer(RootEntryID), e = new AnsiBuffer(txtPstFile)) return global::Module.WritePropertiesToFolder(a, b, c, d, BackupMyFolder, ExcludeAttachments, AddInfo, IncludeSubfolders, e, DoNotBackup); }
+        { using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID), entryIDAnsi = new AnsiBuffer(EntryID), storeEntryIDAnsi = new AnsiBuffer(StoreEntryID), rootEntryIDAnsi = new AnsiBuffer(RootEntryID), txtPstFileAnsi = new AnsiBuffer(txtPstFile)) return global::Module.WritePropertiesToFolder(storeIDAnsi, entryIDAnsi, storeEntryIDAnsi, rootEntryIDAnsi, BackupMyFolder, ExcludeAttachments, AddInfo, IncludeSubfolders, txtPstFileAnsi, DoNotBackup); }
 
         /// <summary>
         /// Used to load the save dialog filter from a string resource of a loaded module, so the
@@ -84,10 +84,10 @@ namespace BackupMyFolder
         private static int LoadString(IntPtr hInstance, uint uID, StringBuilder lpBuffer, int nBufferMax) { return User32.LoadString(hInstance, uID, lpBuffer, nBufferMax); }
 
         public static IntPtr GetModuleHandle(string lpModuleName) { return Kernel32.GetModuleHandle(lpModuleName); }
-        private static unsafe int GetLengthFolderEID(uint Property, StringBuilder StoreID, StringBuilder EntryIDS) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryIDS)) return global::Module.GetLengthFolderEID(Property, a, b); }
+        private static unsafe int GetLengthFolderEID(uint Property, StringBuilder StoreID, StringBuilder EntryIDS) { using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID), entryIDSAnsi = new AnsiBuffer(EntryIDS)) return global::Module.GetLengthFolderEID(Property, storeIDAnsi, entryIDSAnsi); }
         /*Retrieves proprties of type MV GUID wiith the given ID in folder
         * Ex.: ReadMapiPropertyFromFolder(18293250, StoreID, _currentFolderEID, result);*/
-        public static unsafe bool ReadMapiPropertyFromFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID, StringBuilder Result) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID), c = new AnsiBuffer(Result)) return global::Module.ReadMapiPropertyFromFolder(Property, a, b, c); }
+        public static unsafe bool ReadMapiPropertyFromFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID, StringBuilder Result) { using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID), entryIDAnsi = new AnsiBuffer(EntryID), resultAnsi = new AnsiBuffer(Result)) return global::Module.ReadMapiPropertyFromFolder(Property, storeIDAnsi, entryIDAnsi, resultAnsi); }
 
         [System.Runtime.InteropServices.DllImport("AOMMAPI.DLL")]
         private static extern int GetLengthPSTpath(StringBuilder StoreEntryID);

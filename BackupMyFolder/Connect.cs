@@ -236,30 +236,30 @@ namespace BackupMyFolder
 
 		private static void CloseMAPISession() { global::Module.CloseMAPISession(); }
 
-		private static unsafe bool IsMSPST(StringBuilder StoreID) { using (AnsiBuffer a = new AnsiBuffer(StoreID)) return global::Module.IsMSPST(a); }
+		private static unsafe bool IsMSPST(StringBuilder StoreID) { using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID)) return global::Module.IsMSPST(storeIDAnsi); }
 
 		public static int GetLengthEntryPropertiesID() { return global::Module.GetLengthEntryPropertiesID(); }
 
-		private static unsafe int GetLengthFolderEID(uint Property, StringBuilder StoreID, StringBuilder EntryIDS) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryIDS)) return global::Module.GetLengthFolderEID(Property, a, b); }
+		private static unsafe int GetLengthFolderEID(uint Property, StringBuilder StoreID, StringBuilder EntryIDS) { using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID), entryIDSAnsi = new AnsiBuffer(EntryIDS)) return global::Module.GetLengthFolderEID(Property, storeIDAnsi, entryIDSAnsi); }
 
-		private static unsafe bool GetMsgStoresTable(StringBuilder entryPropertieID) { using (AnsiBuffer a = new AnsiBuffer(entryPropertieID)) return global::Module.GetMsgStoresTable(a); }
+		private static unsafe bool GetMsgStoresTable(StringBuilder entryPropertieID) { using (AnsiBuffer entryPropertieIDAnsi = new AnsiBuffer(entryPropertieID)) return global::Module.GetMsgStoresTable(entryPropertieIDAnsi); }
 
 		private static unsafe bool WritePropertiesToFolder(StringBuilder StoreID, StringBuilder EntryID, StringBuilder StoreEntryID,
 														StringBuilder RootEntryID, bool BackupMyFolder, bool ExcludeAttachments, bool AddInfo,
 														bool IncludeSubfolders, StringBuilder txtPstFile, bool DoNotBackup)
-		{ using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID), c = new AnsiBuffer(StoreEntryID), d = new AnsiBuffer(RootEntryID), e = new AnsiBuffer(txtPstFile)) return global::Module.WritePropertiesToFolder(a, b, c, d, BackupMyFolder, ExcludeAttachments, AddInfo, IncludeSubfolders, e, DoNotBackup); }
+		{ using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID), entryIDAnsi = new AnsiBuffer(EntryID), storeEntryIDAnsi = new AnsiBuffer(StoreEntryID), rootEntryIDAnsi = new AnsiBuffer(RootEntryID), txtPstFileAnsi = new AnsiBuffer(txtPstFile)) return global::Module.WritePropertiesToFolder(storeIDAnsi, entryIDAnsi, storeEntryIDAnsi, rootEntryIDAnsi, BackupMyFolder, ExcludeAttachments, AddInfo, IncludeSubfolders, txtPstFileAnsi, DoNotBackup); }
 
-		private static unsafe bool ReadMapiPropertyFromFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID, StringBuilder Result) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID), c = new AnsiBuffer(Result)) return global::Module.ReadMapiPropertyFromFolder(Property, a, b, c); }
+		private static unsafe bool ReadMapiPropertyFromFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID, StringBuilder Result) { using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID), entryIDAnsi = new AnsiBuffer(EntryID), resultAnsi = new AnsiBuffer(Result)) return global::Module.ReadMapiPropertyFromFolder(Property, storeIDAnsi, entryIDAnsi, resultAnsi); }
 
-		private static unsafe bool WriteMapiPropertyFromFolder(uint Property, StringBuilder Value, StringBuilder StoreID, StringBuilder EntryID) { using (AnsiBuffer a = new AnsiBuffer(Value), b = new AnsiBuffer(StoreID), c = new AnsiBuffer(EntryID)) return global::Module.WriteMapiPropertyFromFolder(Property, a, b, c); }
+		private static unsafe bool WriteMapiPropertyFromFolder(uint Property, StringBuilder Value, StringBuilder StoreID, StringBuilder EntryID) { using (AnsiBuffer valueAnsi = new AnsiBuffer(Value), storeIDAnsi = new AnsiBuffer(StoreID), entryIDAnsi = new AnsiBuffer(EntryID)) return global::Module.WriteMapiPropertyFromFolder(Property, valueAnsi, storeIDAnsi, entryIDAnsi); }
 
-		private static unsafe bool DeletePropertyInFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID)) return global::Module.DeletePropertyInFolder(Property, a, b); }
+		private static unsafe bool DeletePropertyInFolder(uint Property, StringBuilder StoreID, StringBuilder EntryID) { using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID), entryIDAnsi = new AnsiBuffer(EntryID)) return global::Module.DeletePropertyInFolder(Property, storeIDAnsi, entryIDAnsi); }
 
-		internal static unsafe bool GetPSTpath(StringBuilder StoreEntryID, StringBuilder txtPstFile) { using (AnsiBuffer a = new AnsiBuffer(StoreEntryID), b = new AnsiBuffer(txtPstFile)) return global::Module.GetPSTpath(a, b); }
+		internal static unsafe bool GetPSTpath(StringBuilder StoreEntryID, StringBuilder txtPstFile) { using (AnsiBuffer storeEntryIDAnsi = new AnsiBuffer(StoreEntryID), txtPstFileAnsi = new AnsiBuffer(txtPstFile)) return global::Module.GetPSTpath(storeEntryIDAnsi, txtPstFileAnsi); }
 
-		internal static unsafe int GetLengthPSTpath(StringBuilder StoreEntryID) { using (AnsiBuffer a = new AnsiBuffer(StoreEntryID)) return global::Module.GetLengthPSTpath(a); }
+		internal static unsafe int GetLengthPSTpath(StringBuilder StoreEntryID) { using (AnsiBuffer storeEntryIDAnsi = new AnsiBuffer(StoreEntryID)) return global::Module.GetLengthPSTpath(storeEntryIDAnsi); }
 
-		private static unsafe bool WriteIntPropertyToFolder(uint Property, int Value, StringBuilder StoreID, StringBuilder EntryID) { using (AnsiBuffer a = new AnsiBuffer(StoreID), b = new AnsiBuffer(EntryID)) return global::Module.WriteIntPropertyToFolder(Property, Value, a, b); }
+		private static unsafe bool WriteIntPropertyToFolder(uint Property, int Value, StringBuilder StoreID, StringBuilder EntryID) { using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID), entryIDAnsi = new AnsiBuffer(EntryID)) return global::Module.WriteIntPropertyToFolder(Property, Value, storeIDAnsi, entryIDAnsi); }
 		#endregion
 
 

@@ -2465,13 +2465,13 @@ namespace BackupMyFolder
 			[MarshalAs(UnmanagedType.LPArray)] byte [] pIncludeSubfolders,
 			[MarshalAs(UnmanagedType.LPArray)] byte [] pPstFiles,
 			[MarshalAs(UnmanagedType.LPArray)] byte [] pDoNotBackup)
-		{ using (AnsiBuffer a = new AnsiBuffer(storeID), b = new AnsiBuffer(entryID)) fixed (byte* p1 = pBackupMyFolder, p2 = pExcludeAttachments, p3 = pAddInfo, p4 = pLastDate, p5 = pFolderSize, p6 = pIncludeSubfolders, p7 = pPstFiles, p8 = pDoNotBackup) return global::Module.ReadPropertiesFromFolder(a, b, (sbyte*)p1, (sbyte*)p2, (sbyte*)p3, (sbyte*)p4, (sbyte*)p5, (sbyte*)p6, (sbyte*)p7, (sbyte*)p8); }
+		{ using (AnsiBuffer storeIDAnsi = new AnsiBuffer(storeID), entryIDAnsi = new AnsiBuffer(entryID)) fixed (byte* backupMyFolderPtr = pBackupMyFolder, excludeAttachmentsPtr = pExcludeAttachments, addInfoPtr = pAddInfo, lastDatePtr = pLastDate, folderSizePtr = pFolderSize, includeSubfoldersPtr = pIncludeSubfolders, pstFilesPtr = pPstFiles, doNotBackupPtr = pDoNotBackup) return global::Module.ReadPropertiesFromFolder(storeIDAnsi, entryIDAnsi, (sbyte*)backupMyFolderPtr, (sbyte*)excludeAttachmentsPtr, (sbyte*)addInfoPtr, (sbyte*)lastDatePtr, (sbyte*)folderSizePtr, (sbyte*)includeSubfoldersPtr, (sbyte*)pstFilesPtr, (sbyte*)doNotBackupPtr); }
 
 		private static unsafe bool IsPropertyInFolder(
 			uint Property,
 			StringBuilder storeID,
 			StringBuilder entryID)
-		{ using (AnsiBuffer a = new AnsiBuffer(storeID), b = new AnsiBuffer(entryID)) return global::Module.IsPropertyInFolder(Property, a, b); }
+		{ using (AnsiBuffer storeIDAnsi = new AnsiBuffer(storeID), entryIDAnsi = new AnsiBuffer(entryID)) return global::Module.IsPropertyInFolder(Property, storeIDAnsi, entryIDAnsi); }
 
 		private void btnHelp_Click(object sender, System.EventArgs e)
 		{
