@@ -31,8 +31,8 @@ namespace BackupMyFolder
             byte[] bMustbak = new byte[10];
             byte[] bExcludeAttach = new byte[10];
             byte[] bAddInfo = new byte[10];
-            byte[] sPstPath = new byte[255];
-            byte[] sFolderName = new byte[255];
+            byte[] sLastDate = new byte[255];
+            byte[] sFolderSize = new byte[255];
             byte[] IncludeSub = new byte[10];
             byte[] ResetFolder = new byte[10];
             byte[] AllowResetPST = new byte[10];
@@ -45,7 +45,7 @@ namespace BackupMyFolder
             currentFolderProperties.folderEID = folderEntryID;
 
             // Read all binary properties fill them, 
-            BMFOptions.ReadPropertiesFromFolder(storeEID, folderEntryID, bMustbak, bExcludeAttach, bAddInfo, sPstPath, sFolderName, IncludeSub, sPstFile, bNotToBak);
+            BMFOptions.ReadPropertiesFromFolder(storeEID, folderEntryID, bMustbak, bExcludeAttach, bAddInfo, sLastDate, sFolderSize, IncludeSub, sPstFile, bNotToBak);
 
             // Decode each property
             string sMustbak = "";

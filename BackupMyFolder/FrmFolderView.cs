@@ -1146,11 +1146,11 @@ namespace BackupMyFolder
 			byte[] attachment=new byte[10];
 			byte[] excludeAddInfo=new byte[10];
 			byte[] includeSubFolder=new byte[10];
-			byte[] ppath=new byte[255];
+			byte[] pLastDate=new byte[255];
 			byte[] pSize=new byte[255];
 			byte[] pDnBackup=new byte[10];
 			byte[] pFilter=new byte[10];
-			byte[] pDoNotBackup=new byte[255];
+			byte[] pPstFile=new byte[255];
 			byte[] suballow=new byte[10];
 			string isfilter="";
 			string exAtt ="";
@@ -1158,7 +1158,7 @@ namespace BackupMyFolder
 			string includesubfolder="";
 			string pDoNotBK="";
 			string subAllow="";
-			string strFilter = "";
+			string strPstFile = "";
 			bool bAllow = false;
 			bool bDnBackup = false;
 
@@ -1192,7 +1192,7 @@ namespace BackupMyFolder
 				
 				// **Lire ce que contiennent les parametres pour  le folder en cours de traitement**
 				AOMTrace.TRACE("Read all properties for folder '" + currentFol + "'");
-				retval = ReadPropertiesFromFolder(storeID,entryID,isFilter,attachment,excludeAddInfo,ppath,pSize,includeSubFolder, pDoNotBackup, pDnBackup);
+				retval = ReadPropertiesFromFolder(storeID,entryID,isFilter,attachment,excludeAddInfo,pLastDate,pSize,includeSubFolder, pPstFile, pDnBackup);
 
 
 				isfilter = isfilter + (char) isFilter[0];
@@ -1250,7 +1250,7 @@ namespace BackupMyFolder
 				
 						// **Lire ce que contiennent les parametres pour  le folder en cours de traitement**
 						AOMTrace.TRACE("Read all properties for folder '" + currentParFol + "'");
-						retval = ReadPropertiesFromFolder(storeId,entryId,isFilter,attachment,excludeAddInfo,ppath,pSize,includeSubFolder, pDoNotBackup, pDnBackup);
+						retval = ReadPropertiesFromFolder(storeId,entryId,isFilter,attachment,excludeAddInfo,pLastDate,pSize,includeSubFolder, pPstFile, pDnBackup);
 			
 						// A nonzero return from the property read ends the climb. The buffers then
 						// keep the values of the last folder read successfully.
@@ -1368,7 +1368,7 @@ namespace BackupMyFolder
 			// All 255 bytes are copied, trailing zeros included. A leading zero character
 			// therefore means the PST file property is empty.
 			for ( int index = 0 ; index < 255; index++)
-				strFilter = strFilter + (char) pDoNotBackup[index];
+				strPstFile = strPstFile + (char) pPstFile[index];
 
 			try
 			{
@@ -1440,10 +1440,10 @@ namespace BackupMyFolder
 				// A non-empty property wins. Otherwise the target is derived: in full PST mode it
 				// is the working path plus the source PST's file name, and in any other case the
 				// configured default file.
-				if( strFilter[0] != 0)		
+				if( strPstFile[0] != 0)		
 				{	
 					AOMTrace.TRACE("The PR_BACKUPMYFOLDER_PSTFILE property is set");
-					pstFile = strFilter.ToString();
+					pstFile = strPstFile.ToString();
 				}
 				else
 				{
@@ -1504,7 +1504,7 @@ namespace BackupMyFolder
 				AOMTrace.TRACE("The PR_BACKUPMYFOLDER_PSTFILE property is not set");
 				pstFile = PSTStationConfiguration.currentConfig.txtBackupPstFile;
 			}	
-			AOMTrace.TRACE("Read PSTFile property: " + strFilter) ;
+			AOMTrace.TRACE("Read PSTFile property: " + strPstFile) ;
 
 			AOMTrace.TRACE("Read FolderSize property from last FolderDetail");
 
@@ -1554,7 +1554,7 @@ namespace BackupMyFolder
 						{
 							// The target name from the last log is used only when the folder
 							// carries no PST file property of its own.
-							if( strFilter[0] == 0 && rows[0]["FolderTargetPSTName"].ToString().Length > 0)
+							if( strPstFile[0] == 0 && rows[0]["FolderTargetPSTName"].ToString().Length > 0)
 							{
 								AOMTrace.TRACE("The PR_BACKUPMYFOLDER_PSTFILE property is set"); 
 								pstFile = rows[0]["FolderTargetPSTName"].ToString();
