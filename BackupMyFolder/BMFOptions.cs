@@ -928,29 +928,29 @@ namespace BackupMyFolder
                         // the result, so the dialog shows defaults.
                         if (folder.StoreID.ToString() == _storeEntryID.ToString() && folder.EntryID.ToString() == _rootFolderEID.ToString())
                         {
-                            StringBuilder sb1 = new StringBuilder(folder.StoreID);
-                            StringBuilder sb2 = new StringBuilder(folder.EntryID);
-                            FolderProperties props1 = FolderProperties.ReadPropertiesFromFolder(AOMTrace, sb2, sb1);
-                            if (!props1.bBackupMyFolder)
+                            StringBuilder rootStoreID = new StringBuilder(folder.StoreID);
+                            StringBuilder rootEntryID = new StringBuilder(folder.EntryID);
+                            FolderProperties rootProps = FolderProperties.ReadPropertiesFromFolder(AOMTrace, rootEntryID, rootStoreID);
+                            if (!rootProps.bBackupMyFolder)
                             {
                                 AOMTrace.TRACE("we are at the PST");
                                 AOMTrace.TRACE("The folder don't have a parent ");
-                                _folderProperties = props1;
+                                _folderProperties = rootProps;
                                 break;
                             }
                         }
 
                         folderParent = (Outlook.MAPIFolder)folder.Parent;
-                        StringBuilder sb = new StringBuilder(folderParent.StoreID);
-                        StringBuilder sbE = new StringBuilder(folderParent.EntryID);
+                        StringBuilder parentStoreID = new StringBuilder(folderParent.StoreID);
+                        StringBuilder parentEntryID = new StringBuilder(folderParent.EntryID);
 
                         string currentFol = ns.GetFolderFromID(folderParent.EntryID.ToString(), folderParent.StoreID.ToString()).Name;
                         AOMTrace.TRACE("The parent folder is :" + currentFol.ToString());
                         AOMTrace.TRACE("Read all properties");
-                        FolderProperties props2 = FolderProperties.ReadPropertiesFromFolder(AOMTrace, sbE, sb);
-                        if (props2.bBackupMyFolder)
+                        FolderProperties parentProps = FolderProperties.ReadPropertiesFromFolder(AOMTrace, parentEntryID, parentStoreID);
+                        if (parentProps.bBackupMyFolder)
                         {
-                            _folderProperties = props2;
+                            _folderProperties = parentProps;
                             // Marks the result as borrowed from an ancestor. The layout below
                             // locks the controls when this flag is set.
                             _folderProperties.bInheritFromParent = true;
@@ -1351,23 +1351,23 @@ namespace BackupMyFolder
 
                                 }
                                 folderParent = (Outlook.MAPIFolder)folder.Parent;
-                                StringBuilder sbStore = new StringBuilder(folderParent.StoreID.ToString());
-                                StringBuilder sbE = new StringBuilder(folderParent.EntryID.ToString());
+                                StringBuilder parentStoreID = new StringBuilder(folderParent.StoreID.ToString());
+                                StringBuilder parentEntryID = new StringBuilder(folderParent.EntryID.ToString());
 
                                 string currentFol = ns.GetFolderFromID(folderParent.EntryID.ToString(), folderParent.StoreID.ToString()).Name;
 
 
                                 AOMTrace.TRACE("Read all properties");
-                                FolderProperties props1 = FolderProperties.ReadPropertiesFromFolder(AOMTrace, sbE, sbStore);
+                                FolderProperties parentProps = FolderProperties.ReadPropertiesFromFolder(AOMTrace, parentEntryID, parentStoreID);
                                 // "Do not back up" is tested before the backup flag, because a
                                 // folder marked "do not back up" also has PR_BACKUPMYFOLDER set.
-                                if (props1.bDoNotBackup == true)
+                                if (parentProps.bDoNotBackup == true)
                                 {
                                     AOMTrace.TRACE("The PR_BACKUPMYFOLDER_NOBACKUP  property is set");
                                     bParent = true;
                                     break;
                                 }
-                                else if (props1.bBackupMyFolder)
+                                else if (parentProps.bBackupMyFolder)
                                 {
                                     AOMTrace.TRACE("The PR_BACKUPMYFOLDER property is set");
                                     bProp = true;
@@ -1724,29 +1724,29 @@ namespace BackupMyFolder
 
                             if (folder.StoreID.ToString() == _storeEntryID.ToString() && folder.EntryID.ToString() == _rootFolderEID.ToString())
                             {
-                                StringBuilder sb1 = new StringBuilder(folder.StoreID);
-                                StringBuilder sb2 = new StringBuilder(folder.EntryID);
-                                FolderProperties props1 = FolderProperties.ReadPropertiesFromFolder(AOMTrace, sb2, sb1);
-                                if (!props1.bBackupMyFolder)
+                                StringBuilder rootStoreID = new StringBuilder(folder.StoreID);
+                                StringBuilder rootEntryID = new StringBuilder(folder.EntryID);
+                                FolderProperties rootProps = FolderProperties.ReadPropertiesFromFolder(AOMTrace, rootEntryID, rootStoreID);
+                                if (!rootProps.bBackupMyFolder)
                                 {
                                     AOMTrace.TRACE("we are at the PST");
                                     AOMTrace.TRACE("The folder don't have a parent ");
-                                    _folderProperties = props1;
+                                    _folderProperties = rootProps;
                                     break;
                                 }
                             }
 
                             folderParent = (Outlook.MAPIFolder)folder.Parent;
-                            StringBuilder sb = new StringBuilder(folderParent.StoreID);
-                            StringBuilder sbE = new StringBuilder(folderParent.EntryID);
+                            StringBuilder parentStoreID = new StringBuilder(folderParent.StoreID);
+                            StringBuilder parentEntryID = new StringBuilder(folderParent.EntryID);
 
                             string currentFolder = ns.GetFolderFromID(folderParent.EntryID.ToString(), folderParent.StoreID.ToString()).Name;
                             AOMTrace.TRACE("The parent folder is :" + currentFolder.ToString());
                             AOMTrace.TRACE("Read all properties");
-                            FolderProperties props2 = FolderProperties.ReadPropertiesFromFolder(AOMTrace, sbE, sb);
-                            if (props2.bBackupMyFolder)
+                            FolderProperties parentProps = FolderProperties.ReadPropertiesFromFolder(AOMTrace, parentEntryID, parentStoreID);
+                            if (parentProps.bBackupMyFolder)
                             {
-                                _folderProperties = props2;
+                                _folderProperties = parentProps;
                                 _folderProperties.bInheritFromParent = true;
                                 break;
                             }
@@ -2171,18 +2171,18 @@ namespace BackupMyFolder
                     byte[] bIncludeSubFolders = new byte[10];
                     byte[] bPstFiles = new byte[255];
                     byte[] bBackupNoPST = new byte[10];
-                    bool bBool = false;
+                    bool bBackup = false;
 
 
                     AOMTrace.TRACE("Read all properties");
 
-                    StringBuilder sb = new StringBuilder(folderParent.StoreID.ToString());
+                    StringBuilder parentStoreID = new StringBuilder(folderParent.StoreID.ToString());
 
 
-                    StringBuilder sbE = new StringBuilder(folderParent.EntryID.ToString());
+                    StringBuilder parentEntryID = new StringBuilder(folderParent.EntryID.ToString());
                     string currentFol = ns.GetFolderFromID(folderParent.EntryID.ToString(), folderParent.StoreID.ToString()).Name;
 
-                    int readcount = ReadPropertiesFromFolder(sb, sbE, bBackupMyFolder, bExcludeAttachments, bAddInfo, bLastDate, bFolderSize, bIncludeSubFolders, bPstFiles, bBackupNoPST);
+                    int readcount = ReadPropertiesFromFolder(parentStoreID, parentEntryID, bBackupMyFolder, bExcludeAttachments, bAddInfo, bLastDate, bFolderSize, bIncludeSubFolders, bPstFiles, bBackupNoPST);
 
                     // The first byte of each flag buffer is read as a character, and only the
                     // digit 1 counts as set.
@@ -2195,14 +2195,14 @@ namespace BackupMyFolder
                         // FormatException and is treated as not set.
                         if (int.Parse(strBackup) == 1)
                         {
-                            bBool = true;
+                            bBackup = true;
                         }
                         else
-                            bBool = false;
+                            bBackup = false;
                     }
                     catch (FormatException e)
                     {
-                        bBool = false;
+                        bBackup = false;
                         AOMTrace.TRACE("Exception " + e.ToString());
                     }
 
@@ -2211,7 +2211,7 @@ namespace BackupMyFolder
                     // goes on upward.
                     if (readcount != 0)
                         AOMTrace.TRACE("The PR_BACKUPMYFOLDER property is not set");
-                    else if (bBool == true)
+                    else if (bBackup == true)
                     {
                         AOMTrace.TRACE("There is a parent !");
                         bParentIsAlsoBackup = true;

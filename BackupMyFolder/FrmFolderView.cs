@@ -1226,11 +1226,11 @@ namespace BackupMyFolder
 						// the backup flag itself. The PST level is the top of the chain.
 						if(folder.StoreID.ToString() == storeID.ToString() && folder.EntryID.ToString() == rootEntryID.ToString())
 						{
-							StringBuilder entryid    = new StringBuilder(folder.StoreID);
-							StringBuilder storeid     = new StringBuilder(folder.EntryID);
+							StringBuilder storeid    = new StringBuilder(folder.StoreID);
+							StringBuilder entryid     = new StringBuilder(folder.EntryID);
 							
 							// call GetFolderProperties , it reads all MAPI properties in the folder
-							FolderProperties folderProperties = FolderProperties.ReadPropertiesFromFolder(AOMTrace, storeid, entryid);
+							FolderProperties folderProperties = FolderProperties.ReadPropertiesFromFolder(AOMTrace, entryid, storeid);
 					
 							if(folderProperties.bBackupMyFolder == false )
 							{
