@@ -17,7 +17,7 @@ namespace BackupMyFolder
         public StringBuilder rootEntryID = null;
   
 	    public  bool		isBackuped = false;
-	    public  bool		isSetDoNotBAckuped=false; 
+	    public  bool		isSetDoNotBackuped=false; 
 	    public  bool		exclude=false ;
         public bool allow = false;
 	    public  bool		includeSubfolders=false ;

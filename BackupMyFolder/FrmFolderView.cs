@@ -623,7 +623,7 @@ namespace BackupMyFolder
 			try
 			{
 				FillBackupingInformation();
-				ChechForRefreshTreeView();
+				CheckForRefreshTreeView();
 			}
 			catch (System.Exception ex)
 			{
@@ -637,7 +637,7 @@ namespace BackupMyFolder
 		/// A full tree refresh runs when the number of log rows changed, when no running node is
 		/// known, or when the known running node's state changed. Otherwise nothing is redrawn.
 		/// </summary>
-		public void ChechForRefreshTreeView()
+		public void CheckForRefreshTreeView()
 		{
 			AOMTrace.TRACE_ENTER();
 
@@ -1339,7 +1339,7 @@ namespace BackupMyFolder
 			itemData.entryID = entryID;
 			itemData.rootEntryID = rootEntryID;
 			itemData.isBackuped = isFolderBackuped;
-			itemData.isSetDoNotBAckuped = isFolderSetDoNotBackup;
+			itemData.isSetDoNotBackuped = isFolderSetDoNotBackup;
 
 
 			// Excluded or unflagged folders get the configured default PST file and "Unknown" date
@@ -1707,7 +1707,7 @@ namespace BackupMyFolder
 				this.IsNotBackuped.Hide();
 				this.IsSetDoNotBackup.Hide();
 			}
-			else if(itemData.isSetDoNotBAckuped == true)
+			else if(itemData.isSetDoNotBackuped == true)
 			{
 				//Initialiser l'IHM
 				this.gpBMFStatus.Hide();
@@ -2090,28 +2090,28 @@ namespace BackupMyFolder
 			if(tnData.entryID.ToString() == parentData.entryID.ToString() && tnData.storeID.ToString() == parentData.storeID.ToString() )
 			{//Both Folders are identical
 				AOMTrace.TRACE("Both Folders are identical");
-				int resulChild = 0;
+				int resultChild = 0;
 				foreach(TreeNode tn_child in tn.Nodes)
 				{	
 					AOMTrace.TRACE("Processing "+tn_child.Text +" node");
 					if(parent.Nodes.Count !=0)
 					{//if 'child' of NewBuildTreeview exist
 						AOMTrace.TRACE( "Folder's Name of the NewBuildTreeview:  'Child'>0 ");
-						resulChild += RefreshFolderView(tn_child, parent.Nodes[0]);
+						resultChild += RefreshFolderView(tn_child, parent.Nodes[0]);
 					}
 					else
 						AOMTrace.TRACE("Folder's Name of the NewBuildTreeview:  'Child'= 0");
 
-					if(resulChild == 1)
+					if(resultChild == 1)
 					{//If a 'Child' of NewBuildTreeview was found in any Node of TreeView
 						AOMTrace.TRACE( "Folder's Name of the NewBuildTreeview:  'Child'>0 ==> break");
 						break;
 					}
 				}
 
-				if(resulChild == 0 && parent.Nodes.Count > 0)
+				if(resultChild == 0 && parent.Nodes.Count > 0)
 				{//If there is no child of NewBuildTreeview WAS found and child of NewBuildTreeview is not null, then add this child to TreeView 
-					AOMTrace.TRACE("resulChild = 0 for the Treeview  and Child > 0 for the NewBuildTreeview ");
+					AOMTrace.TRACE("resultChild = 0 for the Treeview  and Child > 0 for the NewBuildTreeview ");
 					tn.Nodes.Add(parent.Nodes[0]);
 					AOMTrace.TRACE("The Node to Add to the Treeview : " + parent.Nodes[0].Text);
 					AOMTrace.TRACE("break");
@@ -2128,11 +2128,11 @@ namespace BackupMyFolder
 		}
 	
 		/// <summary>
-		/// FonctionForDelegate runs on the tree's thread through BeginInvoke, because it adds nodes
+		/// AddPstNodesForDelegate runs on the tree's thread through BeginInvoke, because it adds nodes
 		/// to the control.
 		/// </summary>
-		private delegate void FonctionDelegate();
-		public void FonctionForDelegate()
+		private delegate void AddPstNodesDelegate();
+		public void AddPstNodesForDelegate()
 		{
 			AOMTrace.TRACE_ENTER();
 			string strPst = "";		
@@ -2241,7 +2241,7 @@ namespace BackupMyFolder
 					}
 				}
 				// The wait keeps this thread from going on before the nodes are in the tree.
-				IAsyncResult Result= this.trFolderView.BeginInvoke(new FonctionDelegate(FonctionForDelegate));
+				IAsyncResult Result= this.trFolderView.BeginInvoke(new AddPstNodesDelegate(AddPstNodesForDelegate));
 				AOMTrace.TRACE("Invokation !" );
 				this.trFolderView.EndInvoke(Result);
 			}
@@ -2274,7 +2274,7 @@ namespace BackupMyFolder
 			}
 			DumpTreeView(TopNode,0);
 
-			IAsyncResult Result= this.trFolderView.BeginInvoke(new FonctionDelegate(FonctionForDelegate));
+			IAsyncResult Result= this.trFolderView.BeginInvoke(new AddPstNodesDelegate(AddPstNodesForDelegate));
 			AOMTrace.TRACE("Invokation !" );
 			this.trFolderView.EndInvoke(Result);
 			}
