@@ -200,8 +200,6 @@ namespace BackupMyFolder
 		/// </summary>
 		private Assembly mydomain_AssemblyResolve(Object sender, ResolveEventArgs args)
 		{
-			string pVers = args.Name;
-
 		    // Only the text before the first comma (the simple name) is used, so version, culture
 		    // and key token are ignored when matching.
 		    string[] myArg = args.Name.Split(",".ToCharArray());
@@ -1267,7 +1265,7 @@ namespace BackupMyFolder
 		/// This switches to whole-PST backup. It clears the job sources and folder table, wipes
 		/// folder-level data when present, then for each store: records the root, writes the
 		/// settings, adds its path as a source, and strips any per-folder list. It ends by saving
-		/// or loading the job. The bForceFullPST flag is not read in the body shown.
+		/// or loading the job. The bForceFullPST flag is not read.
 		/// </summary>
 		public static bool FullPstBackupOption(FensaVik AOMTrace, bool bForceFullPST)
 		{

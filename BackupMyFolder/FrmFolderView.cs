@@ -1176,7 +1176,6 @@ namespace BackupMyFolder
 			{
 				AOMTrace.TRACE("Construct Namespace object");
 				object[] Parms3 = new object[1];
-				Parms3 = new object[1];
 				Parms3[0] = "MAPI";
 				NS = (Microsoft.Office.Interop.Outlook.NameSpace) applicationObject.GetType().InvokeMember("GetNamespace",BindingFlags.InvokeMethod,null,applicationObject,Parms3);
 			}
