@@ -376,7 +376,7 @@ namespace BackupMyFolder
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "BackupMyFolder! Settings";
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.BMFOptions_Closing);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.FrmConfig_Closing);
 			this.Load += new System.EventHandler(this.FrmConfig_Load);
 			this.groupBox1.ResumeLayout(false);
 			this.groupBox3.ResumeLayout(false);
@@ -408,7 +408,7 @@ namespace BackupMyFolder
 							if (result == DialogResult.No)
 							{
 								AOMTrace.TRACE("User doesn't want to remove props");
-								// Setting this to false makes BMFOptions_Closing cancel the close.
+								// Setting this to false makes FrmConfig_Closing cancel the close.
 								// The dialog then stays open with the folder-level option
 								// restored, and nothing has been saved yet.
 								_OKContinue = false;
@@ -454,10 +454,10 @@ namespace BackupMyFolder
                 AOMTrace.TRACE("Job is Schedule");
 				if (Connect.newJob != null)
 				{
-                    // The schedule string is built by Connect, apparently from _startTime, so
+                    // The schedule string is built by Connect from _startTime, so
                     // _startTime is assigned before this point.
-                    string str = Connect.BuildScheduleString(AOMTrace);
-					Connect.newJob.SetJobScheduleString(str, AOMTrace);
+                    string scheduleString = Connect.BuildScheduleString(AOMTrace);
+					Connect.newJob.SetJobScheduleString(scheduleString, AOMTrace);
                     // Schedule the job
                     Connect.newJob.SetJobScheduled(AOMTrace);
 				}
@@ -688,7 +688,7 @@ namespace BackupMyFolder
             }
         }
 
-        private void BMFOptions_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void FrmConfig_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // A failed validation or a declined prompt leaves _OKContinue false, so the close
             // triggered by the OK button's DialogResult is cancelled here. The flag is reset
