@@ -19,7 +19,7 @@ namespace BackupMyFolder
         #region FORM_VARIABLES
 
         private Label label1;
-        private bool do_not_show;
+        private bool answeredYes;
         private Label label2;
         private Button help_yes_no_Bttn;
         private Button noBttn;
@@ -125,7 +125,7 @@ namespace BackupMyFolder
             this.noBttn.Name = "noBttn";
             this.noBttn.TabIndex = 56;
             this.noBttn.Text = "No";
-            this.noBttn.Click += new System.EventHandler(this.cancelBttn_Click);
+            this.noBttn.Click += new System.EventHandler(this.noBttn_Click);
             // 
             // label2
             // 
@@ -148,7 +148,7 @@ namespace BackupMyFolder
             this.yesBttn.Name = "yesBttn";
             this.yesBttn.TabIndex = 0;
             this.yesBttn.Text = "Yes";
-            this.yesBttn.Click += new System.EventHandler(this.okBttn_Click);
+            this.yesBttn.Click += new System.EventHandler(this.yesBttn_Click);
             // 
             // yes_no_panel
             // 
@@ -275,10 +275,10 @@ namespace BackupMyFolder
                     return System.Windows.Forms.DialogResult.OK;
                 // YES / NO buttons
                 case MessageBoxButtons.YesNo:
-                    // do_not_show is set to true only by the Yes button, so a No click, closing by
+                    // answeredYes is set to true only by the Yes button, so a No click, closing by
                     // the window's close box or closing because the watched thread ended all give
                     // No.
-                    if (statusMsg.do_not_show)
+                    if (statusMsg.answeredYes)
                         return System.Windows.Forms.DialogResult.Yes;
                     else
                         return System.Windows.Forms.DialogResult.No;
@@ -298,9 +298,9 @@ namespace BackupMyFolder
         /// Handler for the Yes button; it records the choice that Show reads back once the dialogue
         /// closes.
         /// </summary>
-        private void okBttn_Click(object sender, System.EventArgs e)
+        private void yesBttn_Click(object sender, System.EventArgs e)
         {
-            this.do_not_show = true;
+            this.answeredYes = true;
 
             // Close form
             this.Close();
@@ -309,9 +309,9 @@ namespace BackupMyFolder
         /// <summary>
         /// Handler for the No button; it records the refusal before closing.
         /// </summary>
-        private void cancelBttn_Click(object sender, System.EventArgs e)
+        private void noBttn_Click(object sender, System.EventArgs e)
         {
-            this.do_not_show = false;
+            this.answeredYes = false;
 
             // Close form
             this.Close();

@@ -17,8 +17,8 @@ namespace BackupMyFolder
 
         private System.Windows.Forms.CheckBox chkResetBackupPST;
         private System.Windows.Forms.Label label1;
-        private Button button1;
-        private Button button2;
+        private Button hlpBttn;
+        private Button okBttn;
         private Label label2;
         private Label label3;
         private Label label4;
@@ -131,8 +131,8 @@ namespace BackupMyFolder
             System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(WelcomeScreen));
             this.chkResetBackupPST = new System.Windows.Forms.CheckBox();
             this.label1 = new System.Windows.Forms.Label();
-            this.button1 = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
+            this.hlpBttn = new System.Windows.Forms.Button();
+            this.okBttn = new System.Windows.Forms.Button();
             this.label2 = new System.Windows.Forms.Label();
             this.label3 = new System.Windows.Forms.Label();
             this.label4 = new System.Windows.Forms.Label();
@@ -169,21 +169,21 @@ namespace BackupMyFolder
             this.label1.Text = "BackupMyFolder!";
             this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // 
-            // button1
+            // hlpBttn
             // 
-            this.button1.Location = new System.Drawing.Point(264, 104);
-            this.button1.Name = "button1";
-            this.button1.TabIndex = 1;
-            this.button1.Text = "Help";
-            this.button1.Click += new System.EventHandler(this.hlpBttn_Click);
+            this.hlpBttn.Location = new System.Drawing.Point(264, 104);
+            this.hlpBttn.Name = "hlpBttn";
+            this.hlpBttn.TabIndex = 1;
+            this.hlpBttn.Text = "Help";
+            this.hlpBttn.Click += new System.EventHandler(this.hlpBttn_Click);
             // 
-            // button2
+            // okBttn
             // 
-            this.button2.Location = new System.Drawing.Point(264, 136);
-            this.button2.Name = "button2";
-            this.button2.TabIndex = 0;
-            this.button2.Text = "OK";
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.okBttn.Location = new System.Drawing.Point(264, 136);
+            this.okBttn.Name = "okBttn";
+            this.okBttn.TabIndex = 0;
+            this.okBttn.Text = "OK";
+            this.okBttn.Click += new System.EventHandler(this.okBttn_Click);
             // 
             // label2
             // 
@@ -260,8 +260,8 @@ namespace BackupMyFolder
             this.Controls.Add(this.label4);
             this.Controls.Add(this.label3);
             this.Controls.Add(this.label2);
-            this.Controls.Add(this.button2);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.okBttn);
+            this.Controls.Add(this.hlpBttn);
             this.Controls.Add(this.label1);
             this.Controls.Add(this.chkResetBackupPST);
             this.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
@@ -295,7 +295,7 @@ namespace BackupMyFolder
             PSTStationConfiguration.SaveConfig(AOMTrace);
         }
 
-        private void button2_Click(object sender, System.EventArgs e)
+        private void okBttn_Click(object sender, System.EventArgs e)
         {
             Close();
 
