@@ -231,8 +231,7 @@ namespace BackupMyFolder
 
             statusMsg.label2.Text = message;
 
-            System.Windows.Forms.MessageBoxButtons buttonsSet = buttonsType;
-            switch (buttonsSet)
+            switch (buttonsType)
             {
                 // OK button
                 case MessageBoxButtons.OK:
@@ -265,8 +264,7 @@ namespace BackupMyFolder
 
 
             // Return DialogResult
-            buttonsSet = buttonsType;
-            switch (buttonsSet)
+            switch (buttonsType)
             {
                 // OK button
                 case MessageBoxButtons.OK:
