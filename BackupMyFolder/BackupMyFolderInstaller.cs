@@ -331,11 +331,11 @@ namespace BackupMyFolder
 
             foreach (String dirName in dirNames)
             {
-                String[] global_arch = Directory.GetFiles(dirName);
+                String[] dirFiles = Directory.GetFiles(dirName);
 
                 // Only subfolders with no files directly inside are deleted, so backup archives
                 // are kept.
-                if (global_arch.Length == 0)
+                if (dirFiles.Length == 0)
                     Directory.Delete(dirName, true);
             }
 

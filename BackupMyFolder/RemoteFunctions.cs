@@ -19,17 +19,17 @@ namespace BackupMyFolder
         }
         public override object InitializeLifetimeService()
         {
-            ILease l = (ILease)base.InitializeLifetimeService();
+            ILease lease = (ILease)base.InitializeLifetimeService();
             // Lease times can only be set while the lease is still Initial; setting them later
             // throws.
-            if (l.CurrentState == LeaseState.Initial)
+            if (lease.CurrentState == LeaseState.Initial)
             {
                 //when  client call the server always renew the livetimeservices
-                l.InitialLeaseTime = TimeSpan.FromSeconds(10);
-                l.SponsorshipTimeout = TimeSpan.FromSeconds(10);
-                l.RenewOnCallTime = TimeSpan.FromSeconds(10);
+                lease.InitialLeaseTime = TimeSpan.FromSeconds(10);
+                lease.SponsorshipTimeout = TimeSpan.FromSeconds(10);
+                lease.RenewOnCallTime = TimeSpan.FromSeconds(10);
             }
-            return l;
+            return lease;
         }
 
         public void InterCommRemotingValidated()
