@@ -48,7 +48,7 @@ public class PSTStationServiceInstaller : Installer
             this.serviceProcessInstaller1,
             this.serviceInstaller1});
 
-        base.AfterInstall += new System.Configuration.Install.InstallEventHandler(this.PSTStationServiceServiceInstaller_AfterInstall);
+        base.AfterInstall += new System.Configuration.Install.InstallEventHandler(this.PSTStationServiceInstaller_AfterInstall);
     }
 
     /// <summary>
@@ -70,7 +70,7 @@ public class PSTStationServiceInstaller : Installer
         }
     }
 
-	private void PSTStationServiceServiceInstaller_AfterInstall(object sender, System.Configuration.Install.InstallEventArgs e)
+	private void PSTStationServiceInstaller_AfterInstall(object sender, System.Configuration.Install.InstallEventArgs e)
     {
         Microsoft.Win32.RegistryKey rKey = null;
 
