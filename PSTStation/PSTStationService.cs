@@ -1012,7 +1012,7 @@ namespace PSTStation {
 					if (indexOfFreeTabElement != -1) {
 						AOMTrace.TRACE("free row found at index: " + indexOfFreeTabElement);
 						string ThreadName = "Job_" + currentPile.JobID;
-						AOMTrace.TRACE("jobid:" + this.tableauJob[indexOfFreeTabElement].jobThread.JobID);
+						AOMTrace.TRACE("jobid:" + this.tableauJob[indexOfFreeTabElement].job.JobID);
 						
 						pileMutex.WaitOne();
 						currentPile = Job.RemoveJobAndGetNext(AOMTrace, ref pile, currentPile);
@@ -1081,11 +1081,11 @@ namespace PSTStation {
 
 			for (int i = 0; i < maxThread; i++) {
 				// The first free row is kept; counting same-action threads goes on over all rows.
-				if (this.tableauJob[i].jobThread == null && freeThread == -1)
+				if (this.tableauJob[i].job == null && freeThread == -1)
 					freeThread = i;
 				// not signe 0 or and not immediatly
 				// Choice maximum thread
-				else if (this.tableauJob[i].jobThread != null && this.tableauJob[i].jobThread.Action == job.Action)
+				else if (this.tableauJob[i].job != null && this.tableauJob[i].job.Action == job.Action)
 					sameAction++;
 			}
 
@@ -1093,7 +1093,7 @@ namespace PSTStation {
 			// already run that same action. Example: with a limit of 2 and two backups running, a
 			// third backup waits even if rows are free.
 			if (sameAction < job.TabnJobmax[(int)job.Action] && freeThread != -1) {
-					this.tableauJob[freeThread].jobThread = job;
+					this.tableauJob[freeThread].job = job;
 					this.tableauJob[freeThread].Todo = true;
 				traces.TRACE("Job's name    : " + job.Name);
 					traces.TRACE("Job's Action    : " + job.Action);
@@ -1112,7 +1112,7 @@ namespace PSTStation {
 			// parameter, so this moves the caller's stack head forward.
 			if (CurrPile != null && CurrPile.Schedule.Type == ScheduleType.Immediately) {
 				for (int i = 0; i < maxThread; i++) {
-					if (this.tableauJob[i].jobThread != null && this.tableauJob[i].jobThread.JobID == CurrPile.JobID) {
+					if (this.tableauJob[i].job != null && this.tableauJob[i].job.JobID == CurrPile.JobID) {
 						CurrPile=CurrPile.Next;
 						if (CurrPile == null)
 							return;
@@ -1129,7 +1129,7 @@ namespace PSTStation {
 			int index = 0;
             int maxThread = PSTStationConfiguration.currentConfig.ThJobNumb;
 			for (int i = 0; i < maxThread; i++) {
-				if (this.tableauJob[i].jobThread != null && this.tableauJob[i].Todo == true) {
+				if (this.tableauJob[i].job != null && this.tableauJob[i].Todo == true) {
 					this.tableauJob[i].Todo = false;
 					index = i;
 					break;
@@ -1145,7 +1145,7 @@ namespace PSTStation {
 		private void ThreadTraitJob() {
 			this.tabJobsThread.WaitOne();
 			int index = getJobToDoTab();
-			Job _job = tableauJob[index].jobThread;
+			Job _job = tableauJob[index].job;
 			tabJobsThread.ReleaseMutex();
 			// New Thread path for Jobtracefile (text file)
 			string newpath = (PSTStationConfiguration.currentConfig.pststationserviceJobsThreadTracePath + "[" + index) + "].txt";
@@ -1687,7 +1687,7 @@ namespace PSTStation {
 			AOMTrace.TRACE("access to tableauJob");
 			// Freeing the slot under tabAddJobThread lets getFreeTab give it out again;
 			// pollJobTermThreadEvent then wakes JobManager to fill it.
-			tableauJob[index].jobThread = null;
+			tableauJob[index].job = null;
             this.tabAddJobThread.ReleaseMutex();
 			AOMTrace.TRACE("tableauJob released");
 
@@ -1800,16 +1800,16 @@ namespace PSTStation {
 								// matching the JobID of the halting job.
 								foreach (ThreadJob thJob in tableauJob)
 								{
-									if (thJob.jobThread != null)
+									if (thJob.job != null)
 									{
-										if (thJob.jobThread.JobID == _job.JobID)
+										if (thJob.job.JobID == _job.JobID)
 										{
 											runJobObject = thJob.runningJobObject;
 											AOMTrace.TRACE("runJobObject = " + runJobObject);
 										}
 										else
 										{
-											AOMTrace.TRACE("thJob.jobThread.JobID" + thJob.jobThread.JobID);
+											AOMTrace.TRACE("thJob.jobThread.JobID" + thJob.job.JobID);
 											AOMTrace.TRACE("_job.JobID" + _job.JobID);
 										}
 									}

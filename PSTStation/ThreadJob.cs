@@ -6,7 +6,7 @@ namespace PSTStation
     // and the object running it (a PSTBackup), which a stop request is sent to.
     internal struct ThreadJob
     {
-        public Job jobThread;
+        public Job job;
         public bool Todo;
         public object runningJobObject;
     }
