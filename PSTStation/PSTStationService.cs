@@ -24,7 +24,7 @@ namespace PSTStation {
 		public static string ExitEvent = "BACKUPMYFOLDERSERVICEEXITEVENT";              // Exit event handle
 		public static string RunJobEvent = "BACKUPMYFOLDERSERVICERUNJOBEVENT";          // RunJob event handle
 		public static string StopJobEvent = "BACKUPMYFOLDERSERVICESTOPJOBEVENT";		// StopJob event handle
-		public static string ImediatlyDBRef = "BACKUPMYFOLDERSERVICEIMEDIATLY";			// imediatlyDbRefreshEventHandle event handle
+		public static string ImmediatelyDBRefreshEvent = "BACKUPMYFOLDERSERVICEIMEDIATLY";			// immediatelyDbRefreshEventHandle event handle
 		private string RefreshEvent = "BACKUPMYFOLDERSERVICEREFRESHEVENT";              // Refresh event handle
 		private System.Threading.Timer pollJobTimer; 									// polling job timer to decide to launch a job
 		private System.Threading.Timer pollJobTermThreadTimer; 							// polling Job Thread timer to know when thread are terminated
@@ -38,7 +38,7 @@ namespace PSTStation {
         private System.Threading.AutoResetEvent exitEventHandle;                        // Exit event
         private System.Threading.AutoResetEvent startEventHandle;                       // start job event handle
 		private System.Threading.AutoResetEvent stopEventHandle;                        // Stop job event handle
-		private System.Threading.AutoResetEvent imediatlyDbRefreshEventHandle;          // imediatlyDBRefresh event handle
+		private System.Threading.AutoResetEvent immediatelyDbRefreshEventHandle;          // immediate DB refresh event handle
         private System.Threading.AutoResetEvent refreshEventHandle;                     // Refresh event handle
 		private System.Threading.Thread immediateJob; 						            // immediate job thread handle
 		private System.Threading.AutoResetEvent pollJobEvent; 								// polling job event handle between pollJobTimer and the handle that look for jobs to do
@@ -86,8 +86,8 @@ namespace PSTStation {
             // without its extension.
             if ( szProcessNameWithoutExtension.Length == 0 )
                 szProcessName = AppDomain.CurrentDomain.FriendlyName.Substring( 0, AppDomain.CurrentDomain.FriendlyName.LastIndexOf( "." ) );
-            var proc = Process.GetProcesses();
-            foreach ( Process prc in proc )
+            var processes = Process.GetProcesses();
+            foreach ( Process prc in processes )
                 try {
                     if ( prc.ProcessName.ToLower().Equals( szProcessName.ToLower() ) )
                         return true;
@@ -137,7 +137,7 @@ namespace PSTStation {
                         return;
                     // The parsed value is thrown away; OnStart parses args[1] again and quits if
                     // it is not a number.
-                    try { int val = int.Parse(args[1]); }
+                    try { int.Parse(args[1]); }
                     catch (Exception) { }
                 }
                 var service = new PSTStationService();
@@ -467,14 +467,14 @@ namespace PSTStation {
 
                 // Create imediatlyDbRefreshEvent signal handle
                 AOMTrace.TRACE("Create imediatlyDbRefreshEventHandle job event");
-                hEvent = CreateEvent(0, false, false, ImediatlyDBRef);
+                hEvent = CreateEvent(0, false, false, ImmediatelyDBRefreshEvent);
                 if (hEvent == IntPtr.Zero) {
-                    AOMTrace.TRACE_ERROR("CreateEvent failed on " + ImediatlyDBRef + " event.");
+                    AOMTrace.TRACE_ERROR("CreateEvent failed on " + ImmediatelyDBRefreshEvent + " event.");
                     AOMTrace.TRACE_EXIT_ERROR("Exiting program as we cannot launch any imediatlyDbRefreshEventHandle.");
                     return;
                 }
-                imediatlyDbRefreshEventHandle = new AutoResetEvent(false);
-                imediatlyDbRefreshEventHandle.Handle = hEvent;
+                immediatelyDbRefreshEventHandle = new AutoResetEvent(false);
+                immediatelyDbRefreshEventHandle.Handle = hEvent;
                 hEvent = IntPtr.Zero;
 
                 // Create refresh signal handle
@@ -493,7 +493,7 @@ namespace PSTStation {
                 waitHandles[0] = refreshEventHandle;
                 waitHandles[1] = exitEventHandle;
                 waitHandles[2] = stopEventHandle;
-                waitHandles[3] = imediatlyDbRefreshEventHandle;
+                waitHandles[3] = immediatelyDbRefreshEventHandle;
                 waitHandles[4] = startEventHandle;
 
             }
@@ -593,7 +593,7 @@ namespace PSTStation {
         }
 
         // Refresh the tableauJob.
-        private void RefreshJobsArray(bool valImediat) {
+        private void RefreshJobsArray(bool queueImmediateJobs) {
             FensaVik AOMTrace = PSTStationService.AOMTraceRefreshSchedJobs;
             AOMTrace.TRACE_ENTER();
             AOMTrace.TRACE("Waiting for tabMutex release");
@@ -620,9 +620,9 @@ namespace PSTStation {
                             else
                             {
                                 AOMTrace.TRACE("Immediately job detected");
-                                // valImediat is false on the refresh raised after an immediate job
+                                // queueImmediateJobs is false on the refresh raised after an immediate job
                                 // ends, so the finished job is not queued again.
-                                if (valImediat)
+                                if (queueImmediateJobs)
                                 {
                                     immediatelyCase = true;
                                     RefreshIHM(AOMTrace);
@@ -856,19 +856,19 @@ namespace PSTStation {
 										AOMTrace.TRACE("Outlook not running, continue");
 								}
 
-								Job haveToAdd;
+								Job queuedJob;
 								// Job.search looks for the same job already queued; a
 								// non-immediate duplicate that is not the stack head is logged KO
 								// and replaced by a fresh clone, while the head is left alone
 								// because it may already be starting.
-								if ((haveToAdd = Job.search(pile, job)) != null) {
+								if ((queuedJob = Job.search(pile, job)) != null) {
 									// if the job is already in the stack we must change date if the job is not immediate
 									AOMTrace.TRACE("Is already in the stack");
-									if (haveToAdd.Schedule.Type != ScheduleType.Immediately) {
-										if (haveToAdd != pile) {
+									if (queuedJob.Schedule.Type != ScheduleType.Immediately) {
+										if (queuedJob != pile) {
 											AOMTrace.TRACE("Is not the head of the stack");
-											Job.removeID(pile, haveToAdd.JobID);
-											Log log = Log.CreateLogFromJob(AOMTrace, haveToAdd);
+											Job.removeID(pile, queuedJob.JobID);
+											Log log = Log.CreateLogFromJob(AOMTrace, queuedJob);
 											job.SetJobResultKO(AOMTrace);
 											log.SetJobResultKO();
 											log.SetStartRunDate(job.jobStartTime);
@@ -1021,8 +1021,8 @@ namespace PSTStation {
 						if(currentPile != null)
 							AOMTrace.TRACE("Thread Start:" + currentPile.Name);
 
-						System.Threading.ThreadStart tsJobManager = ThreadTraitJob;
-						System.Threading.Thread thJob = new System.Threading.Thread(tsJobManager);
+						System.Threading.ThreadStart tsThreadTraitJob = ThreadTraitJob;
+						System.Threading.Thread thJob = new System.Threading.Thread(tsThreadTraitJob);
 						thJob.Name = ThreadName;
 						thJob.Start();
 						if (PSTStationConfiguration.StartType == StartTypes.STARTTYPE_IMMEDIATEJOB) {
@@ -1204,7 +1204,7 @@ namespace PSTStation {
 							try {
 							haveJobRunningAction = _job.SetJobResultRunning(AOMTrace);
 							// check il job can run
-							if (_job.Status != (JobStatus)JobStatus.Scheduled) {
+							if (_job.Status != JobStatus.Scheduled) {
 								AOMTrace.TRACE("Job is not at \"scheduled\" state. stop the job");
 								throw new JobNotScheduledException();
 							}
@@ -1320,7 +1320,6 @@ namespace PSTStation {
 							        else
 							            AOMTrace.TRACE("Outlook is not running. Continue");
 							    }
-							    int pstListNumb = pstList.NumberPST;
 
 							    // check PSTFiles does not run elsewhere
 							    jobInOutlookFilesRun = false;
@@ -1338,9 +1337,9 @@ namespace PSTStation {
 							                // _ListTraiteJob is shared across job threads and is
 							                // keyed by file name only, so two files with the same
 							                // name in different folders also block each other.
-							                bool resultAdTrait = AddTraitementPst(AOMTrace, logpsttreated.PSTName);
+							                bool pstAdded = AddTraitementPst(AOMTrace, logpsttreated.PSTName);
 							                pstTabAddRemove.ReleaseMutex();
-							                if (resultAdTrait == false)
+							                if (pstAdded == false)
 							                {		 
 							                    AOMTrace.TRACE("PST file already in use by an other job");
 							                    jobInOutlookFilesRun = true;
@@ -1661,9 +1660,9 @@ namespace PSTStation {
                     if(_job.Schedule.Type == ScheduleType.Immediately){
 						// After an immediate job, the DB refresh event reloads the array without
 						// queuing the immediate job again.
-						if (imediatlyDbRefreshEventHandle != null) {
+						if (immediatelyDbRefreshEventHandle != null) {
 							AOMTrace.TRACE("immediately : refresh DB");
-							imediatlyDbRefreshEventHandle.Set();
+							immediatelyDbRefreshEventHandle.Set();
 						}
 					}
 					else
@@ -1904,10 +1903,9 @@ namespace PSTStation {
             // EVENT_ALL_ACCESS is put together from the standard rights, SYNCHRONIZE and the
             // event-specific bits 0x0003.
             uint EVENT_ALL_ACCESS = (STANDARD_RIGHTS_REQUIRED | SYNCHRONIZE | 0x0003);
-            uint dwDesiredAccess = EVENT_ALL_ACCESS;
 			// The event must already exist; if it does not, the call is logged and nothing else
 			// happens.
-			IntPtr hEvent = OpenEvent( dwDesiredAccess, false, szEvent );
+			IntPtr hEvent = OpenEvent( EVENT_ALL_ACCESS, false, szEvent );
 			if (IntPtr.Zero == hEvent) {
 				if (AOMTrace != null)
 					AOMTrace.TRACE_ERROR("OpenEvent for " + szEvent + " failed");
