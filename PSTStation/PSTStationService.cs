@@ -145,7 +145,7 @@ namespace PSTStation {
             }
 		}
 
-		/// Required method for Designer support - do not modify// the contents of this method with the code editor.
+		/// Required method for Designer support - do not modify the contents of this method with the code editor.
 		private void InitializeComponent() {
             this.CanShutdown = true;
             this.ServiceName = "BackupMyFolder";
