@@ -44,48 +44,48 @@ namespace PSTStationCore
 		/// Keeps ASCII 0x00-0x5A and 0x5D-0x7F and turns everything else, including '[' and '\\',
 		/// into '_', so accented profile names compare against the stored form.
 		/// </summary>
-		private static string EscapAccentuatedChar(string prof)
+		private static string EscapeAccentuatedChar(string profileName)
 		{
-			string p2 = "";
-			for (int i=0; i < prof.Length; i++)
+			string escaped = "";
+			for (int i=0; i < profileName.Length; i++)
 			{
-				char current = (char) prof[i]; // 5C -> \
+				char current = profileName[i]; // 5C -> \
 
 				if ((( current >= 0x00) && ( current <= 0x5A)) || ((current >= 0x5D) && (current <= 0x7F)))
 				{
-					p2 += current;
+					escaped += current;
 				}
 				else
 				{
-					p2 += "_";
+					escaped += "_";
 				}	
 			}
 
-			return p2;
+			return escaped;
 		}
 
 		/// <summary>
 		/// Each '[' becomes one '_' and the next two characters are skipped; a '[' near the end
 		/// just shortens the result.
 		/// </summary>
-		private static string EscapeBrackChar(string prof)
+		private static string EscapeBrackChar(string profileName)
 		{
-			string p2 = "";
-			for (int i=0; i < prof.Length; i++)
+			string escaped = "";
+			for (int i=0; i < profileName.Length; i++)
 			{
-				char current = (char) prof[i]; // 5C -> \
+				char current = profileName[i]; // 5C -> \
 				if (current == 0x5B)
 				{
-					p2 += "_";
+					escaped += "_";
 					i+=2;
 				}
 				else
 				{
-					p2 += current;
+					escaped += current;
 				}	
 			}
 
-			return p2;
+			return escaped;
 		}
 
 		/// <summary>
@@ -93,9 +93,9 @@ namespace PSTStationCore
 		/// different rule than the stored name, so they match only when both rules give the same
 		/// text.
 		/// </summary>
-		public bool Equals(string prof)
+		public bool Equals(string profileName)
 		{
-			string profE = EscapAccentuatedChar(prof); // escape e accent
+			string profE = EscapeAccentuatedChar(profileName); // escape e accent
 
 			return profE.Equals(_brackEscapedName);
 		}

@@ -92,8 +92,8 @@ namespace PSTStationCore
 			{
 				_list = new ArrayList();
 
-				AOMTrace.TRACE("Opening " + PROFILE_MAPI_REG_KEY.ToString() + " key");
-				RegistryKey rkMainKey = ((RegistryKey) Registry.CurrentUser).OpenSubKey(PROFILE_MAPI_REG_KEY);
+				AOMTrace.TRACE("Opening " + PROFILE_MAPI_REG_KEY + " key");
+				RegistryKey rkMainKey = Registry.CurrentUser.OpenSubKey(PROFILE_MAPI_REG_KEY);
 				if (rkMainKey != null)
 				{
 					AOMTrace.TRACE("key found");
