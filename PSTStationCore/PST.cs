@@ -27,8 +27,8 @@ namespace PSTStationCore
         public static string MSPST_MS = "MSPST_MS";
 
         private string _path;
-        private string _name1;
-        private string _name2;
+        private string _name;
+        private string _alternateName;
         private string _type;
         private string _comment;
         private string _analyseResult;
@@ -177,11 +177,11 @@ namespace PSTStationCore
         {
             get 
             {
-                return _name1;
+                return _name;
             }
             set 
             {
-                _name1 = value;
+                _name = value;
             }
         }
 
@@ -192,11 +192,11 @@ namespace PSTStationCore
         {
             get 
             {
-                return _name2;
+                return _alternateName;
             }
             set 
             {
-                _name2 = value;
+                _alternateName = value;
             }
         }
         /// <summary>

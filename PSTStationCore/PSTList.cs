@@ -315,11 +315,11 @@ namespace PSTStationCore
         
         /* Constantes du PST de 2002 et + a priori */
         const string PROFILE_MAPI_TYPE_PROVIDER_O2002 = "001e3d09";
-        const string PROFILE_MAPI_PST_PATH_02002 = "001e6700";
+        const string PROFILE_MAPI_PST_PATH_O2002 = "001e6700";
 
         /* Constantes pour les nouveaux PST OFFICE 2003 */
         const string PROFILE_MAPI_TYPE_PROVIDER_O2003 = "001f3d09";
-        const string PROFILE_MAPI_PST_PATH_02003="001f6700";
+        const string PROFILE_MAPI_PST_PATH_O2003="001f6700";
 
         /* Let the key "MSPST MS" be the same in case of 2003 or not */
         const string PST_SERVICE_PROVIDER_2002 = "MSPST MS";
@@ -487,7 +487,7 @@ namespace PSTStationCore
                     AOMTrace.TRACE("Trying to read 2000-2002 path type (ASCII encoding)");
                     // The string path value is tried first; only if absent is the UTF-16 byte
                     // value read.
-                    string s = (string)keyService.GetValue(PROFILE_MAPI_PST_PATH_02002);
+                    string s = (string)keyService.GetValue(PROFILE_MAPI_PST_PATH_O2002);
                     if (s != null)
                     {
                         PST pst = new PST();
@@ -504,7 +504,7 @@ namespace PSTStationCore
                     {
                         // 2003 version
                         AOMTrace.TRACE("Note a 2000-2002 path type (ASCII). Probably a 2003 (Unicode) one.");
-                        tempData = (byte[])keyService.GetValue(PROFILE_MAPI_PST_PATH_02003);
+                        tempData = (byte[])keyService.GetValue(PROFILE_MAPI_PST_PATH_O2003);
                         if (tempData != null)
                         {
                             /* un-encoding PST path in Unicode */
