@@ -26,7 +26,7 @@ namespace PSTStationCore
 
 		// Job attributes
 		int _jobID;                     // ID of the job
-		string _jobName;		        // Name o fthe job
+		string _jobName;		        // Name of the job
 		JobAction _jobAction;			// The job action : Scan, Clean, Defrag
 		JobStatus _jobStatus;			// The last status of the job : Scheduled, non scheduled ...
 		JobResult _jobResult;			// The last result of job : Running, Halted, OK, KO
@@ -888,14 +888,14 @@ namespace PSTStationCore
 				switch(PSTSource.SourceType)
 				{
 					case SourceType.File:
-						string[] PSTFiles_1 = PSTSource.SourceValue.Split(SourceSeparator);
+						string[] PSTFiles = PSTSource.SourceValue.Split(SourceSeparator);
 
 						// for each file
-						for (int PSTFileCount = 0 ; PSTFileCount < PSTFiles_1.Length ; PSTFileCount++)
+						for (int PSTFileCount = 0 ; PSTFileCount < PSTFiles.Length ; PSTFileCount++)
 						{
 							// AddPST can return null. In that case no profile is set and the path
 							// is skipped silently.
-							PST curPST = PSTListExpanded.AddPST(PSTFiles_1[PSTFileCount]);
+							PST curPST = PSTListExpanded.AddPST(PSTFiles[PSTFileCount]);
 							if (curPST != null)
 							{
 								curPST.ProfileName = PSTSource.SourceProfile;
@@ -905,14 +905,14 @@ namespace PSTStationCore
 
 
 					case SourceType.Folder:
-						string[] PSTFiles_2 = PSTSource.SourceValue.Split(SourceSeparator);
+						string[] PSTFolders = PSTSource.SourceValue.Split(SourceSeparator);
 
 						// for each folder
-						for (int PSTFolderCount = 0 ; PSTFolderCount < PSTFiles_2.Length; PSTFolderCount++)
+						for (int PSTFolderCount = 0 ; PSTFolderCount < PSTFolders.Length; PSTFolderCount++)
 						{
 							// Each folder is expanded by PSTList with the source's profile
 							// attached.
-							PSTListExpanded.AddPSTFolder(PSTFiles_2[PSTFolderCount],PSTSource.SourceProfile);
+							PSTListExpanded.AddPSTFolder(PSTFolders[PSTFolderCount],PSTSource.SourceProfile);
 						}
 						break;
 
@@ -2085,7 +2085,7 @@ namespace PSTStationCore
 				+(int) _jobAction+", "
 				+(int) _jobStatus+", "
 				+(int) _jobResult+", "
-				+(long) _jobLastRun.Ticks +", "
+				+_jobLastRun.Ticks +", "
 				+_jobRepairBackupFile+", "
 				+_jobBackupOverwrite+", "
 				+_jobConstructPath+", "
@@ -2185,13 +2185,13 @@ namespace PSTStationCore
                 SQLString += "JobStatus=" + (int)JobStatus.Scheduled + ", "
                 + "JobResult=" + (int)JobResult.Scheduled + ", ";
             }
-			SQLString += "JobLastRun=" + (long)_jobLastRun.Ticks + ", "
+			SQLString += "JobLastRun=" + _jobLastRun.Ticks + ", "
 				+"JobWorkingDir='" +_jobWorkingDir.Replace("'","''") +"', "
 				+"JobRepairBackupFile="	+_jobRepairBackupFile+", "
 				+"JobBackupOverwrite="	+_jobBackupOverwrite+", "
 				+"JobConstructPath="	+_jobConstructPath+", "
 				+"JobRepairSplitSize="	+_jobRepairSplitSize+", "
-				+"JobNextRun="+(long) _jobNextRun.Ticks+", "
+				+"JobNextRun="+_jobNextRun.Ticks+", "
 				+"JobMigrateTargetDir='"+_jobMigrateTargetDir.Replace("'","''")+"', "
 				+"JobMigrateAutoReplacePST="+_jobMigrateAutoReplacePST+", "
 				+"JobMigrateBackupOriginalPST="+_jobMigrateBackupOriginalPST+", "

@@ -307,18 +307,18 @@ namespace PSTStationCore
 				return 1;
 			}
 
-			int _id = PSTOleDB.GetInt32("JobPSTSourceID");
+			int lastID = PSTOleDB.GetInt32("JobPSTSourceID");
 			// A -1 here is taken to mean MAX found no rows, and 0 is returned so the caller's +1
 			// gives 1.
-			if (_id == -1)
+			if (lastID == -1)
 			{
 				PSTOleDB.Close(traces);
 				traces.TRACE_EXIT();
 				return 0;
 			}
 			PSTOleDB.Close(traces);
-			traces.TRACE_EXIT("Value returned : JobPSTSourceID = " + _id);
-			return _id;
+			traces.TRACE_EXIT("Value returned : JobPSTSourceID = " + lastID);
+			return lastID;
 		}
 
 		#endregion
@@ -332,8 +332,7 @@ namespace PSTStationCore
 		{
 			// Strings are immutable and the trace object is shared, so the copy shares the trace
 			// but its fields change independently of this one.
-			JobPSTSource newJob = new JobPSTSource(AOMTrace, _jobID, _jobPSTSourceID, _sourceType, _sourceValue , _sourceProfile);
-			return newJob;
+			return new JobPSTSource(AOMTrace, _jobID, _jobPSTSourceID, _sourceType, _sourceValue , _sourceProfile);
 		}
 		#endregion
 	}
