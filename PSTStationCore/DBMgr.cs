@@ -432,9 +432,9 @@ namespace PSTStationCore
 			traces.TRACE_ENTER();
 
 			// Opens a separate connection that all upgrade steps share.
-			OleDBMgr DBMgr = new OleDBMgr(traces);
+			OleDBMgr DBManager = new OleDBMgr(traces);
 			// Open the Database
-			if (!DBMgr.Open (DatabasePath, traces))
+			if (!DBManager.Open (DatabasePath, traces))
 			{
 				traces.TRACE_EXIT_ERROR("Database cannot be openned.");
 				return;
@@ -447,12 +447,12 @@ namespace PSTStationCore
 			if(MakeBackup(DatabasePath, traces))
 			{
 				// 2.2 Version
-				if(!Upgrd_1_To_2(DBMgr, traces))
+				if(!Upgrd_1_To_2(DBManager, traces))
 				{
 					// Closes the connection, then copies the pre-upgrade file back over the
 					// database, undoing every step already applied in this pass, not just the one
 					// that failed.
-					DBMgr.Close(traces);
+					DBManager.Close(traces);
 					RestoreBackup(DatabasePath, traces);
 					traces.TRACE_EXIT_ERROR("While updating DB");
 					return;
@@ -460,27 +460,27 @@ namespace PSTStationCore
 				
 			
 				// 2.2.0.1 Version
-				if(!Upgrd_2_To_3(DBMgr, traces))
+				if(!Upgrd_2_To_3(DBManager, traces))
 				{
-					DBMgr.Close(traces);
+					DBManager.Close(traces);
 					RestoreBackup(DatabasePath, traces);
 					traces.TRACE_EXIT_ERROR("While updating DB");
 					return;
 				}
 
 				// 2.4.0.b3 Version
-				if(!Upgrd_3_To_4(DBMgr, traces))
+				if(!Upgrd_3_To_4(DBManager, traces))
 				{
-					DBMgr.Close(traces);
+					DBManager.Close(traces);
 					RestoreBackup(DatabasePath, traces);
 					traces.TRACE_EXIT_ERROR("While updating DB");
 					return;
 				}
 
 				// 2.5.0.b0 Version
-				if(!Upgrd_4_To_5(DBMgr, traces))
+				if(!Upgrd_4_To_5(DBManager, traces))
 				{
-					DBMgr.Close(traces);
+					DBManager.Close(traces);
 					RestoreBackup(DatabasePath, traces);
 					traces.TRACE_EXIT_ERROR("While updating DB");
 					return;
@@ -492,7 +492,7 @@ namespace PSTStationCore
 				System.IO.File.Delete(DatabasePath + ".backup");
 
 			}//MakeBackup
-			DBMgr.Close(traces);
+			DBManager.Close(traces);
 			traces.TRACE_EXIT();
 		}//CheckIntegrity
 
@@ -859,9 +859,9 @@ namespace PSTStationCore
 				// Update the table Jobs
 				traces.TRACE ("Alter table Jobs, add columns 'JobConstructPath (yesno)'");
 				// Add the columns
-				string alterTable_DBQuery =  "ALTER TABLE Jobs ADD COLUMN JobRunWithoutOutlook YESNO ";
+				string alterTableQuery =  "ALTER TABLE Jobs ADD COLUMN JobRunWithoutOutlook YESNO ";
 
-				if (DBManager.ExecuteSQL(alterTable_DBQuery))
+				if (DBManager.ExecuteSQL(alterTableQuery))
 				{
 					traces.TRACE("Column added");
 				}
@@ -990,11 +990,11 @@ namespace PSTStationCore
 			// treated as version 1. An empty Version table also leaves it at "1".
 			string version = "1"; // In this case we haven't already 'Version' table
 
-			OleDBMgr DBMgr = new OleDBMgr (AOMTrace);
+			OleDBMgr DBManager = new OleDBMgr (AOMTrace);
 			AOMTrace.TRACE_ENTER();
 
 			// Open the Database
-			if (!DBMgr.Open (DatabasePath, AOMTrace))
+			if (!DBManager.Open (DatabasePath, AOMTrace))
 			{
 				AOMTrace.TRACE_EXIT_ERROR("Database cannot be openned.");
 				// Throws instead of returning false, so callers can tell a file that cannot be
@@ -1007,19 +1007,19 @@ namespace PSTStationCore
 			// Get the Version of the database
 			AOMTrace.TRACE ("Get DB Version");
 			string myQuery = "SELECT * FROM Version";
-			if (DBMgr.ExecuteQuery(myQuery))
+			if (DBManager.ExecuteQuery(myQuery))
 			{
-				if (DBMgr.Read())
+				if (DBManager.Read())
 				{
-					version = DBMgr.GetString("Version");
+					version = DBManager.GetString("Version");
 					AOMTrace.TRACE("Database version: " + version);
 				}
 			}
 			else
-				AOMTrace.TRACE("ERROR query: " + DBMgr.GetLastError());
+				AOMTrace.TRACE("ERROR query: " + DBManager.GetLastError());
 			// Closed before the comparison, so this method leaves no connection open whichever way
 			// the comparison goes.
-			DBMgr.Close(AOMTrace);
+			DBManager.Close(AOMTrace);
 
 			AOMTrace.TRACE ("Version needed: " + CurrentVersion);
 			// Ordinal string comparison, so "5" passes but "05" or "5 " does not, and an older
