@@ -999,8 +999,8 @@ namespace PSTStationCore
 			}
 
 			// get number of value
-			int iNStatus = db.GetInt32("NB");
-			AOMTrace.TRACE("Number of Logs: " + iNStatus);
+			int nbLogs = db.GetInt32("NB");
+			AOMTrace.TRACE("Number of Logs: " + nbLogs);
 
 			// execute the sql request
 			db.EndRead();
@@ -1015,9 +1015,9 @@ namespace PSTStationCore
 				return null;
 			}
 
-			Log[] arResult = new Log[iNStatus];
+			Log[] arResult = new Log[nbLogs];
 			// get first record if any
-			for (int i = 0; db.Read() == true && i < iNStatus; i++)
+			for (int i = 0; db.Read() == true && i < nbLogs; i++)
 			{
 				// get the first column value and return it
 				int logID = db.GetInt32("LogID");
@@ -1146,8 +1146,8 @@ namespace PSTStationCore
 			}
 
 			// get number of value
-			int iNStatus = db.GetInt32("NB");
-			AOMTrace.TRACE("Number of Logs: " + iNStatus);
+			int nbLogs = db.GetInt32("NB");
+			AOMTrace.TRACE("Number of Logs: " + nbLogs);
 
 			// execute the sql request
 			db.EndRead();
@@ -1162,8 +1162,8 @@ namespace PSTStationCore
 			
 			// Sizing by the smaller value keeps index inside the array as long as the row count
 			// does not grow between the two queries.
-			if (iNStatus < iNumber)
-				arResult = new Log[iNStatus];
+			if (nbLogs < iNumber)
+				arResult = new Log[nbLogs];
 			else
 				arResult = new Log[iNumber];
 			

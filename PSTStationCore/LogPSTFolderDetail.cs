@@ -380,8 +380,8 @@ namespace PSTStationCore
 				AOMTrace.TRACE_EXIT("No value returned : first log, _logPSTDetailsID = 1");
 				return 1;
 			}
-			int logID = AccessDB.GetInt32("LogFolderDetailID");
-			if (logID == -1) 
+			int lastID = AccessDB.GetInt32("LogFolderDetailID");
+			if (lastID == -1) 
 			{
 				AccessDB.Close(AOMTrace);
 				AOMTrace.TRACE_EXIT();
@@ -389,8 +389,8 @@ namespace PSTStationCore
 			}
 
 			AccessDB.Close(AOMTrace);
-			AOMTrace.TRACE_EXIT("Value returned : LogFolderDetailID = "+logID);
-			return logID;
+			AOMTrace.TRACE_EXIT("Value returned : LogFolderDetailID = "+lastID);
+			return lastID;
 		}
 
 		/// <summary>

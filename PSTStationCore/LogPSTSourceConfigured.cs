@@ -125,8 +125,8 @@ namespace PSTStationCore
       AOMTrace.TRACE("Database " + DBMgr.DatabasePath + " opened");
 
       //Last log PST SouceID
-      int lastProfileStorageSourcesValuesID = GetLastLogPSTSourceConfiguredID(AOMTrace);
-      if(lastProfileStorageSourcesValuesID == -1)
+      int lastID = GetLastLogPSTSourceConfiguredID(AOMTrace);
+      if(lastID == -1)
       {
         DB.Close(AOMTrace);
         AOMTrace.TRACE_EXIT_ERROR("Problem occured while retrieving next ID.");
@@ -134,10 +134,10 @@ namespace PSTStationCore
       }
       // The new identifier is one past the largest stored one, so a table whose highest ID is 41
       // gets 42. The lookup returns 0 when the stored maximum reads as -1, which gives 1 here.
-      _logPSTSourceConfiguredID = lastProfileStorageSourcesValuesID + 1;
+      _logPSTSourceConfiguredID = lastID + 1;
       _logID = logID;
 
-      AOMTrace.TRACE("Last ID = " + lastProfileStorageSourcesValuesID + "; new ID = " + _logPSTSourceConfiguredID);
+      AOMTrace.TRACE("Last ID = " + lastID + "; new ID = " + _logPSTSourceConfiguredID);
       string sqlQuery
         = @"INSERT INTO LogPSTSourceConfigured (LogPSTSourceConfiguredId, LogID, LogSourceType, LogSourceValue ,LogSourceProfile) VALUES ("
         + _logPSTSourceConfiguredID +
@@ -224,9 +224,9 @@ namespace PSTStationCore
         return 1;
       }
 
-     int lastProfileStorageSourcesValuesID = DB.GetInt32("IDMaximum");
+     int lastID = DB.GetInt32("IDMaximum");
      // A maximum read as -1 is reported as 0, so the caller allocates 1 next.
-     if(lastProfileStorageSourcesValuesID == -1)
+     if(lastID == -1)
      {
         DB.Close(AOMTrace);
         AOMTrace.TRACE_EXIT();
@@ -235,8 +235,8 @@ namespace PSTStationCore
 
       DB.Close(AOMTrace);
 
-      AOMTrace.TRACE_EXIT("Value returned : LogPSTSourceConfiguredID = " + lastProfileStorageSourcesValuesID);
-      return lastProfileStorageSourcesValuesID;
+      AOMTrace.TRACE_EXIT("Value returned : LogPSTSourceConfiguredID = " + lastID);
+      return lastID;
     }
   }
 }

@@ -228,7 +228,7 @@ namespace PSTStationCore
 		{
 			AOMTrace = traces;
 
-			// Cr?tion de la liste des d?ails PST vide
+			// Création de la liste des détails PST vide
 			_pstDetailsList = new ArrayList(10);
 			_pstFolderDetailsList = new ArrayList(10);
 
@@ -324,7 +324,7 @@ namespace PSTStationCore
 				return false;
 			}
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -355,7 +355,7 @@ namespace PSTStationCore
 				return -1;
 			}
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -381,16 +381,16 @@ namespace PSTStationCore
 			}
 			// MAX over an empty table yields a single NULL row rather than no row. This method
 			// maps a -1 read to 0, so the next ID becomes 1.
-			int ID =  db.GetInt32("PSTID");
-			if (ID==-1)
+			int lastID =  db.GetInt32("PSTID");
+			if (lastID==-1)
 			{
 				db.Close(AOMTrace);
 				AOMTrace.TRACE_EXIT();
 				return 0;
 			}
 			db.Close(AOMTrace);
-			AOMTrace.TRACE_EXIT("Value returned : PSTID = " + ID);
-			return ID;
+			AOMTrace.TRACE_EXIT("Value returned : PSTID = " + lastID);
+			return lastID;
 		}
 
 		/// <summary>
@@ -402,7 +402,7 @@ namespace PSTStationCore
 				return null;
 
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -426,7 +426,7 @@ namespace PSTStationCore
 				AOMTrace.TRACE_EXIT("No value returned : first job, JobID = 1");
 				return null;
 			}
-			int _PSTID = db.GetInt32("PSTID");
+			int pstID = db.GetInt32("PSTID");
 			int logID =  db.GetInt32("LogID");
 			string pstName = db.GetString("PSTName");
 			JobAction pstAction = (JobAction) db.GetInt32("PSTAction");
@@ -443,8 +443,8 @@ namespace PSTStationCore
 			bool allitemsmigrated = db.GetBoolean("PSTAllItemsMigrated");
 			string migratefilename = db.GetString("PSTMigrateFilename");
 
-			//cr?ation du job
-			LogPSTTreated LogPST = new LogPSTTreated(AOMTrace, _PSTID, logID, pstName, pstAction, pstResult, 
+			//création du job
+			LogPSTTreated LogPST = new LogPSTTreated(AOMTrace, pstID, logID, pstName, pstAction, pstResult, 
 				pstComment, startRun, endRun, size, savePath, backupFileSize, addtoprofile, allitemsmigrated, migratefilename);
 			db.Close(AOMTrace);
 			AOMTrace.TRACE_EXIT();
@@ -457,7 +457,7 @@ namespace PSTStationCore
 		public bool SetStartRunDate(DateTime date)
 		{
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -487,7 +487,7 @@ namespace PSTStationCore
 		public bool SetComment()
 		{
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -514,7 +514,7 @@ namespace PSTStationCore
 		public bool SetPSTSavePath()
 		{
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -544,7 +544,7 @@ namespace PSTStationCore
 		public bool SetPSTBackupFileSize()
 		{
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -571,7 +571,7 @@ namespace PSTStationCore
 		public bool SetStopRunDate(DateTime date)
 		{
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -601,7 +601,7 @@ namespace PSTStationCore
 		public bool SetEstimatedLogStopRunDate(DateTime date)
 		{
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -629,7 +629,7 @@ namespace PSTStationCore
 		{
 			// No null check on the trace object here, unlike the other static methods.
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -658,7 +658,7 @@ namespace PSTStationCore
 		public bool AddLogPSTTreatedToDB()
 		{
 			AOMTrace.TRACE_ENTER();
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(AOMTrace);
 			if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 			{
@@ -682,20 +682,20 @@ namespace PSTStationCore
 			int i;
 			for (i = 0; i < _pstDetailsList.Count; i++)
 			{
-				LogPSTDetails a;
-				a = (LogPSTDetails) _pstDetailsList[i];
-				if (a != null)
-					a.AddLogPSTDetailsToDB(_pstID);
+				LogPSTDetails details;
+				details = (LogPSTDetails) _pstDetailsList[i];
+				if (details != null)
+					details.AddLogPSTDetailsToDB(_pstID);
 			}
 
 			// Ajout des détails de chaque répertoire dans la DB
 			int j;
 			for (j = 0; j < _pstFolderDetailsList.Count; j++)
 			{				
-				LogPSTFolderDetail a;
-				a = (LogPSTFolderDetail) _pstFolderDetailsList[j];
-				if (a != null)
-					a.AddLogPSTFolderDetailToDB(_pstID);
+				LogPSTFolderDetail folderDetail;
+				folderDetail = (LogPSTFolderDetail) _pstFolderDetailsList[j];
+				if (folderDetail != null)
+					folderDetail.AddLogPSTFolderDetailToDB(_pstID);
 			}
 
 			AOMTrace.TRACE("Database " + DBMgr.DatabasePath + " opened");
@@ -729,7 +729,7 @@ namespace PSTStationCore
 				traces.TRACE_EXIT_ERROR("jobResult parameter is wrong.");
 				return false;
 			}
-			//ouverture de la base de donn?es
+			//ouverture de la base de données
 			OleDbMgr.OleDBMgr db = new OleDbMgr.OleDBMgr(traces);
 			if (!db.Open(DBMgr.DatabasePath, traces))
 			{
@@ -795,7 +795,7 @@ namespace PSTStationCore
 			try
 			{
 				AOMTrace.TRACE_ENTER();
-				//ouverture de la base de donn?es
+				//ouverture de la base de données
 				db = new OleDbMgr.OleDBMgr(AOMTrace);
 				if (!db.Open(DBMgr.DatabasePath, AOMTrace))
 				{
