@@ -30,13 +30,13 @@ namespace OleDbMgr
 		private int				_iRecordCount = 0;
         private string LastErrorDescription;
         private SQLTrace _sqlTrace;
-        private FileStream _fsTr = null;
+        private FileStream _lockFileStream = null;
         private FensaVik _traces;
         /// <summary>
         /// The mutex is unnamed and static, so it only serializes threads within this process; the
         /// lock file guards across processes. It is made once, before any thread can lock.
         /// </summary>
-        private static Mutex sembd = new Mutex();
+        private static Mutex databaseMutex = new Mutex();
         /// <summary>
         /// LockDatabase calls not yet unlocked, changed only by the thread that holds the mutex.
         /// </summary>
@@ -152,15 +152,15 @@ namespace OleDbMgr
         public void LockDatabase(FensaVik traces)
         {
             traces.TRACE_ENTER(TRACELVL.DATABASE);
-            if (sembd == null)
+            if (databaseMutex == null)
             {
                 traces.TRACE(TRACELVL.DATABASE, "Mutex is null ==> New");
-                sembd = new Mutex();
+                databaseMutex = new Mutex();
             }
             traces.TRACE(TRACELVL.DATABASE, "Wait the Mutex ...");
             // WaitOne blocks with no timeout. Mutex is re-entrant, so the same thread may lock
             // again, but each lock needs its own release.
-            sembd.WaitOne();
+            databaseMutex.WaitOne();
             traces.TRACE(TRACELVL.DATABASE, "The Mutex is kept");
             // Only the outermost lock of the thread that holds the mutex takes the lock file; the
             // nested ones, such as an ID lookup inside an open connection, are covered by it.
@@ -186,7 +186,7 @@ namespace OleDbMgr
                 {
                     // FileShare.None makes the open fail while another process holds the file:
                     // it is tried again until that process lets it go.
-                    _fsTr = File.Open(PSTStationConfiguration.ConfigurationPath + @"\" + LOCKFILENAME, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+                    _lockFileStream = File.Open(PSTStationConfiguration.ConfigurationPath + @"\" + LOCKFILENAME, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
                     lockCount++;
                     traces.TRACE(TRACELVL.DATABASE, "LOCK COUNT : " + lockCount.ToString());
                     waitLock = false;
@@ -212,12 +212,12 @@ namespace OleDbMgr
             // ReleaseMutex throws if the calling thread does not own the mutex, so lock and unlock
             // must run on the same thread, with one unlock per lock.
             lockDepth--;
-            sembd.ReleaseMutex();
+            databaseMutex.ReleaseMutex();
             try
             {
-                // _fsTr is the handle from the latest lock, and closing it frees the file for
+                // _lockFileStream is the handle from the latest lock, and closing it frees the file for
                 // other processes. Errors, such as a null handle after a failed open, are ignored.
-                _fsTr.Close();
+                _lockFileStream.Close();
                 traces.TRACE(TRACELVL.DATABASE, "LOCK COUNT : " + lockCount.ToString());
                 traces.TRACE(TRACELVL.DATABASE, "UNLOCK !");
             }
