@@ -1776,12 +1776,10 @@ namespace PSTStationCore
 				string jobSchedule = _oleDBMgr.GetString("JobSchedule");
 				bool jobRunWithoutOutlook = _oleDBMgr.GetBoolean("JobRunWithoutOutlook");
 
-				Job j = new Job(AOMTrace, jobID, jobName, jobAction, jobStatus, jobResult, 
+				JobList[jobCount] = new Job(AOMTrace, jobID, jobName, jobAction, jobStatus, jobResult, 
 								jobLastRun, jobNextRun, jobWorkingDir, jobRepairBackupFile, jobBackupOverwrite,
 								jobMigrateTargetDir, jobMigrateAutoReplacePST, jobMigrateBackupOriginalPST,
 								jobMigrateAddNewPST, jobSchedule, jobConstructPath, jobRepairSplitSize, jobRunWithoutOutlook);
-
-				JobList[jobCount] = j;
 			}
 		
 			_oleDBMgr.Close(AOMTrace);
