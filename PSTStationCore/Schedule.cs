@@ -287,7 +287,7 @@ namespace PSTStationCore
 			// source string.
 			if(scheduleString.Length == 0)
 			{
-				AOMTrace.TRACE("scheduleString = " + scheduleString.ToString());
+				AOMTrace.TRACE("scheduleString = " + scheduleString);
 				AOMTrace.TRACE_EXIT_ERROR("schedule string is empty !");
 				return null;
 			}
