@@ -206,25 +206,25 @@ namespace PSTStationCore
 		{
 			// These overloads set both migration flags to false and the migrate filename to an
 			// empty string.
-			Initialized(traces, PSTID, logID, pstName, pstAction, pstResult, pstComment, startRun, endRun, size, savePath, BackupFileSize, false, false, string.Empty);
+			Initialize(traces, PSTID, logID, pstName, pstAction, pstResult, pstComment, startRun, endRun, size, savePath, BackupFileSize, false, false, string.Empty);
 		}
 		public LogPSTTreated(WeltaLio.FensaVik traces, int logID, string pstName, JobAction pstAction, JobResult pstResult, string pstComment, DateTime startRun, DateTime endRun, long size, string savePath, long BackupFileSize)
 		{
 			// The PSTID of -1 is a placeholder. AddLogPSTTreatedToDB replaces it with the next
 			// free ID.
-			Initialized(traces, -1, logID, pstName, pstAction, pstResult, pstComment, startRun, endRun, size, savePath, BackupFileSize, false, false, string.Empty);
+			Initialize(traces, -1, logID, pstName, pstAction, pstResult, pstComment, startRun, endRun, size, savePath, BackupFileSize, false, false, string.Empty);
 		}
 		public LogPSTTreated(WeltaLio.FensaVik traces, int PSTID, int logID, string pstName, JobAction pstAction, JobResult pstResult, string pstComment, DateTime startRun, DateTime endRun, long size, string savePath, long BackupFileSize, bool AddToProfile, bool AllItemsMigrated, string MigrateFilename)
 		{
-			Initialized(traces, PSTID, logID, pstName, pstAction, pstResult, pstComment, startRun, endRun, size, savePath, BackupFileSize, AddToProfile, AllItemsMigrated, MigrateFilename);
+			Initialize(traces, PSTID, logID, pstName, pstAction, pstResult, pstComment, startRun, endRun, size, savePath, BackupFileSize, AddToProfile, AllItemsMigrated, MigrateFilename);
 		}
 
 		public LogPSTTreated(WeltaLio.FensaVik traces, int logID, string pstName, JobAction pstAction, JobResult pstResult, string pstComment, DateTime startRun, DateTime endRun, long size, string savePath, long BackupFileSize, bool AddToProfile, bool AllItemsMigrated, string MigrateFilename)
 		{
-			Initialized(traces, -1, logID, pstName, pstAction, pstResult, pstComment, startRun, endRun, size, savePath, BackupFileSize, AddToProfile, AllItemsMigrated, MigrateFilename);
+			Initialize(traces, -1, logID, pstName, pstAction, pstResult, pstComment, startRun, endRun, size, savePath, BackupFileSize, AddToProfile, AllItemsMigrated, MigrateFilename);
 		}
 
-		private void Initialized(WeltaLio.FensaVik traces, int PSTID, int logID, string pstName, JobAction pstAction, JobResult pstResult, string pstComment, DateTime startRun, DateTime endRun, long size, string savePath, long BackupFileSize, bool AddToProfile, bool AllItemsMigrated, string MigrateFilename)
+		private void Initialize(WeltaLio.FensaVik traces, int PSTID, int logID, string pstName, JobAction pstAction, JobResult pstResult, string pstComment, DateTime startRun, DateTime endRun, long size, string savePath, long BackupFileSize, bool AddToProfile, bool AllItemsMigrated, string MigrateFilename)
 		{
 			AOMTrace = traces;
 
@@ -307,7 +307,7 @@ namespace PSTStationCore
 			if (AOMTrace == null) 
 				return null;
 
-			// The list holds only LogPSTDetails, so the cast done by CopyTo into the typed array
+			// The list holds only LogPSTFolderDetail, so the cast done by CopyTo into the typed array
 			// succeeds. An empty list gives an empty array, not null.
 			ret = new LogPSTFolderDetail[_pstFolderDetailsList.Count];
 			_pstFolderDetailsList.CopyTo(ret);
