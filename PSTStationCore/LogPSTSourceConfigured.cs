@@ -20,32 +20,32 @@ namespace PSTStationCore
     /// The two-argument form defaults the profile to an empty string rather than null, so the
     /// insert and update can always call Replace on it.
     /// </summary>
-    public LogPSTSourceConfigured(FensaVik traces, int logPSTSourcesValueID, int logID, SourceType sourceType, string sourceValue)
+    public LogPSTSourceConfigured(FensaVik traces, int logPSTSourceConfiguredID, int logID, SourceType sourceType, string sourceValue)
     {
-      this.Initialize(traces, logPSTSourcesValueID, logID, sourceType, sourceValue, string.Empty);
+      this.Initialize(traces, logPSTSourceConfiguredID, logID, sourceType, sourceValue, string.Empty);
     }
     
     /// <summary>
     /// Without a run identifier the log ID is -1 until AddLogPSTSourceConfiguredToDB assigns it.
     /// </summary>
-    public LogPSTSourceConfigured(FensaVik traces, int logPSTSourcesValueID, SourceType sourceType, string sourceValue)
+    public LogPSTSourceConfigured(FensaVik traces, int logPSTSourceConfiguredID, SourceType sourceType, string sourceValue)
     {
-      this.Initialize(traces, logPSTSourcesValueID, -1, sourceType, sourceValue, string.Empty);
+      this.Initialize(traces, logPSTSourceConfiguredID, -1, sourceType, sourceValue, string.Empty);
     }
     
-    public LogPSTSourceConfigured(FensaVik traces, int logPSTSourcesValueID, int logID
+    public LogPSTSourceConfigured(FensaVik traces, int logPSTSourceConfiguredID, int logID
       , SourceType sourceType, string sourceValue, string sourceProfile)
     {
-      this.Initialize(traces, logPSTSourcesValueID, logID, sourceType, sourceValue, sourceProfile);
+      this.Initialize(traces, logPSTSourceConfiguredID, logID, sourceType, sourceValue, sourceProfile);
     }
 
-    public LogPSTSourceConfigured(FensaVik traces, int logPSTSourcesValueID
+    public LogPSTSourceConfigured(FensaVik traces, int logPSTSourceConfiguredID
       , SourceType sourceType, string sourceValue, string sourceProfile)
     {
-      this.Initialize(traces, logPSTSourcesValueID, -1, sourceType, sourceValue, sourceProfile);
+      this.Initialize(traces, logPSTSourceConfiguredID, -1, sourceType, sourceValue, sourceProfile);
     }
 
-    private void Initialize(FensaVik traces, int logPSTSourcesValueID, int logID
+    private void Initialize(FensaVik traces, int logPSTSourceConfiguredID, int logID
       , SourceType sourceType, string sourceValue, string sourceProfile)
     {
       // The trace object is static and shared by every instance, so each new instance replaces it
@@ -53,7 +53,7 @@ namespace PSTStationCore
       LogPSTSourceConfigured.AOMTrace = traces;
       AOMTrace.TRACE_ENTER(TRACELVL.TRACELEVEL_100, "Initialize LogPSTSource");
 
-      this._logPSTSourceConfiguredID = logPSTSourcesValueID;
+      this._logPSTSourceConfiguredID = logPSTSourceConfiguredID;
       this._logID = logID;
       this._logSourceType = sourceType;
       this._logSourceValue = sourceValue;
