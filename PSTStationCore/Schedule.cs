@@ -437,24 +437,24 @@ namespace PSTStationCore
 				return null;
 			}
 			// Split the string and convert the strings into integers into an array of integers
-			string[] stringArraydays = numbersToSplit.Split(separator);
-			if(stringArraydays.Length == 0) 
+			string[] numberStrings = numbersToSplit.Split(separator);
+			if(numberStrings.Length == 0) 
 			{
 				AOMTrace.TRACE_ERROR("No splitted strings ...");
 				return null;
 			}
-			int[] integerArrayDays = new int[stringArraydays.Length];
-			int cptS = 0;
+			int[] numbers = new int[numberStrings.Length];
+			int index = 0;
 			// Loop on each string of the splitted strings
-			foreach(string num in stringArraydays)
+			foreach(string numberString in numberStrings)
 			{
 				try
 				{
-					AOMTrace.TRACE("Get " + num);
+					AOMTrace.TRACE("Get " + numberString);
 					// One bad item, including an empty piece from a doubled or trailing separator,
 					// makes the whole split return null.
-					integerArrayDays[cptS] = Int32.Parse(num);
-					cptS++;
+					numbers[index] = Int32.Parse(numberString);
+					index++;
 				}
 				catch
 				{
@@ -462,7 +462,7 @@ namespace PSTStationCore
 					return null;
 				}
 			}
-			return integerArrayDays;
+			return numbers;
 		}
 
 		/// <summary>
