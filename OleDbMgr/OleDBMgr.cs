@@ -116,15 +116,15 @@ namespace OleDbMgr
                     traces.TRACE("Directory created");
                 }
                 // CREATE THE DATABASE ! 
-                Type oConnectType = typeof(ADOX.Catalog);
-                if (oConnectType != null)
+                Type catalogType = typeof(ADOX.Catalog);
+                if (catalogType != null)
                 {
-                    object ocat = Activator.CreateInstance(oConnectType);
+                    object catalog = Activator.CreateInstance(catalogType);
                     // Create returns the catalog's open connection: it is closed, and the catalog
                     // released, so the new file is not held open.
-                    object oconn = ocat.GetType().InvokeMember("Create", BindingFlags.InvokeMethod, null, ocat, new object[] { @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + databasePath + @";" });
-                    if (oconn != null) oconn.GetType().InvokeMember("Close", BindingFlags.InvokeMethod, null, oconn, null);
-                    if (System.Runtime.InteropServices.Marshal.IsComObject(ocat)) System.Runtime.InteropServices.Marshal.ReleaseComObject(ocat);
+                    object connection = catalog.GetType().InvokeMember("Create", BindingFlags.InvokeMethod, null, catalog, new object[] { @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + databasePath + @";" });
+                    if (connection != null) connection.GetType().InvokeMember("Close", BindingFlags.InvokeMethod, null, connection, null);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(catalog)) System.Runtime.InteropServices.Marshal.ReleaseComObject(catalog);
                 }
 
                 // Every exit path must unlock, because LockDatabase has taken the mutex, and a
