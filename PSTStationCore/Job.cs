@@ -388,11 +388,11 @@ namespace PSTStationCore
 			// The start time is not stored in the DB. Every new instance starts at MinValue until
 			// a caller sets jobStartTime.
 			_jobStartTime     = DateTime.MinValue;
-			// Each Job gets its own array instance, so changing one job's values through
-			// TabnJobmax does not affect other jobs.
 			_jobRunWithoutOutlook = runWithoutOutlook;
 
 			// needed for the SetTime
+			// Each Job gets its own array instance, so changing one job's values through
+			// TabnJobmax does not affect other jobs.
 			_tabnJobmax = new int[]{2, 1, 2, 2, 3};
 
 			AOMTrace.TRACE_EXIT(WeltaLio.TRACELVL.TEXT, "Initialize Job");
