@@ -147,7 +147,7 @@ namespace PSTStationCore
                 AOMTrace.TRACE(TRACELVL.Detailed, "Remove  PST file to list");
                 // Removes by reference equality of the fetched object, which takes out exactly
                 // that entry; the count is then lowered to match.
-                _List.Remove((PST)_List[pstIndex]);
+                _List.Remove(_List[pstIndex]);
                 _nbPST--;
                 AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "File removed");
                 removedOK = true;
