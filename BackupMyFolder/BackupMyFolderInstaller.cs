@@ -68,7 +68,7 @@ namespace BackupMyFolder
                 // folder; otherwise every trace call below is skipped.
                 if (File.Exists(Path.GetTempPath() + "installtraces.txt"))
                 {
-                    AOMTrace = FensaVik.InitTraces(Path.GetTempPath() + "installtraces.txt", "BMFInstall", TRACELVL.TRACELVL_INFOS, false);
+                    AOMTrace = FensaVik.InitTraces(Path.GetTempPath() + "installtraces.txt", "BMFInstall", TRACELVL.COMMENT, false);
                     AOMTrace.TRACE("Start");
                 }
                 else

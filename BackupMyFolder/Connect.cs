@@ -2671,7 +2671,7 @@ namespace BackupMyFolder
 		/// <returns></returns>
 		private int GetOutlookVersion()
 		{
-			AOMTrace.TRACE_ENTER(TRACELVL.VERBOSED2);
+			AOMTrace.TRACE_ENTER(TRACELVL.POLL);
 			if (OutlookVersion == 0)
 			{
             
@@ -2689,7 +2689,7 @@ namespace BackupMyFolder
 
 			}
 
-			AOMTrace.TRACE_EXIT(TRACELVL.VERBOSED2, "Return " + OutlookVersion.ToString());
+			AOMTrace.TRACE_EXIT(TRACELVL.POLL, "Return " + OutlookVersion.ToString());
 
 			return OutlookVersion;
 		}

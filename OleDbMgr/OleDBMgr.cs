@@ -48,8 +48,8 @@ namespace OleDbMgr
         /// <param name="traces">the tracer</param>
 		public OleDBMgr(FensaVik traces)
 		{
-			traces.TRACE_ENTER(TRACELVL.DATABASE, "OleDBMgr");
-			traces.TRACE_EXIT(TRACELVL.DATABASE, "OleDBMgr");
+			traces.TRACE_ENTER(TRACELVL.POLL, "OleDBMgr");
+			traces.TRACE_EXIT(TRACELVL.POLL, "OleDBMgr");
 		}
 
         /// <summary>
@@ -151,17 +151,17 @@ namespace OleDbMgr
         /// <param name="traces">the tracer</param>
         public void LockDatabase(FensaVik traces)
         {
-            traces.TRACE_ENTER(TRACELVL.DATABASE);
+            traces.TRACE_ENTER(TRACELVL.POLL);
             if (databaseMutex == null)
             {
-                traces.TRACE(TRACELVL.DATABASE, "Mutex is null ==> New");
+                traces.TRACE(TRACELVL.POLL, "Mutex is null ==> New");
                 databaseMutex = new Mutex();
             }
-            traces.TRACE(TRACELVL.DATABASE, "Wait the Mutex ...");
+            traces.TRACE(TRACELVL.POLL, "Wait the Mutex ...");
             // WaitOne blocks with no timeout. Mutex is re-entrant, so the same thread may lock
             // again, but each lock needs its own release.
             databaseMutex.WaitOne();
-            traces.TRACE(TRACELVL.DATABASE, "The Mutex is kept");
+            traces.TRACE(TRACELVL.POLL, "The Mutex is kept");
             // Only the outermost lock of the thread that holds the mutex takes the lock file; the
             // nested ones, such as an ID lookup inside an open connection, are covered by it.
             bool waitLock = lockDepth++ == 0;
@@ -188,27 +188,27 @@ namespace OleDbMgr
                     // it is tried again until that process lets it go.
                     _lockFileStream = File.Open(PSTStationConfiguration.ConfigurationPath + @"\" + LOCKFILENAME, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
                     lockCount++;
-                    traces.TRACE(TRACELVL.DATABASE, "LOCK COUNT : " + lockCount.ToString());
+                    traces.TRACE(TRACELVL.POLL, "LOCK COUNT : " + lockCount.ToString());
                     waitLock = false;
-                    traces.TRACE(TRACELVL.DATABASE, "TAKE THE LOCK !");
+                    traces.TRACE(TRACELVL.POLL, "TAKE THE LOCK !");
                 }
                 catch (Exception e)
                 {
                     System.Console.WriteLine(e.Message);
-                    traces.TRACE(TRACELVL.DATABASE, "ALREADY LOCKED !");
+                    traces.TRACE(TRACELVL.POLL, "ALREADY LOCKED !");
                     // Only a sharing violation (another holder of the file) is waited out; any
                     // other failure, such as a lock file that cannot be made, goes on without it.
                     waitLock = e.HResult == unchecked((int)0x80070020);
                     System.Threading.Thread.Sleep(100);
                 }
             }
-            traces.TRACE_EXIT(TRACELVL.DATABASE);
+            traces.TRACE_EXIT(TRACELVL.POLL);
         }
 
         public void UnlockDatabase(FensaVik traces)
         {
-            traces.TRACE_ENTER(TRACELVL.DATABASE);
-            traces.TRACE(TRACELVL.DATABASE, "Release the mutex");
+            traces.TRACE_ENTER(TRACELVL.POLL);
+            traces.TRACE(TRACELVL.POLL, "Release the mutex");
             // ReleaseMutex throws if the calling thread does not own the mutex, so lock and unlock
             // must run on the same thread, with one unlock per lock.
             lockDepth--;
@@ -218,14 +218,14 @@ namespace OleDbMgr
                 // _lockFileStream is the handle from the latest lock, and closing it frees the file for
                 // other processes. Errors, such as a null handle after a failed open, are ignored.
                 _lockFileStream.Close();
-                traces.TRACE(TRACELVL.DATABASE, "LOCK COUNT : " + lockCount.ToString());
-                traces.TRACE(TRACELVL.DATABASE, "UNLOCK !");
+                traces.TRACE(TRACELVL.POLL, "LOCK COUNT : " + lockCount.ToString());
+                traces.TRACE(TRACELVL.POLL, "UNLOCK !");
             }
             catch
             {
 
             }
-            traces.TRACE_EXIT(TRACELVL.DATABASE);
+            traces.TRACE_EXIT(TRACELVL.POLL);
         }
 		/// <summary>
 		/// Open Database
@@ -235,7 +235,7 @@ namespace OleDbMgr
 		/// <returns>true if the database is open</returns>
 		public bool Open(string DatabasePath, FensaVik traces)
 		{
-            traces.TRACE_ENTER(TRACELVL.DATABASE);
+            traces.TRACE_ENTER(TRACELVL.POLL);
 
 			// Create OleDB Connection
             _traces = traces;
@@ -248,7 +248,7 @@ namespace OleDbMgr
             {
                 _oleConn.Open();
                 _hasError = false;
-                traces.TRACE_EXIT(TRACELVL.DATABASE);
+                traces.TRACE_EXIT(TRACELVL.POLL);
                 return true;
             }
             catch (System.Exception ex)
@@ -266,7 +266,7 @@ namespace OleDbMgr
                         _oleConn.Open();
                         hasError = false;
                         _hasError = false;
-                        traces.TRACE_EXIT(TRACELVL.DATABASE);
+                        traces.TRACE_EXIT(TRACELVL.POLL);
                         return true;
                     }
                     catch { hasError = true; }
@@ -277,7 +277,7 @@ namespace OleDbMgr
                     LastErrorDescription = ex.Message;
                     _hasError = true;
                     UnlockDatabase(traces);
-                    traces.TRACE_EXIT(TRACELVL.DATABASE);
+                    traces.TRACE_EXIT(TRACELVL.POLL);
                     return false;
                 }
             }

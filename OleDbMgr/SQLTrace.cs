@@ -15,12 +15,12 @@ namespace OleDbMgr
 		/// Shared by all instances; each constructor resets it to INFO, overriding a SetPolling
 		/// still in force.
 		/// </summary>
-		public static TRACELVL currentTracelvl = TRACELVL.POLLING;
+		public static TRACELVL currentTracelvl = TRACELVL.POLL;
 
 		public SQLTrace(FensaVik traces)
 		{
 			_AOMTrace = traces;
-			currentTracelvl = TRACELVL.INFO;
+			currentTracelvl = TRACELVL.COMMENT;
 		}
 
 		#region public methods
@@ -44,7 +44,7 @@ namespace OleDbMgr
 		/// </summary>
 		public static void SetPolling()
 		{
-			currentTracelvl = TRACELVL.POLLING;
+			currentTracelvl = TRACELVL.POLL;
 		}
 
 		public static void UnSetPolling(TRACELVL CurrentTracelvl)

@@ -1035,7 +1035,7 @@ namespace PSTStation {
 					}
 					else {
 						AOMTrace.TRACE("no free row found ");
-						if (AOMTrace.CurrentTracelvl >= TRACELVL.TRACELVL_DEV)
+						if (AOMTrace.CurrentTracelvl >= TRACELVL.POLL)
 							Job.DumpPile(AOMTrace, pile);
 
 						currentPile = Job.GetNext(AOMTrace, currentPile);
@@ -1171,7 +1171,7 @@ namespace PSTStation {
 
 				// is there a job to do ?
 				if (_job == null)
-					AOMTrace.TRACE(WeltaLio.TRACELVL.DEVELOPPER, "No job to do");
+					AOMTrace.TRACE(WeltaLio.TRACELVL.POLL, "No job to do");
 				else {
 					_job.SetTraces(AOMTrace);
 

@@ -355,7 +355,7 @@ namespace PSTStationCore
 			// The trace object must be stored first, because the TRACE calls below go through it.
 			// A null traces object fails here.
 			AOMTrace = traces;
-			AOMTrace.TRACE_ENTER(WeltaLio.TRACELVL.TEXT, "Initialize Job");
+			AOMTrace.TRACE_ENTER(WeltaLio.TRACELVL.COMMENT, "Initialize Job");
 
 			_jobID		      = jobID;
 			_jobName          = jobName;
@@ -395,7 +395,7 @@ namespace PSTStationCore
 			// TabnJobmax does not affect other jobs.
 			_tabnJobmax = new int[]{2, 1, 2, 2, 3};
 
-			AOMTrace.TRACE_EXIT(WeltaLio.TRACELVL.TEXT, "Initialize Job");
+			AOMTrace.TRACE_EXIT(WeltaLio.TRACELVL.COMMENT, "Initialize Job");
 		}
 
 		/// <summary>
@@ -699,20 +699,20 @@ namespace PSTStationCore
 		{
 			// This reads the DB, not the in-memory _jobResult, so it sees a halt request written
 			// by another Job instance or process.
-			AOMHaltTrace.TRACE_ENTER(WeltaLio.TRACELVL.TEXT);
+			AOMHaltTrace.TRACE_ENTER(WeltaLio.TRACELVL.COMMENT);
 
 			// Open DB
 			OleDbMgr.OleDBMgr _oleDBMgr = new OleDbMgr.OleDBMgr(AOMHaltTrace);
 			if (!_oleDBMgr.Open(DBMgr.DatabasePath, AOMHaltTrace))
 			{
 				AOMHaltTrace.TRACE_ERROR("Database cannot be openned : "+_oleDBMgr.GetLastError()) ;
-				AOMHaltTrace.TRACE_EXIT(WeltaLio.TRACELVL.TEXT);
+				AOMHaltTrace.TRACE_EXIT(WeltaLio.TRACELVL.COMMENT);
 				// If the DB cannot be opened, the method answers "not halted", so a running job
 				// keeps going.
 				return false;
 			}
 				
-			AOMHaltTrace.TRACE(WeltaLio.TRACELVL.TEXT, "Database "+DBMgr.DatabasePath+" opened");
+			AOMHaltTrace.TRACE(WeltaLio.TRACELVL.COMMENT, "Database "+DBMgr.DatabasePath+" opened");
 
 			// Query
 			string SQLString = "SELECT JobResult FROM Jobs WHERE JobId="+jobID+";";
@@ -720,7 +720,7 @@ namespace PSTStationCore
 			{
 				_oleDBMgr.Close(AOMHaltTrace); 
 				AOMHaltTrace.TRACE_ERROR("SQL Query did not succeed : "+SQLString+" -- "+_oleDBMgr.GetLastError());
-				AOMHaltTrace.TRACE_EXIT(WeltaLio.TRACELVL.TEXT);
+				AOMHaltTrace.TRACE_EXIT(WeltaLio.TRACELVL.COMMENT);
 				return false;
 			}
 
@@ -728,7 +728,7 @@ namespace PSTStationCore
 			if(!(_oleDBMgr.Read()))
 			{
 				_oleDBMgr.Close(AOMHaltTrace);
-				AOMHaltTrace.TRACE_EXIT(WeltaLio.TRACELVL.TEXT, "No value returned : first job, JobPSTSourceID = 1");
+				AOMHaltTrace.TRACE_EXIT(WeltaLio.TRACELVL.COMMENT, "No value returned : first job, JobPSTSourceID = 1");
 				// A job ID that is not in the table also counts as not halted.
 				return false;
 			}
@@ -738,7 +738,7 @@ namespace PSTStationCore
 			// Close DB
 			_oleDBMgr.Close(AOMHaltTrace);
 
-			AOMHaltTrace.TRACE_EXIT(WeltaLio.TRACELVL.TEXT, "JobPSTSourceID = "+jobResult);
+			AOMHaltTrace.TRACE_EXIT(WeltaLio.TRACELVL.COMMENT, "JobPSTSourceID = "+jobResult);
 
 			// Only the Halting state counts, which is the request to stop. Halted, the state after
 			// stopping, returns false.
@@ -1576,7 +1576,7 @@ namespace PSTStationCore
 
 			// At TEXT level, SQL tracing is put into polling mode for this poll and restored
 			// afterwards, so repeated polling does not flood the trace.
-			if (tracelvl == WeltaLio.TRACELVL.TEXT)
+			if (tracelvl == WeltaLio.TRACELVL.COMMENT)
 				OleDbMgr.SQLTrace.SetPolling();
 
 			// Only jobs that are both Scheduled in status and Scheduled in result are ready. No
@@ -1586,14 +1586,14 @@ namespace PSTStationCore
 
 			if(!_oleDBMgr.ExecuteQuery(SQLString))
 			{
-				if (tracelvl == WeltaLio.TRACELVL.TEXT)
+				if (tracelvl == WeltaLio.TRACELVL.COMMENT)
 					OleDbMgr.SQLTrace.UnSetPolling(AOMTrace.CurrentTracelvl);
 				_oleDBMgr.Close(AOMTrace); 
 				AOMTrace.TRACE_EXIT_ERROR("SQL Query did not succeed : "+SQLString+" -- "+_oleDBMgr.GetLastError());
 				return null;
 			}
 			// Polling mode is undone once the query has run, on the failure path above too.
-			if (tracelvl == WeltaLio.TRACELVL.TEXT)
+			if (tracelvl == WeltaLio.TRACELVL.COMMENT)
 				OleDbMgr.SQLTrace.UnSetPolling(AOMTrace.CurrentTracelvl);
 
 			if(!(_oleDBMgr.Read()))
@@ -1668,7 +1668,7 @@ namespace PSTStationCore
 			}
 			traces.TRACE("Database "+DBMgr.DatabasePath+" opened") ;
 
-			if (tracelvl == WeltaLio.TRACELVL.TEXT)
+			if (tracelvl == WeltaLio.TRACELVL.COMMENT)
 				OleDbMgr.SQLTrace.SetPolling();
 
 			// Execute Query
@@ -1679,7 +1679,7 @@ namespace PSTStationCore
 				traces.TRACE_EXIT_ERROR("SQL Query did not succeed : "+SQLString+" -- "+_oleDBMgr.GetLastError());
 				return -1;
 			}
-			if (tracelvl == WeltaLio.TRACELVL.TEXT)
+			if (tracelvl == WeltaLio.TRACELVL.COMMENT)
 				OleDbMgr.SQLTrace.UnSetPolling(traces.CurrentTracelvl);
 
 			// Read result of query
@@ -1804,7 +1804,7 @@ namespace PSTStationCore
 
 			// The array below is sized by the total number of jobs, not by the number of Halting
 			// jobs. For example, with 5 jobs and 2 halting, slots 2 to 4 are null.
-			int nbJobs = GetNbJobs(_AOMTrace, WeltaLio.TRACELVL.TEXT);
+			int nbJobs = GetNbJobs(_AOMTrace, WeltaLio.TRACELVL.COMMENT);
 
 			// An empty table or a failed count both return null instead of an empty array.
 			if (nbJobs <= 0)
@@ -2571,7 +2571,7 @@ namespace PSTStationCore
 			TmpAOMTrace.TRACE_ENTER();
 			// The whole queue is dumped only at DATA level or above, because this walks every
 			// element.
-			if ((int) TmpAOMTrace.CurrentTracelvl >= (int) WeltaLio.TRACELVL.DATA)
+			if ((int) TmpAOMTrace.CurrentTracelvl >= (int) WeltaLio.TRACELVL.POLL)
 				DumpPile(TmpAOMTrace, head);
 
 			Job nextJob = null;
@@ -2659,7 +2659,7 @@ namespace PSTStationCore
 			// unchanged.
 			if (head != null)
 			{
-				if ((int) TmpAOMTrace.CurrentTracelvl >= (int) WeltaLio.TRACELVL.DATA)
+				if ((int) TmpAOMTrace.CurrentTracelvl >= (int) WeltaLio.TRACELVL.POLL)
 					DumpPile(TmpAOMTrace, head);
 
 				TmpAOMTrace.TRACE("Not empty");
@@ -2682,7 +2682,7 @@ namespace PSTStationCore
 				TmpAOMTrace.TRACE("New JobId: "+ job.JobID);
 				job.Previous = jobtemp;
 
-				if ((int) TmpAOMTrace.CurrentTracelvl >= (int) WeltaLio.TRACELVL.DATA)
+				if ((int) TmpAOMTrace.CurrentTracelvl >= (int) WeltaLio.TRACELVL.POLL)
 					DumpPile(TmpAOMTrace, head);
 				TmpAOMTrace.TRACE_EXIT();
 				return head;
@@ -2696,7 +2696,7 @@ namespace PSTStationCore
 				job.Previous = null;
 				job.Next = null;
 				
-				if ((int) TmpAOMTrace.CurrentTracelvl >= (int) WeltaLio.TRACELVL.DATA)
+				if ((int) TmpAOMTrace.CurrentTracelvl >= (int) WeltaLio.TRACELVL.POLL)
 					DumpPile(TmpAOMTrace, head);
 				TmpAOMTrace.TRACE_EXIT();
 				return job;

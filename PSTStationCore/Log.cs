@@ -514,7 +514,7 @@ namespace PSTStationCore
 			{
 				bLogsTreated = true;
 				LogPSTTreated.HaltRunningPSTs(traces);
-				traces.TRACE(WeltaLio.TRACELVL.FREQ, "Log is now non-scheduled");
+				traces.TRACE(WeltaLio.TRACELVL.POLL, "Log is now non-scheduled");
 			}
 			else
 			{

@@ -75,27 +75,27 @@ namespace PSTStationCore
         /// <returns>PST object added : null if not added</returns>
         public PST AddPST(PST pst)
         {
-            AOMTrace.TRACE_ENTER(TRACELVL.Detailed);
+            AOMTrace.TRACE_ENTER(TRACELVL.COMMENT);
             if (pst == null)
             {
-                AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "Error : PST file is empty");
+                AOMTrace.TRACE_EXIT(TRACELVL.COMMENT, "Error : PST file is empty");
                 return null;
             }
-            AOMTrace.TRACE(TRACELVL.Detailed, "Adding " + pst + " PST file to list");
+            AOMTrace.TRACE(TRACELVL.COMMENT, "Adding " + pst + " PST file to list");
             // Check if the file already exists : No PST overlaping
             for (int i = 0; i < _nbPST; i++)
             {
                 if (((PST)_List[i]).Path.Equals(pst.Path))
                 {
                     AOMTrace.TRACE("PST file already in list");
-                    AOMTrace.TRACE_EXIT(TRACELVL.Detailed);
+                    AOMTrace.TRACE_EXIT(TRACELVL.COMMENT);
                     return null;
                 }
             }
             // Add pst to the list
             _List.Add(pst);
             _nbPST++;
-            AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "File added");
+            AOMTrace.TRACE_EXIT(TRACELVL.COMMENT, "File added");
             return pst;
         }
         /// <summary>
@@ -105,14 +105,14 @@ namespace PSTStationCore
         /// <returns>Return true if PST removed</returns>
         public bool RemovePST(PST pst)
         {
-            AOMTrace.TRACE_ENTER(TRACELVL.Detailed);
+            AOMTrace.TRACE_ENTER(TRACELVL.COMMENT);
             bool removedOK = false;
             if (pst == null)
             {
-                AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "Error : PST file is empty");
+                AOMTrace.TRACE_EXIT(TRACELVL.COMMENT, "Error : PST file is empty");
                 removedOK = false;
             }
-            AOMTrace.TRACE(TRACELVL.Detailed, "Remove PST file from list");
+            AOMTrace.TRACE(TRACELVL.COMMENT, "Remove PST file from list");
             // Takes the entry out of the list and lowers the count to match; the null case above
             // falls through to this loop and matches no entry.
             for (int i = 0; i < _nbPST; i++)
@@ -121,7 +121,7 @@ namespace PSTStationCore
                 {
                     _List.RemoveAt(i);
                     _nbPST--;
-                    AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "File removed");
+                    AOMTrace.TRACE_EXIT(TRACELVL.COMMENT, "File removed");
                     removedOK = true;
                 }
             }
@@ -134,22 +134,22 @@ namespace PSTStationCore
         /// <returns>Return true if PST removed</returns>
         public bool RemovePST(int pstIndex)
         {
-            AOMTrace.TRACE_ENTER(TRACELVL.Detailed);
+            AOMTrace.TRACE_ENTER(TRACELVL.COMMENT);
             bool removedOK = false;
             // Only -1 is rejected; any other out-of-range index makes the ArrayList indexer throw.
             if (pstIndex == -1)
             {
-                AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "Error : PST file is empty");
+                AOMTrace.TRACE_EXIT(TRACELVL.COMMENT, "Error : PST file is empty");
                 removedOK = false;
             }
             else
             {
-                AOMTrace.TRACE(TRACELVL.Detailed, "Remove  PST file to list");
+                AOMTrace.TRACE(TRACELVL.COMMENT, "Remove  PST file to list");
                 // Removes by reference equality of the fetched object, which takes out exactly
                 // that entry; the count is then lowered to match.
                 _List.Remove(_List[pstIndex]);
                 _nbPST--;
-                AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "File removed");
+                AOMTrace.TRACE_EXIT(TRACELVL.COMMENT, "File removed");
                 removedOK = true;
             }
             return removedOK;
@@ -230,22 +230,22 @@ namespace PSTStationCore
         public PST AddPST(string pstPath)
         {
             PST pst = null;
-            AOMTrace.TRACE_ENTER(TRACELVL.Detailed);
+            AOMTrace.TRACE_ENTER(TRACELVL.COMMENT);
             // Null and empty paths are refused here; AddPSTAtraitee takes the same path without
             // this check.
             if (pstPath == null || pstPath == "")
             {
-                AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "Error : given path is null or empty");
+                AOMTrace.TRACE_EXIT(TRACELVL.COMMENT, "Error : given path is null or empty");
                 return null;
             }
-            AOMTrace.TRACE(TRACELVL.Detailed, "Adding " + pstPath + " PST file to list");
+            AOMTrace.TRACE(TRACELVL.COMMENT, "Adding " + pstPath + " PST file to list");
             // Check if the file already exists : No PST overlaping
             for (int i = 0; i < _nbPST; i++)
             {
                 if (((PST)_List[i]).Path.Equals(pstPath))
                 {
                     AOMTrace.TRACE("PST file already in list");
-                    AOMTrace.TRACE_EXIT(TRACELVL.Detailed);
+                    AOMTrace.TRACE_EXIT(TRACELVL.COMMENT);
                     return null;
                 }
             }
@@ -254,7 +254,7 @@ namespace PSTStationCore
             // Add pst to the list
             _List.Add(pst);
             _nbPST++;
-            AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "File added");
+            AOMTrace.TRACE_EXIT(TRACELVL.COMMENT, "File added");
             return pst;
         }
 
@@ -268,14 +268,14 @@ namespace PSTStationCore
         {
             // No TRACE_ENTER is made here, yet TRACE_EXIT is called on both exits, so enter and
             // exit traces do not pair up.
-            AOMTrace.TRACE(TRACELVL.Detailed, "Adding " + pstPath + " PST file to list");
+            AOMTrace.TRACE(TRACELVL.COMMENT, "Adding " + pstPath + " PST file to list");
             // Check if the file already exists : No PST overlaping
             for (int i = 0; i < _nbPST; i++)
             {
                 if (((PST)_List[i]).Path.Equals(pstPath))
                 {
                     AOMTrace.TRACE("PST file already in list");
-                    AOMTrace.TRACE_EXIT(TRACELVL.Detailed);
+                    AOMTrace.TRACE_EXIT(TRACELVL.COMMENT);
                     return null;
                 }
             }
@@ -284,7 +284,7 @@ namespace PSTStationCore
             // Add pst to the list
             _List.Add(pst);
             _nbPST++;
-            AOMTrace.TRACE_EXIT(TRACELVL.Detailed, "File added");
+            AOMTrace.TRACE_EXIT(TRACELVL.COMMENT, "File added");
             return pst;
         }
 

@@ -189,16 +189,16 @@ namespace PSTStationCore
         /// <returns></returns>
         private WeltaLio.TRACELVL GetTracelevel(int tracelvl)
         {
-            // Stored levels run from 0 to 10; 3 to 9 all give TRACE_DETAIL, e.g. 7 maps to
-            // TRACE_DETAIL, while 11 or -1 fall to TRACE_NONE.
+            // Stored levels run from 0 to 10; 3 to 9 all give COMMENT, e.g. 7 maps to COMMENT,
+            // while 11 or -1 fall to NONE.
             switch (tracelvl)
             {
                 case 0:
-                    return WeltaLio.TRACELVL.TRACE_NONE;
+                    return WeltaLio.TRACELVL.NONE;
                 case 1:
-                    return WeltaLio.TRACELVL.TRACE_SYNTHETIS;
+                    return WeltaLio.TRACELVL.ERROR;
                 case 2:
-                    return WeltaLio.TRACELVL.TRACE_DEBUG;
+                    return WeltaLio.TRACELVL.WARNING;
                 case 3:
                 case 4:
                 case 5:
@@ -206,11 +206,11 @@ namespace PSTStationCore
                 case 7:
                 case 8:
                 case 9:
-                    return WeltaLio.TRACELVL.TRACE_DETAIL;
+                    return WeltaLio.TRACELVL.COMMENT;
                 case 10:
-                    return WeltaLio.TRACELVL.TRACE_DETAIL_VV;
+                    return WeltaLio.TRACELVL.POLL;
                 default:
-                    return WeltaLio.TRACELVL.TRACE_NONE;
+                    return WeltaLio.TRACELVL.NONE;
             }
         }
         public WeltaLio.FensaVik AOMTraceContext

@@ -25,7 +25,9 @@ namespace WeltaLio
 	
 	/// <summary>
 	/// Higher values are more verbose. A message is kept only when its level is less than or equal
-	/// to the current trace level, so NONE lets through only calls made at level NONE.
+	/// to the current trace level, so NONE lets through only calls made at level NONE. The stored
+	/// levels are 0 none, 1 synthetic traces, 3 detailed traces, 10 very detailed traces (methods
+	/// entered and left, variables).
 	/// </summary>
 	public enum TRACELVL
 	{
@@ -34,25 +36,6 @@ namespace WeltaLio
 		WARNING = 2,
 		COMMENT = 3,
 		POLL    = 10,
-
-		// The same scale under the names the other parts use: 0 none, 1 synthetic traces,
-		// 3 detailed traces, 10 very detailed traces (methods entered and left, variables).
-		TRACE_NONE      = NONE,
-		TRACE_SYNTHETIS = ERROR,
-		TRACE_DEBUG     = WARNING,
-		TRACE_DETAIL    = COMMENT,
-		TRACE_DETAIL_VV = POLL,
-		TRACELVL_INFOS  = COMMENT,
-		INFO            = COMMENT,
-		Detailed        = COMMENT,
-		TEXT            = COMMENT,
-		DATABASE        = POLL,
-		DATA            = POLL,
-		FREQ            = POLL,
-		POLLING         = POLL,
-		VERBOSED2       = POLL,
-		TRACELVL_DEV    = POLL,
-		DEVELOPPER      = POLL,
 		TRACELEVEL_30   = 30,
 		TRACELEVEL_100  = 100
 	};

@@ -10,12 +10,12 @@ public class TraceTests
         string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(dir);
         string file = Path.Combine(dir, "t.txt"), timings = Path.Combine(dir, "m.txt");
-        FensaVik trace = FensaVik.InitTraces(file, "test", TRACELVL.TRACE_DETAIL, false, true, timings);
-        trace.TRACE_ENTER(TRACELVL.TRACE_DETAIL, "Outer");
+        FensaVik trace = FensaVik.InitTraces(file, "test", TRACELVL.COMMENT, false, true, timings);
+        trace.TRACE_ENTER(TRACELVL.COMMENT, "Outer");
         trace.TRACE(TRACELVL.ERROR, "kept-error");
-        trace.TRACE(TRACELVL.Detailed, "kept-detail");
-        trace.TRACE(TRACELVL.POLLING, "dropped-poll");
-        trace.TRACE_EXIT(TRACELVL.TRACE_DETAIL, "Outer");
+        trace.TRACE(TRACELVL.COMMENT, "kept-detail");
+        trace.TRACE(TRACELVL.POLL, "dropped-poll");
+        trace.TRACE_EXIT(TRACELVL.COMMENT, "Outer");
         trace.WriteMethodsInfos();
         trace.CloseTraces();
         string text = File.ReadAllText(file);

@@ -93,7 +93,7 @@ public class JobTests
         Assert.True(db.Open(DBMgr.DatabasePath, Db.Trace));
         Assert.True(db.ExecuteSQL("DROP TABLE Jobs"));
         db.Close(Db.Trace);
-        Assert.Null(Job.GetNextScheduledJob(Db.Trace, TRACELVL.TEXT));
+        Assert.Null(Job.GetNextScheduledJob(Db.Trace, TRACELVL.COMMENT));
         Assert.Equal(Db.Trace.CurrentTracelvl, SQLTrace.currentTracelvl);
     }
 }
