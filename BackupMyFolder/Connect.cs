@@ -401,7 +401,7 @@ namespace BackupMyFolder
 					if (jobs == null || jobs.Length == 0)
 					{
 						StrSchedule = BuildScheduleString(AOMTrace);
-						newJob = new Job(AOMTrace, 1, pJobName, JobAction.Backup, JobStatus.Idle, JobResult.Warning,
+						newJob = new Job(AOMTrace, 1, pJobName, JobAction.Backup, JobStatus.Scheduled, JobResult.NonScheduled,
 							0, 0, PSTStationConfiguration.currentConfig.backupWorkingPath, false, true, "", false, false, false, StrSchedule, false, 0, PSTStationConfiguration.currentConfig.chkOutLookClose);
 
 						if (newJob.AddJobToDB())
@@ -777,7 +777,7 @@ namespace BackupMyFolder
 
 								AOMTrace.TRACE("Check if there is new PST in the profile and if PST have been removed from the profile");
 								// Any folder-level path that is not yet a job source is added as a
-								// PST_DataBase source under the current profile. A PST whose path
+								// File source under the current profile. A PST whose path
 								// came back empty gives an empty-path source.
 								foreach (DictionaryEntry htItem in _ListFoldersBackupEIDs)
 								{
@@ -790,7 +790,7 @@ namespace BackupMyFolder
 	                                        AOMTrace.TRACE("PST " + pathPstItem + " is in the profile, but isn't in the job, we set the flag");
 	                                        string pProfileJob = Connect.GetCurrentProfile(AOMTrace) ;
 	                                        AOMTrace.TRACE("Current profile: " + pProfileJob.ToString());
-	                                        newJob.AddPSTSource(new JobPSTSource(AOMTrace, SourceType.PST_DataBase, pathPstItem, pProfileJob));
+	                                        newJob.AddPSTSource(new JobPSTSource(AOMTrace, SourceType.File, pathPstItem, pProfileJob));
 	                                        _List2MapiFoldersInBMFProf.Add(pathPstItem, pathPstItem);
 
 	                                        isModified2 = true;
@@ -1015,7 +1015,7 @@ namespace BackupMyFolder
 
 	                                    string pProfileJob = Connect.GetCurrentProfile(AOMTrace);
 	                                    AOMTrace.TRACE("Current profile: " + pProfileJob.ToString());
-	                                    newJob.AddPSTSource(new JobPSTSource(AOMTrace, SourceType.PST_DataBase, szTxtPstPath.ToString(), pProfileJob));
+	                                    newJob.AddPSTSource(new JobPSTSource(AOMTrace, SourceType.File, szTxtPstPath.ToString(), pProfileJob));
 
 	                                }
 	                            }
@@ -1385,7 +1385,7 @@ namespace BackupMyFolder
 											// newJob is dereferenced here before the null check
 											// further down. That check only matters when the store
 											// loop added nothing.
-											newJob.AddPSTSource(new JobPSTSource(AOMTrace, SourceType.PST_DataBase, path.ToString(), pProfile));
+											newJob.AddPSTSource(new JobPSTSource(AOMTrace, SourceType.File, path.ToString(), pProfile));
 											AOMTrace.TRACE("PST source is added");
 										}
 
@@ -1656,21 +1656,21 @@ namespace BackupMyFolder
 							if (jobs.Length == 0)
 							{
 								StrSchedule = BuildScheduleString(AOMTrace);
-								newJob = new Job(AOMTrace, 1, pJobName, JobAction.Backup, JobStatus.Scheduled, JobResult.NeverRun,
+								newJob = new Job(AOMTrace, 1, pJobName, JobAction.Backup, JobStatus.Scheduled, JobResult.Scheduled,
 									0, 0, PSTStationConfiguration.currentConfig.backupWorkingPath, false, true, "", false, false, false, StrSchedule, false, 0, PSTStationConfiguration.currentConfig.chkOutLookClose);
 
-								// The FrmConfig.bschedule flag overrides the Scheduled/NeverRun
-								// values given to the constructor, so an unscheduled job is stored
-								// as Idle/Warning.
+								// The FrmConfig.bschedule flag overrides the result given to the
+								// constructor, so an unscheduled job is stored as
+								// Scheduled/NonScheduled.
 								if (FrmConfig.bschedule)
 								{
 									newJob.Status = JobStatus.Scheduled;
-									newJob.Result = JobResult.NeverRun;
+									newJob.Result = JobResult.Scheduled;
 								}
 								else
 								{
-									newJob.Status = JobStatus.Idle;
-									newJob.Result = JobResult.Warning;
+									newJob.Status = JobStatus.Scheduled;
+									newJob.Result = JobResult.NonScheduled;
 								}
 
 								if (newJob.AddJobToDB())
@@ -1726,7 +1726,7 @@ namespace BackupMyFolder
 
 							string pProfileJob = Connect.GetCurrentProfile(AOMTrace) ;
 							AOMTrace.TRACE("Current profile: " + pProfileJob.ToString());
-							newJob.AddPSTSource(new JobPSTSource(AOMTrace, SourceType.PST_DataBase, path_1.ToString(), pProfileJob));
+							newJob.AddPSTSource(new JobPSTSource(AOMTrace, SourceType.File, path_1.ToString(), pProfileJob));
 							AOMTrace.TRACE("PST source is added");
 
 							// update job
@@ -2778,22 +2778,22 @@ namespace BackupMyFolder
 
 							switch (x.Result)
 							{
-								case JobResult.LastKnownRunOK:
+								case JobResult.OK:
 									txt = logData.Replace("[BACKUP_STATUS]", "<font color=\"#008800\">OK</font>");
 									break;
-								case JobResult.LastKnownRunError:
+								case JobResult.KO:
 									txt = logData.Replace("[BACKUP_STATUS]", "<font color=\"#FF0000\">Failed</font><br>" + x.Comment);
 									break;
 								case JobResult.Running:
 									txt = logData.Replace("[BACKUP_STATUS]", "Running");
 									break;
-								case JobResult.Aborted:
+								case JobResult.Halted:
 									txt = logData.Replace("[BACKUP_STATUS]", "Halted");
 									break;
-								case JobResult.NeverRun:
+								case JobResult.Scheduled:
 									txt = logData.Replace("[BACKUP_STATUS]", "Scheduled");
 									break;
-								case JobResult.Warning:
+								case JobResult.NonScheduled:
 									txt = logData.Replace("[BACKUP_STATUS]", "Non Scheduled");
 									break;
 								default:
@@ -2870,22 +2870,22 @@ namespace BackupMyFolder
 
 												switch (f.FolderResult)
 												{
-													case JobResult.LastKnownRunOK:
+													case JobResult.OK:
 														foldTxt = foldTxt.Replace("[FOLDER_STATUS]", "<font color=\"#008800\">OK</font>");
 														break;
-													case JobResult.LastKnownRunError:
+													case JobResult.KO:
 														foldTxt = foldTxt.Replace("[FOLDER_STATUS]", "<font color=\"#FF0000\">Failed</font><br>" + f.FolderComment);
 														break;
 													case JobResult.Running:
 														foldTxt = foldTxt.Replace("[FOLDER_STATUS]", "Running");
 														break;
-													case JobResult.Aborted:
+													case JobResult.Halted:
 														foldTxt = foldTxt.Replace("[FOLDER_STATUS]", "Halted");
 														break;
-													case JobResult.NeverRun:
+													case JobResult.Scheduled:
 														foldTxt = foldTxt.Replace("[FOLDER_STATUS]", "Scheduled");
 														break;
-													case JobResult.Warning:
+													case JobResult.NonScheduled:
 														foldTxt = foldTxt.Replace("[FOLDER_STATUS]", "Non Scheduled");
 														break;
 													default:

@@ -642,9 +642,9 @@ namespace BackupMyFolder
 				}
 
                 AOMTrace.TRACE("Status: " + Connect.newJob.Status);
-                // The dialog shows "scheduled" only when a job exists and is not Sleeping.
+                // The dialog shows "scheduled" only when a job exists and is not NonScheduled.
                 // Otherwise radDoNotSchedule keeps its designer default of checked.
-                if (Connect.newJob.Status != JobStatus.Sleeping)
+                if (Connect.newJob.Status != JobStatus.NonScheduled)
                 {
                     radScheduleBackup.Checked = true;
                 }

@@ -61,7 +61,7 @@ namespace BackupMyFolder
 		private System.Windows.Forms.ImageList ilFolder;
 		public System.Windows.Forms.TreeView trFolderView;
 		/// <summary>
-		/// This is the node whose last known result was RUNNING.
+		/// This is the node whose last known result was Processing.
 		/// </summary>
 		public System.Windows.Forms.TreeNode lastBKNode = null;
 		public System.Windows.Forms.GroupBox gpProgression;
@@ -528,9 +528,9 @@ namespace BackupMyFolder
 				DataSet ds = LogPSTFolderDetail.GetFolderDetailList(AOMTrace);
 				if(ds != null && ds.Tables.Count > 0)
 				{	
-					// A log row whose result is RUNNING overrides the entry ID returned just
+					// A log row whose result is Processing overrides the entry ID returned just
 					// above. Only the first such row is used.
-					DataRow[] rowBackup = ds.Tables[0].Select("FolderResult=" + (int)JobResult.RUNNING);
+					DataRow[] rowBackup = ds.Tables[0].Select("FolderResult=" + (int)JobResult.Processing);
 					if(rowBackup.Length > 0)
 					{
 						try
@@ -710,13 +710,13 @@ namespace BackupMyFolder
 							case JobResult.UNKNOWN:
 								nNewState = 1;
 								break;
-							case JobResult.SUCCESS:
+							case JobResult.OK:
 								nNewState = 2;
 								break;
-							case JobResult.ERRORS:
+							case JobResult.KO:
 								nNewState = 3;
 								break;
-							case JobResult.RUNNING:
+							case JobResult.Processing:
 								nNewState = 4;
 								break;
 							default:
@@ -851,7 +851,7 @@ namespace BackupMyFolder
 						}
 					}
 					// The running node is remembered, so later refreshes can check only its state.
-					if(currentNodeResult == JobResult.RUNNING)
+					if(currentNodeResult == JobResult.Processing)
 					{
 						AOMTrace.TRACE("Current node is running");
 						this.lastBKNode = currentNode;
@@ -2002,7 +2002,7 @@ namespace BackupMyFolder
 		}
 		/// <summary>
 		/// This maps a job result to icon, font and color. The image index order is NOTSTARTED 0,
-		/// UNKNOWN 1, SUCCESS 2, ERRORS 3, RUNNING 4.
+		/// UNKNOWN 1, OK 2, KO 3, Processing 4.
 		/// </summary>
 		public void ChangeNodeState(System.Windows.Forms.TreeNode trNode, JobResult jResult)
 		{
@@ -2020,19 +2020,19 @@ namespace BackupMyFolder
 					trNode.NodeFont = new Font(trFolderView.Font, FontStyle.Bold);
 					trNode.ForeColor = Color.Black;
 					break;
-				case JobResult.SUCCESS:
+				case JobResult.OK:
 					trNode.ImageIndex = 2;
 					trNode.SelectedImageIndex = 2;
 					trNode.NodeFont = new Font(trFolderView.Font, FontStyle.Bold);
 					trNode.ForeColor = Color.DarkGreen;
 					break;
-				case JobResult.ERRORS:
+				case JobResult.KO:
 					trNode.ImageIndex = 3;
 					trNode.SelectedImageIndex = 3;
 					trNode.NodeFont = new Font(trFolderView.Font, FontStyle.Bold);
 					trNode.ForeColor = Color.Red;
 					break;
-				case JobResult.RUNNING:
+				case JobResult.Processing:
 					trNode.ImageIndex = 4;
 					trNode.SelectedImageIndex = 4;
 					trNode.NodeFont = new Font(trFolderView.Font, FontStyle.Bold | FontStyle.Italic);

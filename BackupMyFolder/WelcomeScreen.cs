@@ -69,7 +69,7 @@ namespace BackupMyFolder
                     case JobResult.OK:
                         status.Text = "OK" + "\r\n" + "\r\n";
                         break;
-                    case JobResult.Failed:
+                    case JobResult.KO:
                         status.Text = "Failed" + "\r\n" + "\r\n";
                         break;
                     case JobResult.Scheduled:

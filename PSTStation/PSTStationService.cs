@@ -122,17 +122,17 @@ namespace PSTStation {
         */
 		static void Main( string[] args ) {
             if (args.Length == 0) {
-                PSTStationConfiguration.StartType = StartTypes.STARTTYPE_SERVICE;
+                PSTStationConfiguration.StartType = StartTypes.service;
                 var ServicesToRun = new ServiceBase[] { new PSTStationService() };
                 ServiceBase.Run( ServicesToRun );
             }
             else {
-                PSTStationConfiguration.StartType = StartTypes.STARTTYPE_STANDALONE;
+                PSTStationConfiguration.StartType = StartTypes.normal;
                 if (args[0].Equals("-debug")) {
-                    PSTStationConfiguration.StartType = StartTypes.STARTTYPE_DEBUG;
+                    PSTStationConfiguration.StartType = StartTypes.debug;
                 }
                 if (args[0].Equals("-job")) {
-                    PSTStationConfiguration.StartType = StartTypes.STARTTYPE_IMMEDIATEJOB;
+                    PSTStationConfiguration.StartType = StartTypes.immediateJob;
                     if (args.Length != 2)
                         return;
                     // The parsed value is thrown away; OnStart parses args[1] again and quits if
@@ -161,7 +161,7 @@ namespace PSTStation {
 		/// Set things in motion so your service can do its work.
 		protected override void OnStart(string[] args) {
             _assembly = System.Reflection.Assembly.GetExecutingAssembly();
-            if (PSTStationConfiguration.StartType == StartTypes.STARTTYPE_IMMEDIATEJOB)
+            if (PSTStationConfiguration.StartType == StartTypes.immediateJob)
             {
                 try
                 {
@@ -219,7 +219,7 @@ namespace PSTStation {
             _advancedConf = AdvConf.readAdvSettings(null, Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\backupmyfolderservice.ini");
 
             // Launch main traces
-            if (PSTStationConfiguration.StartType != StartTypes.STARTTYPE_IMMEDIATEJOB)
+            if (PSTStationConfiguration.StartType != StartTypes.immediateJob)
             {
                 AOMTraceMain = FensaVik.InitTraces(_config.pststationserviceTracePath, "PSTStationService", _config.ServiceTraceLevel, _config.pststationserviceTraceAppend, _advancedConf.activateTimeStats, _config.pststationserviceTracePath + "timeEval.txt");
             }
@@ -236,7 +236,7 @@ namespace PSTStation {
             // Display configuration
             PSTStationConfiguration.dumpConfiguration(AOMTraceMain);
             AOMTraceMain.TRACE("Launch type : " + PSTStationConfiguration.StartType);
-            if (PSTStationConfiguration.StartType == StartTypes.STARTTYPE_IMMEDIATEJOB)
+            if (PSTStationConfiguration.StartType == StartTypes.immediateJob)
                 AOMTraceMain.TRACE("immediateJob startType, launch Job " + _immediateJobID.ToString());
 
             // Check DB 
@@ -244,7 +244,7 @@ namespace PSTStation {
             // Database creation and the reset of stale "running" rows happen only in full-service
             // mode; an immediate-job process works against the service's database and must not
             // halt its jobs.
-            if (PSTStationConfiguration.StartType != StartTypes.STARTTYPE_IMMEDIATEJOB)
+            if (PSTStationConfiguration.StartType != StartTypes.immediateJob)
             {
                 if (pstDataBase.CreateDB(AOMTraceMain) == false)
                 {
@@ -276,7 +276,7 @@ namespace PSTStation {
             this.thRefreshSchedJobs = new System.Threading.Thread(tsRefreshSchedJobs);
             this.thRefreshSchedJobs.Start();
 
-            if (PSTStationConfiguration.StartType != StartTypes.STARTTYPE_IMMEDIATEJOB)
+            if (PSTStationConfiguration.StartType != StartTypes.immediateJob)
             {
                 // Starting GetJobsToRun thread
                 System.Threading.ThreadStart tsGetJobsToRun = GetJobsToRun;
@@ -306,7 +306,7 @@ namespace PSTStation {
             AOMTraceMain.TRACE_ENTER();
 
             // Signal to the worker thread to exit.
-            if (PSTStationConfiguration.StartType == StartTypes.STARTTYPE_SERVICE || PSTStationConfiguration.StartType == StartTypes.STARTTYPE_IMMEDIATEJOB)
+            if (PSTStationConfiguration.StartType == StartTypes.service || PSTStationConfiguration.StartType == StartTypes.immediateJob)
                 this.exitEventHandle.Set();
 
             // Wait for worker thread to exit.
@@ -373,7 +373,7 @@ namespace PSTStation {
 
         // This thread manage all jobs to do
         private void RefreshSchedJobs() {
-            if (PSTStationConfiguration.StartType != StartTypes.STARTTYPE_IMMEDIATEJOB)
+            if (PSTStationConfiguration.StartType != StartTypes.immediateJob)
                 AOMTraceRefreshSchedJobs = FensaVik.InitTraces(_config.pststationserviceEventsTracePath,
                                             "PSTStationServiceEvents",
                                             _config.ServiceEventsTraceLevel, _config.pststationserviceJobsTraceAppend,
@@ -390,7 +390,7 @@ namespace PSTStation {
             IntPtr hEvent = IntPtr.Zero;
             WaitHandle[] waitHandles = null;
 
-            if (PSTStationConfiguration.StartType == StartTypes.STARTTYPE_IMMEDIATEJOB) {
+            if (PSTStationConfiguration.StartType == StartTypes.immediateJob) {
                 // For refresh event from BackupMyFolder
                 RefreshEvent = "BACKUPMYFOLDERREFRESHEVENT";
                 AOMTrace.TRACE("Create refresh event");
@@ -572,7 +572,7 @@ namespace PSTStation {
             CloseHandle(waitHandles[0].Handle);
             waitHandles[1].Close();
             CloseHandle(waitHandles[1].Handle);
-            if (PSTStationConfiguration.StartType != StartTypes.STARTTYPE_IMMEDIATEJOB) {
+            if (PSTStationConfiguration.StartType != StartTypes.immediateJob) {
                 waitHandles[2].Close();
                 CloseHandle(waitHandles[2].Handle);
                 waitHandles[3].Close();
@@ -582,9 +582,9 @@ namespace PSTStation {
             }
 
             // Stop the service if debug or immediate job
-            if (PSTStationConfiguration.StartType != StartTypes.STARTTYPE_IMMEDIATEJOB) {
+            if (PSTStationConfiguration.StartType != StartTypes.immediateJob) {
                 AOMTrace.TRACE("Going to stop");
-                if (PSTStationConfiguration.StartType != StartTypes.STARTTYPE_SERVICE) {
+                if (PSTStationConfiguration.StartType != StartTypes.service) {
                     AOMTrace.TRACE("Launch OnStop");
                     OnStop();
                 }
@@ -613,7 +613,7 @@ namespace PSTStation {
                         // A job is immediate ?
                         if (job.Schedule.Type == ScheduleType.Immediately)
                         {
-                            if (job.Status == JobStatus.Deactivated)
+                            if (job.Status == JobStatus.NonScheduled)
                             {
                                 AOMTrace.TRACE("Immediately job detected BUT job is deactivated");
                             }
@@ -947,7 +947,7 @@ namespace PSTStation {
 		}
 
 		private void JobManager() {
-            if (PSTStationConfiguration.StartType != StartTypes.STARTTYPE_IMMEDIATEJOB)
+            if (PSTStationConfiguration.StartType != StartTypes.immediateJob)
                 AOMTraceJobs = FensaVik.InitTraces(_config.pststationserviceJobsTracePath,
                                             "PSTStationServiceJobs",
                                             _config.ServiceJobsTraceLevel, _config.pststationserviceStackTraceAppend);
@@ -982,7 +982,7 @@ namespace PSTStation {
 				int n = 0;
 				// In immediate-job mode n stays 0 and the loop body runs once, because the
 				// do-while condition is false.
-				if (PSTStationConfiguration.StartType != StartTypes.STARTTYPE_IMMEDIATEJOB)
+				if (PSTStationConfiguration.StartType != StartTypes.immediateJob)
 					n = WaitHandle.WaitAny(_waitHandles);
 				AOMTrace.TRACE("--------- WAKE UP ! ----------");
 				if (n == 0)
@@ -1025,7 +1025,7 @@ namespace PSTStation {
 						System.Threading.Thread thJob = new System.Threading.Thread(tsThreadTraitJob);
 						thJob.Name = ThreadName;
 						thJob.Start();
-						if (PSTStationConfiguration.StartType == StartTypes.STARTTYPE_IMMEDIATEJOB) {
+						if (PSTStationConfiguration.StartType == StartTypes.immediateJob) {
 							AOMTrace.TRACE("Job launched");
 							// An immediate-job process waits for the job thread so OnStop is not
 							// run while the job is still working.
@@ -1063,7 +1063,7 @@ namespace PSTStation {
                     this.exitJobManager.Set();
                 }
 
-			} while (PSTStationConfiguration.StartType != StartTypes.STARTTYPE_IMMEDIATEJOB);
+			} while (PSTStationConfiguration.StartType != StartTypes.immediateJob);
             AOMTrace.TRACE_EXIT();
 
 		}
@@ -1251,7 +1251,7 @@ namespace PSTStation {
 							        }
 							        AOMTrace.TRACE("Size : " + lSize);
 							        AOMTrace.TRACE("Action : " + _job.Action);
-							        LogPSTTreated logpsttreated = new LogPSTTreated(AOMTrace, log.LogID, pstList.GetPathAt(i), _job.Action, JobResult.NotScheduled,
+							        LogPSTTreated logpsttreated = new LogPSTTreated(AOMTrace, log.LogID, pstList.GetPathAt(i), _job.Action, JobResult.NonScheduled,
 							                                    "", System.DateTime.MinValue, System.DateTime.MinValue, lSize, "", 0 );
 							        try
 							        {

@@ -28,9 +28,7 @@ namespace PSTStationCore
         /// <summary>
         /// End of enumeration
         /// </summary>
-        Last = 2,
-        // a PST file path, under the name the add-in uses
-        PST_DataBase = File
+        Last = 2
     };
     /// <summary>
     /// Various possible actions of PSTStation
@@ -123,18 +121,7 @@ namespace PSTStationCore
         /// states of the folder view only, never stored
         /// </summary>
         NOTSTARTED = 9,
-        UNKNOWN = 10,
-        // the same results under the names the add-in and the service use
-        NotScheduled = NonScheduled,
-        Warning = NonScheduled,
-        NeverRun = Scheduled,
-        LastKnownRunOK = OK,
-        SUCCESS = OK,
-        LastKnownRunError = KO,
-        Failed = KO,
-        ERRORS = KO,
-        Aborted = Halted,
-        RUNNING = Processing
+        UNKNOWN = 10
     };
     /// <summary>
     /// Status type of job
@@ -156,11 +143,7 @@ namespace PSTStationCore
         /// <summary>
         /// Endof enumeration
         /// </summary>
-        Last = 2,
-        // the same status under the names the add-in and the service use
-        Idle = Scheduled,
-        Sleeping = NonScheduled,
-        Deactivated = NonScheduled
+        Last = 2
     };
     /// <summary>
     /// Interval between two actions, when action are scheduled
@@ -222,12 +205,6 @@ namespace PSTStationCore
         /// Start immediate job
         /// </summary>
         immediateJob,
-
-        // the same start types under the names the service uses
-        STARTTYPE_SERVICE = service,
-        STARTTYPE_STANDALONE = normal,
-        STARTTYPE_DEBUG = debug,
-        STARTTYPE_IMMEDIATEJOB = immediateJob
     };
     /// <summary>
     /// Variables max accepted size per action

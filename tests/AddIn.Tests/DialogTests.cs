@@ -295,8 +295,8 @@ public class DialogTests
 
             // what an earlier version left: the path in its own case too, and a PST since removed
             Job job = Job.GetJobFromID(host.Trace, 1, true);
-            job.AddPSTSource(new JobPSTSource(host.Trace, SourceType.PST_DataBase, A(host), "Outlook"));
-            job.AddPSTSource(new JobPSTSource(host.Trace, SourceType.PST_DataBase, Path.Combine(host.Dir, "gone.pst"), "Outlook"));
+            job.AddPSTSource(new JobPSTSource(host.Trace, SourceType.File, A(host), "Outlook"));
+            job.AddPSTSource(new JobPSTSource(host.Trace, SourceType.File, Path.Combine(host.Dir, "gone.pst"), "Outlook"));
             Assert.True(BackupMyFolder.Connect.UpdateToDB(host.Trace, job));
             host.Stop();
         });
@@ -440,7 +440,7 @@ public class DialogTests
             PSTStationConfiguration.LoadConfig(host.Trace);
             Assert.True(PSTStationConfiguration.currentConfig.bFullPstBackup);
             job = Job.GetJobFromID(host.Trace, 1, true);
-            Assert.Equal(JobStatus.Sleeping, job.Status);
+            Assert.Equal(JobStatus.NonScheduled, job.Status);
             Assert.Null(Prop(host, "Inbox", PR_BACKUPMYFOLDER));
             Assert.Equal(new[] { Path.Combine(host.Dir, "a.pst").ToLowerInvariant() }, AddInHost.Sources(host.Trace));
             host.Stop();

@@ -49,7 +49,7 @@ public class BackupTests : IDisposable
     LogPSTTreated Run(string source, bool overwrite, bool constructPath, string workingDir, string refreshEvent = null, Action<PSTBackup> started = null)
     {
         Log log = Log.CreateLogFromJob(trace, new Job(trace, "job", JobAction.Backup, workingDir, false, overwrite));
-        LogPSTTreated treated = new LogPSTTreated(trace, log.LogID, source, JobAction.Backup, JobResult.NotScheduled, "", DateTime.MinValue, DateTime.MinValue, new FileInfo(source).Length, "", 0);
+        LogPSTTreated treated = new LogPSTTreated(trace, log.LogID, source, JobAction.Backup, JobResult.NonScheduled, "", DateTime.MinValue, DateTime.MinValue, new FileInfo(source).Length, "", 0);
         Assert.True(log.AddLogPSTTreated(treated) && treated.AddLogPSTTreatedToDB());
         PSTBackup backup = new PSTBackup(trace, false, false, refreshEvent);
         started?.Invoke(backup);
@@ -156,7 +156,7 @@ public class BackupTests : IDisposable
         Assert.Throws<CanNotCreateBackupDirectoryException>(() =>
         {
             Log log = Log.CreateLogFromJob(trace, new Job(trace, "job", JobAction.Backup, file, false, true));
-            treated = new LogPSTTreated(trace, log.LogID, source.Path, JobAction.Backup, JobResult.NotScheduled, "", DateTime.MinValue, DateTime.MinValue, 0, "", 0);
+            treated = new LogPSTTreated(trace, log.LogID, source.Path, JobAction.Backup, JobResult.NonScheduled, "", DateTime.MinValue, DateTime.MinValue, 0, "", 0);
             log.AddLogPSTTreated(treated); treated.AddLogPSTTreatedToDB();
             new PSTBackup(trace, false, false, null).Backup(new[] { source.Path }, log.GetLogPSTTreatedFromLog(), true, false, IOPath.Combine(file, "sub"));
         });

@@ -75,7 +75,7 @@ public sealed class ServiceRun : IDisposable
     /// <summary>A backup job of these store files, as the add-in writes it.</summary>
     public Job AddJob(string name, string schedule, params string[] psts)
     {
-        Job job = new Job(Trace, 0, name, JobAction.Backup, JobStatus.Scheduled, JobResult.NeverRun,
+        Job job = new Job(Trace, 0, name, JobAction.Backup, JobStatus.Scheduled, JobResult.Scheduled,
             0, 0, Work, false, true, "", false, false, false, schedule, false, 0, false);
         foreach (string pst in psts)
             job.AddPSTSource(new JobPSTSource(Trace, SourceType.File, pst, Profile));
