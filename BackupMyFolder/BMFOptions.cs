@@ -99,7 +99,7 @@ namespace BackupMyFolder
         private static extern int GetLengthEntryPropertiesID();
 
         [System.Runtime.InteropServices.DllImport("AOMMAPI.DLL")]
-        private static extern bool GetMsgStoresTable(StringBuilder entryPropertieID);
+        private static extern bool GetMsgStoresTable(StringBuilder entryPropertiesID);
 
 
         /// <summary>

@@ -240,7 +240,7 @@ namespace BackupMyFolder
 
 		private static unsafe int GetLengthFolderEID(uint Property, StringBuilder StoreID, StringBuilder EntryIDS) { using (AnsiBuffer storeIDAnsi = new AnsiBuffer(StoreID), entryIDSAnsi = new AnsiBuffer(EntryIDS)) return global::Module.GetLengthFolderEID(Property, storeIDAnsi, entryIDSAnsi); }
 
-		private static unsafe bool GetMsgStoresTable(StringBuilder entryPropertieID) { using (AnsiBuffer entryPropertieIDAnsi = new AnsiBuffer(entryPropertieID)) return global::Module.GetMsgStoresTable(entryPropertieIDAnsi); }
+		private static unsafe bool GetMsgStoresTable(StringBuilder entryPropertiesID) { using (AnsiBuffer entryPropertiesIDAnsi = new AnsiBuffer(entryPropertiesID)) return global::Module.GetMsgStoresTable(entryPropertiesIDAnsi); }
 
 		private static unsafe bool WritePropertiesToFolder(StringBuilder StoreID, StringBuilder EntryID, StringBuilder StoreEntryID,
 														StringBuilder RootEntryID, bool BackupMyFolder, bool ExcludeAttachments, bool AddInfo,
@@ -447,7 +447,7 @@ namespace BackupMyFolder
 				AOMTrace.TRACE("Read all PST from job");
 				newJob.LoadJobSourcesFromDB();
 
-				//Retrieve the length of EntryPropertieID
+				//Retrieve the length of EntryPropertiesID
 				int _lenBins = GetLengthEntryPropertiesID();
 				AOMTrace.TRACE("Length of 'EntryPropertiesID' : " + _lenBins);
 
@@ -476,10 +476,10 @@ namespace BackupMyFolder
 					object[] args = new object[1] {"MAPI"};
 					oNS = (NameSpace)applicationObject.GetType().InvokeMember("GetNamespace", BindingFlags.InvokeMethod, null, applicationObject, args);
 
-					StringBuilder entryPropertieID = new StringBuilder(_lenBins);
+					StringBuilder entryPropertiesID = new StringBuilder(_lenBins);
 
 					//recup les stores
-					bool Outp = GetMsgStoresTable(entryPropertieID);
+					bool Outp = GetMsgStoresTable(entryPropertiesID);
 					if (Outp)
 					{
 						AOMTrace.TRACE("GetMsgStoresTable: Retrieve the current PST");
@@ -487,7 +487,7 @@ namespace BackupMyFolder
 						// split element is empty and the loop stops at Length - 1. Each entry
 						// holds 48 characters of folder entry ID followed by the store ID,
 						// matching the (folder, store) argument order of GetFolderFromID.
-						string[] tabSB = entryPropertieID.ToString().Split(';');
+						string[] tabSB = entryPropertiesID.ToString().Split(';');
 						//parcourir les psts
 						for (int i = 0; i < tabSB.Length - 1; i++)
 						{
@@ -602,9 +602,9 @@ namespace BackupMyFolder
 											// are never read.
 											int nbEID =  lenBins / 48;
 											string[] tabEntryID = new string[nbEID];
-											StringBuilder folderEntryPropertieID = new StringBuilder(lenBins);
+											StringBuilder folderEntryPropertiesID = new StringBuilder(lenBins);
 
-											bool Output = ReadMapiPropertyFromFolder(PR_BACKUPMYFOLDER_FOLDERSEID, rootEID, StoreEID, folderEntryPropertieID);
+											bool Output = ReadMapiPropertyFromFolder(PR_BACKUPMYFOLDER_FOLDERSEID, rootEID, StoreEID, folderEntryPropertiesID);
 
 											if (!Output)
 											{
@@ -617,7 +617,7 @@ namespace BackupMyFolder
 													// ToString is rebuilt on every pass. The block is
 													// chars [j*48, j*48+48), e.g. j = 2 reads chars
 													// 96–143.
-													tabEntryID[j] = folderEntryPropertieID.ToString().Substring(j * 48, 48);
+													tabEntryID[j] = folderEntryPropertiesID.ToString().Substring(j * 48, 48);
 													StringBuilder folderEID = new StringBuilder(tabEntryID[j].ToString());
 	                                                try
 	                                                {
@@ -678,9 +678,9 @@ namespace BackupMyFolder
 
 								string[] tabEntryID = new string[nbEID];
 
-								StringBuilder folderEntryPropertieID = new StringBuilder(lenFolderEID);
+								StringBuilder folderEntryPropertiesID = new StringBuilder(lenFolderEID);
 
-								bool Output = ReadMapiPropertyFromFolder(PR_BACKUPMYFOLDER_FOLDERSEID, rootEID, StoreEID, folderEntryPropertieID);
+								bool Output = ReadMapiPropertyFromFolder(PR_BACKUPMYFOLDER_FOLDERSEID, rootEID, StoreEID, folderEntryPropertiesID);
 
 								if (!Output)
 								{
@@ -690,7 +690,7 @@ namespace BackupMyFolder
 								{
 									for (int j = 0; j < nbEID; j++)
 									{
-										tabEntryID[j] = folderEntryPropertieID.ToString().Substring(j * 48, 48);
+										tabEntryID[j] = folderEntryPropertiesID.ToString().Substring(j * 48, 48);
 										StringBuilder folderEID = new StringBuilder(tabEntryID[j].ToString());
 	                                    try
 	                                    {
@@ -847,7 +847,7 @@ namespace BackupMyFolder
 				}
 				else
 				{
-					AOMTrace.TRACE("The length of the EntryPropertieID is empty : there is no PST files to work on");
+					AOMTrace.TRACE("The length of the EntryPropertiesID is empty : there is no PST files to work on");
 				}
 
 
@@ -1112,7 +1112,7 @@ namespace BackupMyFolder
 
 			try
 			{
-				//Retrieve the length of EntryPropertieID
+				//Retrieve the length of EntryPropertiesID
 				int _lenBins = GetLengthEntryPropertiesID();
 				AOMTrace.TRACE("Length of 'EntryPropertiesID' : " + _lenBins);
 			
@@ -1124,14 +1124,14 @@ namespace BackupMyFolder
 					object[] args = new object[1] {"MAPI"};
 					oNS = (NameSpace)applicationObject.GetType().InvokeMember("GetNamespace", BindingFlags.InvokeMethod, null, applicationObject, args);
 
-					StringBuilder entryPropertieID = new StringBuilder(_lenBins);
+					StringBuilder entryPropertiesID = new StringBuilder(_lenBins);
 
 					//recup les stores
-					bool Outp = GetMsgStoresTable(entryPropertieID);
+					bool Outp = GetMsgStoresTable(entryPropertiesID);
 					if (Outp)
 					{
 						AOMTrace.TRACE("GetMsgStoresTable: Retrieve the current PST");
-						string[] tabSB = entryPropertieID.ToString().Split(';');
+						string[] tabSB = entryPropertiesID.ToString().Split(';');
 						//parcourir les psts
 						for (int i = 0; i < tabSB.Length - 1; i++)
 						{
@@ -1166,7 +1166,7 @@ namespace BackupMyFolder
 				}
 				else
 				{
-					AOMTrace.TRACE("GetLengthEntryPropertiesID: the length of the EntryPropertieID is empty");
+					AOMTrace.TRACE("GetLengthEntryPropertiesID: the length of the EntryPropertiesID is empty");
 				}
 
 			}
@@ -1194,7 +1194,7 @@ namespace BackupMyFolder
 			StringBuilder StoreEID = null;
 			StringBuilder rootEID = null;
 
-			//Retrieve the length of EntryPropertieID
+			//Retrieve the length of EntryPropertiesID
 			int _lenBins = GetLengthEntryPropertiesID();
 			AOMTrace.TRACE("Length of 'EntryPropertiesID' : " + _lenBins);
 			
@@ -1205,16 +1205,16 @@ namespace BackupMyFolder
 				object[] args = new object[1] {"MAPI"};
 				oNS = (NameSpace)applicationObject.GetType().InvokeMember("GetNamespace", BindingFlags.InvokeMethod, null, applicationObject, args);
 
-				StringBuilder entryPropertieID = new StringBuilder(_lenBins);
+				StringBuilder entryPropertiesID = new StringBuilder(_lenBins);
 
 				// Recup les stores
-				bool Outp = GetMsgStoresTable(entryPropertieID);
+				bool Outp = GetMsgStoresTable(entryPropertiesID);
 
 				if (Outp)
 				{
 					AOMTrace.TRACE("GetMsgStoresTable: Retrieve the current PST");
 
-					string[] tabSB = entryPropertieID.ToString().Split(';');
+					string[] tabSB = entryPropertiesID.ToString().Split(';');
 
 					for (int i = 0; i < tabSB.Length - 1; i++)
 					{
@@ -1247,7 +1247,7 @@ namespace BackupMyFolder
 			}
 			else
 			{
-				AOMTrace.TRACE_EXIT("GetLengthEntryPropertiesID: the length of the EntryPropertieID is empty");
+				AOMTrace.TRACE_EXIT("GetLengthEntryPropertiesID: the length of the EntryPropertiesID is empty");
 			}
 
 		}
@@ -1284,7 +1284,7 @@ namespace BackupMyFolder
 				}
 				_ListMapiFolders.Clear();
 
-				//Retrieve the length of EntryPropertieID
+				//Retrieve the length of EntryPropertiesID
 				int _lenBins = GetLengthEntryPropertiesID();
 				AOMTrace.TRACE("Length of 'EntryPropertiesID' : " + _lenBins);
 
@@ -1306,10 +1306,10 @@ namespace BackupMyFolder
 					object[] args = new object[1] {"MAPI"};
 					oNS = (NameSpace)applicationObject.GetType().InvokeMember("GetNamespace", BindingFlags.InvokeMethod, null, applicationObject, args);
 
-					StringBuilder entryPropertieID = new StringBuilder(_lenBins);
+					StringBuilder entryPropertiesID = new StringBuilder(_lenBins);
 
 					// Recup les stores
-					bool Outp = GetMsgStoresTable(entryPropertieID);
+					bool Outp = GetMsgStoresTable(entryPropertiesID);
 
 					if (Outp)
 					{
@@ -1317,7 +1317,7 @@ namespace BackupMyFolder
 
 						_ListMapiFolders.Clear();
 
-						string[] tabSB = entryPropertieID.ToString().Split(';');
+						string[] tabSB = entryPropertiesID.ToString().Split(';');
 
 						for (int i = 0; i < tabSB.Length - 1; i++)
 						{
@@ -1401,9 +1401,9 @@ namespace BackupMyFolder
 
 											string[] tabEntryID = new string[nbEID];
 
-											StringBuilder entryPropertieID2 = new StringBuilder(lenBins);
+											StringBuilder entryPropertiesID2 = new StringBuilder(lenBins);
 
-											bool Output = ReadMapiPropertyFromFolder(PR_BACKUPMYFOLDER_FOLDERSEID, rootEID, StoreEID, entryPropertieID2);
+											bool Output = ReadMapiPropertyFromFolder(PR_BACKUPMYFOLDER_FOLDERSEID, rootEID, StoreEID, entryPropertiesID2);
 
 											if (!Output)
 											{
@@ -1413,7 +1413,7 @@ namespace BackupMyFolder
 											{
 												for (int j = 0; j < nbEID; j++)
 												{
-													tabEntryID[j] = entryPropertieID2.ToString().Substring(j * 48, 48);
+													tabEntryID[j] = entryPropertiesID2.ToString().Substring(j * 48, 48);
 													StringBuilder folderEID = new StringBuilder(tabEntryID[j].ToString());
 
                                                     try
@@ -1475,7 +1475,7 @@ namespace BackupMyFolder
 				}
 				else
 				{
-					AOMTrace.TRACE_EXIT("GetLengthEntryPropertiesID: the length of the EntryPropertieID is empty");
+					AOMTrace.TRACE_EXIT("GetLengthEntryPropertiesID: the length of the EntryPropertiesID is empty");
 				}
 				//Ajout Jobs
 				if (newJob == null)
@@ -1552,9 +1552,9 @@ namespace BackupMyFolder
 
 				string[] tabEntryID = new string[nbEID];
 
-				StringBuilder entryPropertieID = new StringBuilder(lenBins);
+				StringBuilder entryPropertiesID = new StringBuilder(lenBins);
 
-				bool Output = ReadMapiPropertyFromFolder(PR_BACKUPMYFOLDER_FOLDERSEID, StoreEntryIDCur, rootEntryIDCur, entryPropertieID);
+				bool Output = ReadMapiPropertyFromFolder(PR_BACKUPMYFOLDER_FOLDERSEID, StoreEntryIDCur, rootEntryIDCur, entryPropertiesID);
 
 				if (!Output)
 				{
@@ -1565,7 +1565,7 @@ namespace BackupMyFolder
 				AOMTrace.TRACE("The Mapi_property is readed in folder");
 				for (int j = 0; j < nbEID; j++)
 				{
-					tabEntryID[j] = entryPropertieID.ToString().Substring(j * 48, 48);
+					tabEntryID[j] = entryPropertiesID.ToString().Substring(j * 48, 48);
 					StringBuilder folderEID = new StringBuilder(tabEntryID[j].ToString());
 					// Only the block that equals the requested folder is handled; every other
 					// block just traces its name.
@@ -1826,21 +1826,21 @@ namespace BackupMyFolder
 
 			try
 			{
-				//Retrieve the length of EntryPropertieID
+				//Retrieve the length of EntryPropertiesID
 				int _lenBins = GetLengthEntryPropertiesID();
 				AOMTrace.TRACE("Length of 'EntryPropertiesID' : " + _lenBins);
 			
 				if (_lenBins != 0)
 				{
 				
-					StringBuilder entryPropertieID = new StringBuilder(_lenBins);
+					StringBuilder entryPropertiesID = new StringBuilder(_lenBins);
 
 					//recup les stores
-					bool Outp = GetMsgStoresTable(entryPropertieID);
+					bool Outp = GetMsgStoresTable(entryPropertiesID);
 					if (Outp)
 					{
 						AOMTrace.TRACE("GetMsgStoresTable: Retrieve the current PST");
-						string[] tabSB = entryPropertieID.ToString().Split(';');
+						string[] tabSB = entryPropertiesID.ToString().Split(';');
 
 						//parcourir les psts
 						for (int i = 0; i < tabSB.Length - 1; i++)
@@ -1869,7 +1869,7 @@ namespace BackupMyFolder
 				}
 				else
 				{
-					AOMTrace.TRACE("GetLengthEntryPropertiesID: the length of the EntryPropertieID is empty");
+					AOMTrace.TRACE("GetLengthEntryPropertiesID: the length of the EntryPropertiesID is empty");
 				}
 			}
 			catch (Exception ex)
