@@ -2283,7 +2283,7 @@ namespace BackupMyFolder
         private void ListFolders(Outlook.MAPIFolder FolderSource)
         {
 
-            foreach (Outlook.MAPIFolder folder in (Outlook.Folders)FolderSource.Folders)
+            foreach (Outlook.MAPIFolder folder in FolderSource.Folders)
             {
                 if (folder.Name.Length > 0)
                 {

@@ -2351,7 +2351,7 @@ namespace BackupMyFolder
 					
 					//Remove the child node of the treeview
 					AOMTrace.TRACE("Remove current node");
-					this.trFolderView.Nodes.Remove((TreeNode) tn);
+					this.trFolderView.Nodes.Remove(tn);
 					
 					if(treeNodeToVerify == null)
 					{
@@ -2381,7 +2381,7 @@ namespace BackupMyFolder
 							AOMTrace.TRACE("Store parent of parent node" );	
 							TreeNode tnParentToRemove = treeNodeToVerify.Parent;
 							AOMTrace.TRACE("Removing parent node: " + treeNodeToVerify.Text); 
-							this.trFolderView.Nodes.Remove((TreeNode) treeNodeToVerify);
+							this.trFolderView.Nodes.Remove(treeNodeToVerify);
 							// Removal continues upward from the grandparent.
 							RefreshFolderViewSupp(tnParentToRemove);
 						}

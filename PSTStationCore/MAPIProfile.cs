@@ -116,7 +116,7 @@ namespace PSTStationCore
 			if (sizeMB == 0)
 			{
 				// 0x80000000 is 2147483648 bytes, i.e. 2 GB.
-				sizeMB = ((long) 0x80000000);
+				sizeMB = 0x80000000;
 			}
 			else
 			{
