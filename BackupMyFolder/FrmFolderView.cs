@@ -8,7 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using Office = Microsoft.Office.Interop.Outlook;
+using Outlook = Microsoft.Office.Interop.Outlook;
 using WeltaLio;
 using PSTStationCore;
 
@@ -557,7 +557,7 @@ namespace BackupMyFolder
 						NS = (Microsoft.Office.Interop.Outlook.NameSpace) applicationObject.GetType().InvokeMember("GetNamespace",BindingFlags.InvokeMethod,null,applicationObject,Parms3);
 					}
 				
-					Office.MAPIFolder backupFolder = NS.GetFolderFromID(strBackupFolder,null);
+					Outlook.MAPIFolder backupFolder = NS.GetFolderFromID(strBackupFolder,null);
 					if(backupFolder != null)
 					{
 						AOMTrace.TRACE("Backuping folder name: " + backupFolder.Name);
@@ -984,7 +984,7 @@ namespace BackupMyFolder
 		/// unflagged folder, it returns a node holding only the branches that contain flagged
 		/// folders, or null when there are none. Folders with empty names are skipped.
 		/// </summary>
-		private TreeNode ListFolders(Office.MAPIFolder FolderSource)
+		private TreeNode ListFolders(Outlook.MAPIFolder FolderSource)
 		{
 			TreeNode trNode = null;
 			TreeNode parentNode = null;
@@ -1009,7 +1009,7 @@ namespace BackupMyFolder
 
 
 			AOMTrace.TRACE("Folder isn't to backup");
-			foreach(Office.MAPIFolder folder in FolderSource.Folders)
+			foreach(Outlook.MAPIFolder folder in FolderSource.Folders)
 			{
 				if(folder.Name.Length > 0)
 				{
@@ -1078,7 +1078,7 @@ namespace BackupMyFolder
 		/// <summary>
 		/// This overload checks a folder object, using its own store and entry IDs.
 		/// </summary>
-		private bool IsFolderToBackup(Office.MAPIFolder _Fld)
+		private bool IsFolderToBackup(Outlook.MAPIFolder _Fld)
 		{
 			return(IsFolderToBackup(_Fld,null,null));
 		}
@@ -1087,7 +1087,7 @@ namespace BackupMyFolder
 		/// This is true when the folder carries the PR_BACKUPMYFOLDER property. It checks only this
 		/// folder and not its ancestors.
 		/// </summary>
-		private bool IsFolderToBackup(Office.MAPIFolder _Fld, StringBuilder pStoreID, StringBuilder pEntryID)
+		private bool IsFolderToBackup(Outlook.MAPIFolder _Fld, StringBuilder pStoreID, StringBuilder pEntryID)
 		{
 			bool bSave = false;
 			StringBuilder storeID, entryID;
@@ -1139,8 +1139,8 @@ namespace BackupMyFolder
 			bool getFilter = false;
 			Int32 retval = 0;
 			bool bInherit = false;
-            Office.MAPIFolder	folder = null;
-            Office.MAPIFolder	parentFolder = null;
+            Outlook.MAPIFolder	folder = null;
+            Outlook.MAPIFolder	parentFolder = null;
 			// Flag buffers only need their first byte. The path buffers are 255 bytes long.
 			byte[] isFilter=new byte[10];
 			byte[] attachment=new byte[10];
@@ -1239,7 +1239,7 @@ namespace BackupMyFolder
 							}
 						}
 						
-						parentFolder = ((Office.MAPIFolder)folder.Parent);
+						parentFolder = ((Outlook.MAPIFolder)folder.Parent);
 
 						StringBuilder storeId    = new StringBuilder(parentFolder.StoreID);
 						StringBuilder entryId     = new StringBuilder(parentFolder.EntryID);
@@ -1767,8 +1767,8 @@ namespace BackupMyFolder
 		
 		
 			// ***Lire tous les parametres du folder***    
-			Office.MAPIFolder folder = null;
-			Office.MAPIFolder parentFolder = null;
+			Outlook.MAPIFolder folder = null;
+			Outlook.MAPIFolder parentFolder = null;
 
 			
 			try 
@@ -1902,7 +1902,7 @@ namespace BackupMyFolder
 						}
 
 
-						parentFolder = ((Office.MAPIFolder)folder.Parent);
+						parentFolder = ((Outlook.MAPIFolder)folder.Parent);
 						
 						strEntryKey = parentFolder.StoreID.ToString() + parentFolder.EntryID.ToString();
 
@@ -2206,8 +2206,8 @@ namespace BackupMyFolder
 				{
 					try
 					{ 
-						Office.MAPIFolder tempfolder = null;
-						tempfolder = (Office.MAPIFolder) dictrow.Value;
+						Outlook.MAPIFolder tempfolder = null;
+						tempfolder = (Outlook.MAPIFolder) dictrow.Value;
 						AOMTrace.TRACE("Construct child node. Name= " + tempfolder.Name);
 				
 						AOMTrace.TRACE("Retrieve StoreID and EntryID of the current folder");
@@ -2314,7 +2314,7 @@ namespace BackupMyFolder
 		{
 			AOMTrace.TRACE_ENTER();
 
-			Office.MAPIFolder folder = null;
+			Outlook.MAPIFolder folder = null;
 			
 			if(tn == null) 
 			{
