@@ -842,7 +842,7 @@ namespace BackupMyFolder
 					}//fin parcourir les psts
 					else
 					{
-						AOMTrace.TRACE("The entry PropertieID is empty");
+						AOMTrace.TRACE("The entry PropertiesID is empty");
 					}
 				}
 				else
@@ -1161,7 +1161,7 @@ namespace BackupMyFolder
 					}
 					else
 					{
-						AOMTrace.TRACE("GetMsgStoresTable: the entry PropertieID is empty");
+						AOMTrace.TRACE("GetMsgStoresTable: the entry PropertiesID is empty");
 					}
 				}
 				else
@@ -1243,7 +1243,7 @@ namespace BackupMyFolder
 
 					}
 				}
-				AOMTrace.TRACE_EXIT("GetMsgStoresTable: the entry PropertieID is empty");
+				AOMTrace.TRACE_EXIT("GetMsgStoresTable: the entry PropertiesID is empty");
 			}
 			else
 			{
@@ -1470,7 +1470,7 @@ namespace BackupMyFolder
 					}// fin for des pst
 					else
 					{
-						AOMTrace.TRACE_EXIT("GetMsgStoresTable: the entry PropertieID is empty");
+						AOMTrace.TRACE_EXIT("GetMsgStoresTable: the entry PropertiesID is empty");
 					}
 				}
 				else
@@ -1864,7 +1864,7 @@ namespace BackupMyFolder
 					}
 					else
 					{
-						AOMTrace.TRACE("GetMsgStoresTable: the entry PropertieID is empty");
+						AOMTrace.TRACE("GetMsgStoresTable: the entry PropertiesID is empty");
 					}
 				}
 				else

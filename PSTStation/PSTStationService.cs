@@ -1808,7 +1808,7 @@ namespace PSTStation {
 										}
 										else
 										{
-											AOMTrace.TRACE("thJob.jobThread.JobID" + thJob.job.JobID);
+											AOMTrace.TRACE("thJob.job.JobID" + thJob.job.JobID);
 											AOMTrace.TRACE("_job.JobID" + _job.JobID);
 										}
 									}
