@@ -308,6 +308,8 @@ namespace BackupMyFolder
 				channelProperties["port"] = PSTStationConfiguration.currentConfig.pststationRemotePort;
 				// rejectRemoteRequests limits the channel to connections from the local machine.
 				channelProperties["rejectRemoteRequests"] = true;
+				// A name of its own: a wake-up of the service over remoting may already have left a client channel named "tcp".
+				channelProperties["name"] = "BackupMyFolder";
 				tcpServerChannel = new TcpChannel(channelProperties, null, null);
 				ChannelServices.RegisterChannel(tcpServerChannel);
 				AOMTrace.TRACE("TcpChannel created");

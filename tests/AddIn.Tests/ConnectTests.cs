@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
 using System.Threading;
 using MapiStore;
 using Microsoft.Office.Core;
@@ -126,6 +128,25 @@ public class ConnectTests
             host.Start(false);
             Array custom = new object[0];
             host.AddIn.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_UserClosed, ref custom);
+            Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient().Connect(System.Net.IPAddress.Loopback, host.Port));
+        });
+    }
+
+    [Fact]
+    public void UnloadingAfterAWakeUpOverRemotingClosesTheRemotingPort()
+    {
+        WithData(dir => AddInHost.Run(dir, UnloadAfterAWakeUp));
+    }
+
+    /// <summary>A wake-up of the service over remoting left a client channel named "tcp" before the add-in opened its own.</summary>
+    static void UnloadAfterAWakeUp()
+    {
+        AddInHost.Within(host =>
+        {
+            ChannelServices.RegisterChannel(new TcpClientChannel(), false);
+            host.SetProfile(host.NewPst("a"));
+            host.Start(false);
+            host.Stop();
             Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient().Connect(System.Net.IPAddress.Loopback, host.Port));
         });
     }
